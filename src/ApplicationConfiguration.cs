@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+namespace CallaRio;
+
+internal static class ApplicationConfiguration
+{
+    public static void Initialize()
+    {
+        // This must run before the first window is created, because WinForms rejects these
+        // settings afterwards.
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}

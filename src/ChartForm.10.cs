@@ -8,14 +8,10 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Text.Json;
 using System.Windows.Forms;
-using CallaRio.Controls.ChartControls;
 using CallaRio.Controls.Selection;
-using CallaRio.Features.Charting.SampleTable;
-using CallaRio.Features.Charting.SampleTableBuilder;
+using static CallaRio.Features.Charting.SampleTableBuilder;
 using CallaRio.Features.Charting.SectionWorkbench;
 using CallaRio.Rendering;
-using CallaRio.Services.Persistence;
-using CallaRio.Util;
 namespace CallaRio
 {
     public partial class ChartForm

@@ -7,7 +7,7 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using CallaRio.Controls.Tables;
-using CallaRio.Features.Charting.SampleTableBuilder;
+using static CallaRio.Features.Charting.SampleTableBuilder;
 using CallaRio.Features.Charting.SectionWorkbench;
 using CallaRio.Models;
 using CallaRio.Models.SectionWorkbench;
@@ -449,12 +449,12 @@ namespace CallaRio
 
         private string BuildHeaderText(string name, string symbol, string unit)
         {
-            // With SymbolOnly, the unit goes on a second line. With TitleWithSymbol, symbol and
+            // With SymbolWithUnit, the unit goes on a second line. With TitleWithSymbol, symbol and
             // unit are joined by "+", so "Force", "F", "N" gives "Force\nF+N". With no unit,
             // TitleWithSymbol shows the name alone.
             return _headerDisplayMode switch
             {
-                HeaderDisplayMode.SymbolOnly => string.IsNullOrWhiteSpace(unit) ? symbol : $"{symbol}\n{unit}",
+                HeaderDisplayMode.SymbolWithUnit => string.IsNullOrWhiteSpace(unit) ? symbol : $"{symbol}\n{unit}",
                 HeaderDisplayMode.TitleWithSymbol => string.IsNullOrWhiteSpace(unit) ? name : $"{name}\n{symbol}+{unit}",
                 _ => name
             };
@@ -584,7 +584,7 @@ namespace CallaRio
             if (dataColumns.Count == 0)
             {
                 var labelOnlySections = new List<DataColumn> { labelColumn };
-                yield return CreateTableSection(source, title, includeSample: false, columnsForSection: labelOnlySections);
+                yield return CreateTableSection(source, title, treatColorColumn: false, columnSubset: labelOnlySections);
                 yield break;
             }
 
@@ -611,7 +611,7 @@ namespace CallaRio
                 offset += groupSize;
 
                 var sectionTitle = index == 0 ? title : string.Empty;
-                yield return CreateTableSection(source, sectionTitle, includeSample: false, columnsForSection: columnsForSection);
+                yield return CreateTableSection(source, sectionTitle, treatColorColumn: false, columnSubset: columnsForSection);
             }
         }
 
@@ -776,7 +776,7 @@ namespace CallaRio
             if (sections.Count == 0)
             {
                 // This guarantees at least one summary section is handed to the view model.
-                sections.Add(CreateTableSection(summaryTable, SummarySectionTitle, includeSample: false, columnsForSection: null));
+                sections.Add(CreateTableSection(summaryTable, SummarySectionTitle, treatColorColumn: false, columnSubset: null));
             }
 
             _reportViewModel.SetSummarySections(sections);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using CallaRio.Features.Charting.SampleTableBuilder;
+using static CallaRio.Features.Charting.SampleTableBuilder;
 using CallaRio.Features.Charting.Report;
 using CallaRio.Features.Charting.SectionWorkbench;
 using CallaRio.Models;
@@ -162,9 +162,9 @@ namespace CallaRio
             bool hasUnit = !string.IsNullOrWhiteSpace(unit);
             bool hasSymbol = !string.IsNullOrWhiteSpace(symbol);
 
-            // NameOnly shows the symbol in place of the title whenever a symbol exists, and falls
+            // SymbolWithUnit shows the symbol in place of the title whenever a symbol exists, and falls
             // back to the title otherwise.
-            if (_headerDisplayMode == HeaderDisplayMode.NameOnly)
+            if (_headerDisplayMode == HeaderDisplayMode.SymbolWithUnit)
             {
                 var primaryText = hasSymbol ? symbol : title;
                 var unitText = hasUnit ? $"({unit})" : string.Empty;
@@ -427,13 +427,13 @@ namespace CallaRio
         }
 
         /// <summary>
-        /// The root is the first Report node with no parent. Without one, both ordered section
+        /// The root is the first Root node with no parent. Without one, both ordered section
         /// lists come back empty.
         /// </summary>
         private string GetWorkbenchRootId()
         {
             return _workbenchDocument?.Sections?
-                .FirstOrDefault(x => x.Type == SectionNodeType.Report && string.IsNullOrWhiteSpace(x.ParentId))?.Id;
+                .FirstOrDefault(x => x.Type == SectionNodeType.Root && string.IsNullOrWhiteSpace(x.ParentId))?.Id;
         }
 
         private static bool IsRenderableTopLevelSection(SectionNodeType type)

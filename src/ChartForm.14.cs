@@ -9,11 +9,8 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Windows.Forms;
 using AntdUI;
-using CallaRio.Features.Charting.Export;
 using CallaRio.Features.Charting.Report;
 using CallaRio.Features.Charting.SectionWorkbench;
-using CallaRio.Features.Charting.Diagnostics;
-using CallaRio.Features.Printing.Shared;
 using Image = System.Drawing.Image;
 using Font = System.Drawing.Font;
 using Task = System.Threading.Tasks.Task;
@@ -21,24 +18,15 @@ using Timer = System.Windows.Forms.Timer;
 using CallaRio.Printing;
 using CallaRio.Rendering;
 using CallaRio.Models;
-using CallaRio.Models.Information;
 using CallaRio.Models.SectionWorkbench;
 using CallaRio.Controls.Preview;
 using CallaRio.Features.Charting.SectionWorkbench;
 using CallaRio.Controls.Preview;
 using System.Data.Common;
-using CallaRio.Controls.Layout;
-using CallaRio.Features.Charting.SectionWorkbench.Templates;
 using CallaRio.Infrastructure.DbHelper;
-using CallaRio.Infrastructure.DbHelper.ModuleDeclare;
-using CallaRio.Infrastructure.Diagnostics;
+using static CallaRio.Infrastructure.DbHelper.ModuleDeclare;
 using CallaRio.Infrastructure.Export;
 using static CallaRio.Infrastructure.Export.ModuleJsonReadandWrite;
-using CallaRio.Infrastructure.Logging;
-using CallaRio.Infrastructure.Security;
-using CallaRio.Infrastructure.Serialization;
-using CallaRio.Infrastructure.System;
-using CallaRio.Infrastructure.Themes;
 using CallaRio.Infrastructure.Updates;
 using CallaRio.Localization;
 using AntdUIButton = AntdUI.Button;
@@ -170,7 +158,7 @@ namespace CallaRio
                 };
 
                 var alignment = DetermineAlignment(source, column, treatColorColumn);
-                var kind = isColor ? TableCellKind.Color : TableCellKind.Text;
+                var kind = isColor ? TableCellKind.ColorSwatch : TableCellKind.Text;
                 tableColumns.Add(new TableColumn(caption, width, alignment, kind));
             }
 

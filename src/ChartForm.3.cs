@@ -11,24 +11,15 @@ using CallaRio.Features.Charting.SectionWorkbench;
 using CallaRio.Infrastructure.Export;
 using AxisPosition = OxyPlot.Axes.AxisPosition;
 using OxyPlot.Legends;
-using ColumnItem = OxyPlot.Series.ColumnItem;
-using ColumnSeries = OxyPlot.Series.ColumnSeries;
 using LineSeries = OxyPlot.Series.LineSeries;
 using RectangleAnnotation = OxyPlot.Annotations.RectangleAnnotation;
 using ScatterSeries = OxyPlot.Series.ScatterSeries;
 using CallaRio.Infrastructure.Data;
 using Microsoft.Win32;
-using CallaRio.Features.Dialogs;
-using CallaRio.Infrastructure.Localization;
 using CallaRio.Infrastructure.DbHelper;
-using CallaRio.Infrastructure.Document;
-using CallaRio.Infrastructure.Document.OpenXml;
-using CallaRio.Infrastructure.Export.ModuleJsonReadandWrite;
+using static CallaRio.Infrastructure.Export.ModuleJsonReadandWrite;
 using CallaRio.Localization;
-using CallaRio.Features.ChartingDomain.Analysis;
-using CallaRio.Features.ChartingDomain.Models;
 using Label = AntdUI.Label;
-using CallaRio.Infrastructure.Diagnostics;
 
 
 namespace CallaRio

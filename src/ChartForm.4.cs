@@ -11,22 +11,13 @@ using OxyPlot.Legends;
 using OxyPlot.Series;
 using CallaRio.Features.Charting;
 using CallaRio.Features.Charting.Analysis;
-using CallaRio.Features.Export.Excel;
-using CallaRio.Features.Export.OfficeMapping;
-using CallaRio.Features.Export.Word;
 using CallaRio.Features.Charting.Report;
 using CallaRio.Features.Charting.SectionWorkbench;
-using CallaRio.Features.SampleSelectionWorkbench;
-using CallaRio.Features.StandardStressStrain;
 using CallaRio.Infrastructure;
-using CallaRio.Infrastructure.DataQuerying;
 using CallaRio.Infrastructure.DbHelper;
 using CallaRio.Infrastructure.Export;
-using CallaRio.Infrastructure.Samples;
 using CallaRio.Localization;
 using CallaRio.Models;
-using CallaRio.Ui.Theme;
-using CallaRio.Utilities;
 
 namespace CallaRio;
 

@@ -116,7 +116,7 @@ namespace CallaRio
                         paragraph.Append(new DocumentFormat.OpenXml.Wordprocessing.Run(
                             new DocumentFormat.OpenXml.Wordprocessing.Text("●"))
                         {
-                            RunProperties = CreateRunProperties(fonts.Body, bold: true, color: swatchColor)
+                            RunProperties = CreateRunProperties(fonts.Body, forceBold: true, color: swatchColor)
                         });
                         // A blank label leaves the dot on its own, without a trailing space.
                         if (!string.IsNullOrWhiteSpace(swatchText))

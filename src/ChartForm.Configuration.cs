@@ -66,7 +66,7 @@ namespace CallaRio
             _config.InfoSectionTitle ??= "基础信息";
             _config.SelectedTemplateId ??= string.Empty;
 
-            _headerDisplayMode = _config.UseSymbolHeader ? HeaderDisplayMode.SymbolWithUnit : HeaderDisplayMode.UnitSymbol;
+            _headerDisplayMode = _config.UseSymbolHeader ? HeaderDisplayMode.SymbolWithUnit : HeaderDisplayMode.TitleWithSymbol;
 
             _selectedStatKeys.Clear();
             foreach (string key in _config.SelectedStats.Where(static s => !string.IsNullOrWhiteSpace(s)))
@@ -135,7 +135,7 @@ namespace CallaRio
             }
 
             RefreshSummaryTableSelection();
-            RefreshPreview(resetPage: false);
+            RefreshPreview(force: false);
             SyncWorkbenchContainerDataFromState();
         }
 
@@ -176,7 +176,7 @@ namespace CallaRio
         }
         private void FrmChartSetup_Load()
         {
-            RefreshAxisComboItems(saveConfig: false);
+            RefreshAxisComboItems(preserveSelection: false);
         }
     }
 }

@@ -15,18 +15,14 @@ using CallaRio.Controls.Workbench;
 using CallaRio.Features.Charting;
 using CallaRio.Features.Charting.Analysis;
 using CallaRio.Features.Charting.SectionWorkbench;
-using CallaRio.Features.ModuleData;
-using CallaRio.Infrastructure.Configuration;
 using CallaRio.Infrastructure.DbHelper;
-using CallaRio.Infrastructure.DbHelper.PublicStructure;
+using static CallaRio.Infrastructure.DbHelper.PublicStructure;
 using CallaRio.Infrastructure.Export;
-using CallaRio.Infrastructure.Export.ModuleJsonReadandWrite;
+using static CallaRio.Infrastructure.Export.ModuleJsonReadandWrite;
 using CallaRio.Models;
 using CallaRio.Models.SectionWorkbench;
 using CallaRio.Rendering;
 using CallaRio.Localization;
-using CallaRio.Reporting.ExportAnimations;
-using CallaRio.Shell;
 
 using Application = System.Windows.Forms.Application;
 namespace CallaRio;
@@ -172,7 +168,7 @@ public partial class ChartForm
                     _workbenchPlotCache.Remove(redrawForm.NodeId);
                 }
                 DrawAll();
-                RefreshPreview(rebuildWorkbench: true);
+                RefreshPreview(force: true);
                 break;
             // Applying changes drops the cache and refreshes the preview without DrawAll or a
             // workbench rebuild.
@@ -181,7 +177,7 @@ public partial class ChartForm
                 {
                     _workbenchPlotCache.Remove(applyForm.NodeId);
                 }
-                RefreshPreview(rebuildWorkbench: false);
+                RefreshPreview(force: false);
                 break;
             case SectionEditorCommandKind.OpenCyclicCurveAnalysis:
                 if (sender is PlotBoxEditorForm cyclicForm)
@@ -234,7 +230,7 @@ public partial class ChartForm
                 }
 
                 DrawAll();
-                RefreshPreview(rebuildWorkbench: true);
+                RefreshPreview(force: true);
                 break;
             case SectionEditorCommandKind.ToggleSummarySection:
                 ToggleSummarySection(e.IsChecked ?? _showSummaryStats);
@@ -242,12 +238,12 @@ public partial class ChartForm
             case SectionEditorCommandKind.ChangeHeaderLogo:
                 PromptChangeLogo();
                 SyncWorkbenchContainerDataFromState();
-                RefreshPreview(rebuildWorkbench: false);
+                RefreshPreview(force: false);
                 break;
             case SectionEditorCommandKind.EditReportTime:
                 PromptChangeReportTime();
                 SyncWorkbenchContainerDataFromState();
-                RefreshPreview(rebuildWorkbench: false);
+                RefreshPreview(force: false);
                 break;
             case SectionEditorCommandKind.OpenReportSettings:
                 ShowReportSettingsPanel();
@@ -321,7 +317,7 @@ public partial class ChartForm
             _showCyclicCurveAnalysis = false;
             _cyclicCurveAnalysisResult = null;
             DrawAll();
-            RefreshPreview(rebuildWorkbench: true);
+            RefreshPreview(force: true);
             return;
         }
 
@@ -363,7 +359,7 @@ public partial class ChartForm
             _showCyclicCurveAnalysis = true;
             ExportCyclicExcel.Visible = true;
             DrawAll();
-            RefreshPreview(rebuildWorkbench: true);
+            RefreshPreview(force: true);
         }
         catch (Exception ex)
         {
@@ -500,7 +496,7 @@ public partial class ChartForm
             return;
         }
 
-        RefreshPreview(rebuildWorkbench: false);
+        RefreshPreview(force: false);
     }
 
     private void LoadWorkbenchForActiveTemplate()

@@ -23,10 +23,10 @@ public partial class ChartForm
         {
             SectionNodeType.ReportTitle => new ReportSectionContent(null, null, null, null, null, null, null, null, false, null, node.TitleVisible ? SectionNodeLocalization.ResolveDisplayName(node.Type, node.DisplayName, 1) : string.Empty),
             SectionNodeType.InfoSection => new ReportSectionContent(BuildInfoFields(node, updateLookup: false), node.TitleVisible ? SectionNodeLocalization.ResolveDisplayName(node.Type, node.DisplayName, Math.Max(1, node.Order + 1)) : string.Empty),
-            SectionNodeType.DetailTable => new ReportSectionContent(tables: BuildDetailTablesForNode(node)),
+            SectionNodeType.DetailTable => new ReportSectionContent(DetailTables: BuildDetailTablesForNode(node)),
             SectionNodeType.SummaryTable => new ReportSectionContent(null, null, null, BuildSummaryTablesForNode(node)),
-            SectionNodeType.PlotSection => new ReportSectionContent(plot: BuildPlotForNode(node)),
-            SectionNodeType.ImageSection => new ReportSectionContent(images: BuildImageSections(node)),
+            SectionNodeType.PlotSection => new ReportSectionContent(Plot: BuildPlotForNode(node)),
+            SectionNodeType.ImageSection => new ReportSectionContent(Images: BuildImageSections(node)),
             SectionNodeType.NoteSection => BuildNoteContent(node),
             SectionNodeType.SignatureSection => new ReportSectionContent(),
             SectionNodeType.Footer => new ReportSectionContent(),
@@ -84,7 +84,7 @@ public partial class ChartForm
         if (!CanRebuildReportData || node.Data == null)
         {
             var fallbackModel = plot.Model ?? new PlotModel { Title = LocalizationProvider.T("TourStepPlotTitle") };
-            var fallbackPlot = new PlotSection(fallbackModel, availableHeightMm: 90);
+            var fallbackPlot = new PlotSection(fallbackModel, HeightMm: 90);
             _workbenchPlotCache[node.Id] = (cacheSignature, fallbackPlot);
             return fallbackPlot;
         }
@@ -111,7 +111,7 @@ public partial class ChartForm
             SyncPlotSelectionFromWorkbenchNode(node.Id);
             DrawAll();
             var model = plot.Model ?? new PlotModel { Title = LocalizationProvider.T("TourStepPlotTitle") };
-            var frozenPlot = new PlotSection(model, availableHeightMm: 90);
+            var frozenPlot = new PlotSection(model, HeightMm: 90);
             _workbenchPlotCache[node.Id] = (cacheSignature, frozenPlot);
             return frozenPlot;
         }
@@ -231,7 +231,7 @@ public partial class ChartForm
         _reportViewModel.InfoSectionTitle = ResolveInfoSectionTitle();
         var plotModel = plot.Model ?? new PlotModel { Title = LocalizationProvider.T("TourStepPlotTitle") };
         ApplyPlotFonts(plotModel);
-        _reportViewModel.Plot = new PlotSection(plotModel, availableHeightMm: 90);
+        _reportViewModel.Plot = new PlotSection(plotModel, HeightMm: 90);
         // Images and notes are reset to empty here.
         _reportViewModel.Images = Array.Empty<ImageSection>();
         _reportViewModel.NoteTitle = string.Empty;

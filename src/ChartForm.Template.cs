@@ -74,7 +74,7 @@ public partial class ChartForm : AntdUI.Window
             : new List<string>();
 
         RefreshSummaryTableSelection();
-        RefreshPreview(triggerSearch: false);
+        RefreshPreview(force: false);
 
         return _selectedStatKeys.Count > 0
             ? _selectedStatKeys.ToList()
@@ -100,14 +100,14 @@ public partial class ChartForm : AntdUI.Window
         // with data. Each ends by syncing the workbench.
         if (!_showSummaryStats)
         {
-            ResetSummarySections(agg: false);
+            ResetSummarySections(includePlaceholder: false);
             SyncWorkbenchContainerDataFromState();
             return;
         }
 
         if (_reportDetailTable == null || _lastSummaryDescriptors == null || _lastSummaryDescriptors.Count == 0)
         {
-            ResetSummarySections(agg: true);
+            ResetSummarySections(includePlaceholder: true);
             SyncWorkbenchContainerDataFromState();
             return;
         }
@@ -192,7 +192,7 @@ public partial class ChartForm : AntdUI.Window
         _config.InfoSectionTitle = ResolveInfoSectionTitle();
         _reportViewModel.InfoSectionTitle = ResolveInfoSectionTitle();
         SyncWorkbenchContainerDataFromState();
-        RefreshPreview(triggerSearch: false);
+        RefreshPreview(force: false);
     }
 
     private void fixfile_SizeChanged(object? sender, EventArgs e)
@@ -649,9 +649,9 @@ public partial class ChartForm : AntdUI.Window
         }
         else
         {
-            ResetSummarySections(agg: false);
+            ResetSummarySections(includePlaceholder: false);
         }
-        RefreshPreview(triggerSearch: false);
+        RefreshPreview(force: false);
     }
 
     private void RefreshTemplateOptions()
@@ -710,7 +710,7 @@ public partial class ChartForm : AntdUI.Window
         // Templates matching the current standard come first, then defaults, then the rest by
         // name. The "__default" insertion position is therefore not kept in the combo.
         var ordered = _templateOptions
-            .OrderByDescending(option => option.MatchesStandard(currentStandardKey))
+            .OrderByDescending(option => option.Matches(currentStandardKey, null))
             .ThenByDescending(option => option.IsDefault)
             .ThenBy(option => option.DisplayName, StringComparer.CurrentCultureIgnoreCase);
 

@@ -35,7 +35,7 @@ public partial class ChartForm
         AddSpacerParagraph(body);
     }
 
-    private static void AppendNoteBox(WordprocessingDocument doc, Body body, string? titleText, string? contentText, string? contentRtf, double contentWidthMm, double heightMm)
+    private static void AppendNoteBox(WordprocessingDocument doc, Body body, string? titleText, string? contentText, string? contentRtf, double contentWidthMm, double heightMm = 30)
     {
         // A note is written only when it has a title or plain content. RTF alone does not trigger
         // it.

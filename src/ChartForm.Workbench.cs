@@ -1,14 +1,9 @@
 using System.Drawing;
 using System.Globalization;
 using System.Text.Json.Nodes;
-using CallaRio.Features.Charting.ExportProgress;
-using CallaRio.Features.Charting.Language;
-using CallaRio.Features.Charting.PageLayout;
 using CallaRio.Features.Charting.Report;
-using CallaRio.Features.Charting.SampleTableBuilder;
-using CallaRio.Features.Charting.SectionTable;
+using static CallaRio.Features.Charting.SampleTableBuilder;
 using CallaRio.Features.Charting.SectionWorkbench;
-using CallaRio.Features.Charting.Styles;
 using CallaRio.Models.SectionWorkbench;
 using CallaRio.Rendering;
 

@@ -109,7 +109,7 @@ namespace CallaRio
         // 数据抽取与模块设置是启动必需项；此后除显式外部重载外，日常切换不再重复读取。
         private bool _moduleDataLoaded = false;
         private bool _updatingAxisSelection = false; // 防止过程中重复触发
-        private ChartForm.HeaderDisplayMode _headerDisplayMode = ChartForm.HeaderDisplayMode.NameWithSymbol;
+        private ChartForm.HeaderDisplayMode _headerDisplayMode = ChartForm.HeaderDisplayMode.TitleWithSymbol;
         private bool _startupLoading = true;
         /// <summary>
         /// 功能:处理列表/集合相关操作。
@@ -707,9 +707,9 @@ namespace CallaRio
         /// </summary>
         private void ToggleHeaderDisplayMode()
         {
-            _headerDisplayMode = _headerDisplayMode == ChartForm.HeaderDisplayMode.NameWithSymbol
+            _headerDisplayMode = _headerDisplayMode == ChartForm.HeaderDisplayMode.TitleWithSymbol
                 ? ChartForm.HeaderDisplayMode.SymbolWithUnit
-                : ChartForm.HeaderDisplayMode.NameWithSymbol;
+                : ChartForm.HeaderDisplayMode.TitleWithSymbol;
 
             // 同步配置中的副本，确保导出、打印与预览一致
             if (_config != null)

@@ -13,20 +13,15 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using CallaRio.Controls;
 using CallaRio.Controls.Selection;
-using CallaRio.Features.Analysis;
 using CallaRio.Features.Charting;
 using CallaRio.Features.Charting.SectionWorkbench;
-using CallaRio.Features.Shell;
 using CallaRio.Infrastructure.Data;
 using CallaRio.Infrastructure.DbHelper;
-using CallaRio.Infrastructure.Documents.Docx;
 using CallaRio.Infrastructure.Export;
 using CallaRio.Localization;
 using CallaRio.Models;
 using CallaRio.Models.SectionWorkbench;
-using CallaRio.Models.Analysis;
 using CallaRio.Rendering;
-using CallaRio.Reporting.Excel;
 
 namespace CallaRio;
 public partial class ChartForm
@@ -43,7 +38,7 @@ public partial class ChartForm
         _workbenchDocument = null;
         LoadWorkbenchForActiveTemplate();
         ApplyTemplateConfig(_workbenchDocument?.Settings?.ToJsonString());
-        ApplyPrintingPreferences();
+        ApplyPrintingPreferences(null);
         SyncFooterStateFromWorkbenchNode();
         SyncWorkbenchInfoNodesFromFields();
         // When the workbench node yields no detail selection, the detail children are rebuilt from
@@ -135,7 +130,7 @@ public partial class ChartForm
             // Migration runs before the template list is read, so the list holds migrated
             // workbenches. If the migration write throws, the warning is shown and the template
             // options are not refreshed.
-            var store = new ModuleJsonReadandWrite(FieldProfileLoader.ResolveProfilePath());
+            var store = new ModuleJsonReadandWrite(FieldProfileLoader.ResolveProfilePath("reportProfile.json"));
             store.Load();
             MigrateAllTemplatesToWorkbench(store);
             _extraction ??= new ModuleJsonReadandWrite.ReportExtractionResult();
@@ -598,8 +593,8 @@ public partial class ChartForm
             defaultStandardKey,
             defaultStandardCode,
             string.Empty,
-            isDefault: false,
-            isStandardDefaultEnabled: !hasStandardDefault);
+            defaultIsDefault: false,
+            defaultIsStandardDefault: !hasStandardDefault);
         if (dialog.ShowDialog(this) != DialogResult.OK)
         {
             return;
@@ -619,7 +614,7 @@ public partial class ChartForm
 
         try
         {
-            var store = new ModuleJsonReadandWrite(FieldProfileLoader.ResolveProfilePath());
+            var store = new ModuleJsonReadandWrite(FieldProfileLoader.ResolveProfilePath("reportProfile.json"));
             store.Load();
 
             // The name check is exact and case-sensitive, and it runs against the freshly loaded
@@ -936,7 +931,7 @@ public partial class ChartForm
             BindSampleTable();
             RefreshSummaryTableSelection();
             ApplyFixFileColumnHeaders();
-            RefreshAxisComboItems();
+            RefreshAxisComboItems(preserveSelection: false);
             // The selections are restored with axis events suppressed so each combo change doesn't
             // redraw. UpdateAxisChannelsAndDefaults then runs once, and DrawAll draws once after
             // that.

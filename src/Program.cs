@@ -81,8 +81,8 @@ internal static class Program
         using var form = new ChartForm(
             dbPath: string.Empty,
             samples: [],
-            defaultXChannel: 4098,
-            defaultYChannel: 4097);
+            defaultXChan: 4098,
+            defaultYChan: 4097);
 
         Application.Run(form);
         // This runs only after the main window has closed, because Application.Run blocks until

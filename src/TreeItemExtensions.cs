@@ -4,7 +4,7 @@ using AntdUI;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.WindowsForms;
-using CallaRio.Features.Charting.SampleTableBuilder;
+using static CallaRio.Features.Charting.SampleTableBuilder;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;

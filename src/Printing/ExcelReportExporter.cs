@@ -13,6 +13,7 @@ using BlipFill = DocumentFormat.OpenXml.Drawing.Spreadsheet.BlipFill;
 using Fill = DocumentFormat.OpenXml.Spreadsheet.Fill;
 using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
 using Fonts = DocumentFormat.OpenXml.Spreadsheet.Fonts;
+using FromMarker = DocumentFormat.OpenXml.Drawing.Spreadsheet.FromMarker;
 using ForegroundColor = DocumentFormat.OpenXml.Spreadsheet.ForegroundColor;
 using Italic = DocumentFormat.OpenXml.Spreadsheet.Italic;
 using NonVisualDrawingProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualDrawingProperties;
@@ -23,6 +24,11 @@ using Picture = DocumentFormat.OpenXml.Drawing.Spreadsheet.Picture;
 using ShapeProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties;
 using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
 using Underline = DocumentFormat.OpenXml.Spreadsheet.Underline;
+using Path = System.IO.Path;
+using LeftBorder = DocumentFormat.OpenXml.Spreadsheet.LeftBorder;
+using RightBorder = DocumentFormat.OpenXml.Spreadsheet.RightBorder;
+using TopBorder = DocumentFormat.OpenXml.Spreadsheet.TopBorder;
+using BottomBorder = DocumentFormat.OpenXml.Spreadsheet.BottomBorder;
 
 namespace CallaRio.Printing;
 

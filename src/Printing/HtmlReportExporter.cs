@@ -201,7 +201,7 @@ public static class HtmlReportExporter
     /// <summary>
     /// Any alignment other than Center or Right renders left.
     /// </summary>
-    private static string Align(ContentAlignment value) => value switch { ContentAlignment.Center => "center", ContentAlignment.Right => "right", _ => "left" };
+    private static string Align(Models.ContentAlignment value) => value switch { Models.ContentAlignment.Center => "center", Models.ContentAlignment.Right => "right", _ => "left" };
     private static string Font(FontSpec spec) => CssFont(spec.FontFamily) + ", sans-serif";
     /// <summary>
     /// Double quotes are stripped so the family cannot end the CSS string early. A null family
@@ -224,7 +224,7 @@ public static class HtmlReportExporter
         html.Append("{box-sizing:border-box}body{margin:0;color:#111;background:#fff;font-family:").Append(Font(fonts.Body)).Append(";font-size:").Append(fonts.Body.Size).Append("pt}.report{max-width:210mm;margin:auto}.report-header{display:flex;gap:12mm;align-items:center;min-height:").Append(options.HeaderHeightMm).Append("mm;border-bottom:1px solid #888}.logo{max-width:35mm;max-height:18mm;object-fit:contain}.report-title{margin:6mm 0 4mm;text-align:center;font-weight:700;break-inside:avoid}.company,.date{font-size:").Append(fonts.Info.Size).Append("pt}.section{margin-top:6mm;break-inside:avoid}.section h2{margin:0 0 2mm}.info-grid{display:grid;grid-template-columns:repeat(2,minmax(0,1fr));border-top:1px solid #999}.info-cell{display:flex;gap:4mm;padding:2mm;border-bottom:1px solid #999}.info-cell span{font-family:").Append(Font(fonts.Header)).Append(";font-size:").Append(fonts.Header.Size).Append("pt;min-width:30mm}.info-cell b{font-weight:normal}table{width:100%;border-collapse:collapse;table-layout:fixed}th,td{padding:2mm;height:").Append(options.TableRowHeightMm).Append("mm;font-family:").Append(Font(fonts.Body)).Append(";font-size:").Append(fonts.Body.Size).Append("pt;word-break:break-word}");
         // RowLines relies on border-collapse:collapse set above, since tr borders draw only in
         // collapsed mode. Other styles get no borders.
-        if (options.TableBorderStyle == TableBorderStyle.FullGrid) html.Append("th,td{border:1px solid #777}");
+        if (options.TableBorderStyle == TableBorderStyle.Full) html.Append("th,td{border:1px solid #777}");
         else if (options.TableBorderStyle == TableBorderStyle.RowLines) html.Append("tr{border-bottom:1px solid #aaa}");
         // A header row height of zero or less falls back to the body row height.
         html.Append("th{height:").Append(options.TableHeaderRowHeightMm > 0 ? options.TableHeaderRowHeightMm : options.TableRowHeightMm).Append("mm;padding:1.5mm 2mm;vertical-align:middle;text-align:center;line-height:1.25;white-space:normal;overflow-wrap:anywhere;font-family:")

@@ -15,6 +15,8 @@ using CallaRio.Models.SectionWorkbench;
 using CallaRio.Rendering;
 using ModuleDeclare = CallaRio.Infrastructure.DbHelper.ModuleDeclare;
 
+using ContentAlignment = System.Drawing.ContentAlignment;
+
 namespace CallaRio.Printing;
 
 /// <summary>
@@ -277,7 +279,7 @@ public sealed class ReportPrintDocument : PrintDocument
         // style falls back to the page number alone.
         var footerText = _options.FooterStyle switch
         {
-            ReportFooterStyle.PageNumberOnly => pageText,
+            ReportFooterStyle.PageNumber => pageText,
             ReportFooterStyle.CustomText => customText,
             ReportFooterStyle.CustomTextWithPageNumber => string.IsNullOrWhiteSpace(customText)
                 ? pageText

@@ -1,7 +1,7 @@
 using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
 
-namespace CallaRio.Printing;
+namespace CallaRio.Controls.Preview;
 
 /// <summary>
 /// 使用 PreviewPrintController 生成预览图并自行绘制，避免系统控件绘制无关背景。
@@ -64,6 +64,30 @@ internal sealed class SilentPrintPreviewControl : PrintPreviewControl
         {
             _autoZoom = value;
             Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// Installs the document and renders its pages. False means the control is gone or the
+    /// document could not be rendered; the caller then keeps ownership of the document.
+    /// </summary>
+    public Task<bool> SetDocumentAsync(PrintDocument document)
+    {
+        if (IsDisposed)
+        {
+            return Task.FromResult(false);
+        }
+
+        try
+        {
+            Document = document;
+            return Task.FromResult(true);
+        }
+        catch
+        {
+            _document = null;
+            ClearPreviewPages();
+            return Task.FromResult(false);
         }
     }
 

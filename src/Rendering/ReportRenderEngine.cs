@@ -35,5 +35,6 @@ public enum ReportFooterStyle
 {
     PageNumber,
     CustomText,
-    CustomTextWithPageNumber
+    CustomTextWithPageNumber,
+    None
 }

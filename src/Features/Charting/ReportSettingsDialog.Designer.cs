@@ -374,9 +374,9 @@ internal class ReportSettingsDialog : BorderlessForm
 			ShowFooter = showFooter.Checked,
 			ShowDate = showDate.Checked,
 			ShowSign = showSign.Checked,
-			ShowPlotGridBackground = showPlotGrid.Checked
+			ShowPlotGridBackground = showPlotGrid.Checked,
+			FontOptions = _fontOptions
 		};
-		result.FontOptions = _fontOptions;
 		return result;
 	}
 

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using CallaRio.Infrastructure.Data;
 using CallaRio.Infrastructure.DbHelper;
-using CallaRio.Infrastructure.UI;
 using CallaRio.Localization;
 using CallaRio.Models;
 

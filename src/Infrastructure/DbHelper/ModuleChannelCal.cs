@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
-using CallaRio.Infrastructure.Dao;
-using CallaRio.Support;
 
 namespace CallaRio.Infrastructure.DbHelper
 {
@@ -782,9 +780,9 @@ namespace CallaRio.Infrastructure.DbHelper
         private static double GetUserParamValue(int paramId)
         {
             // 查询：UserParm（用户参数）
-            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -802,9 +800,9 @@ namespace CallaRio.Infrastructure.DbHelper
         /// </summary>
         private static double GetCalcOrResultParamValue(int paramId)
         {
-            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -813,9 +811,9 @@ namespace CallaRio.Infrastructure.DbHelper
                 }
             }
 
-            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -826,7 +824,7 @@ namespace CallaRio.Infrastructure.DbHelper
             return 0;
         }
 
-        public static ChannelCalculator.CalcResult CalculateChannelBatch(string fileName, int channelId, List<Support.PublicStructure.CurveInnerData> sampleData, int axisType, int switchPoint, double gaugeLength, double parallelLength, double area, IReadOnlyDictionary<int, float> paramValues, double bendingStrainCoeff, out float[] destChannel)
+        public static ChannelCalculator.CalcResult CalculateChannelBatch(string fileName, int channelId, List<PublicStructure.CurveInnerData> sampleData, int axisType, int switchPoint, double gaugeLength, double parallelLength, double area, IReadOnlyDictionary<int, float> paramValues, double bendingStrainCoeff, out float[] destChannel)
         {
             // The output array is allocated before any check, so destChannel is never null. An
             // empty sample list returns ParameterError.
@@ -933,7 +931,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 复合通道的处理
-            string standardName = Support.ModuleDeclare.SearchDataInfo.StandardName ?? string.Empty;
+            string standardName = ModuleDeclare.SearchDataInfo.StandardName ?? string.Empty;
             int functionId;
             List<ModuleChannelCal.ChannelCell> channelCells;
             if (!ReleaseChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells))
@@ -1227,7 +1225,7 @@ namespace CallaRio.Infrastructure.DbHelper
             return result;
         }
 
-        public static double GetDataChannelValue(string fileName, int channelId, Support.PublicStructure.CurveInnerData sampleData, float coefficient, double gaugeLength, double parallelLength, double area, int dot, int switchPoint)
+        public static double GetDataChannelValue(string fileName, int channelId, PublicStructure.CurveInnerData sampleData, float coefficient, double gaugeLength, double parallelLength, double area, int dot, int switchPoint)
         {
             switch (channelId)
             {
@@ -1594,9 +1592,9 @@ namespace CallaRio.Infrastructure.DbHelper
         private static float GetParamValueFromDatabase(uint paramId)
         {
             // 第一优先：CalParam（计算参数）
-            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1606,9 +1604,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第二优先：ResultParm（结果参数）
-            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1618,9 +1616,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第三优先：UserParm（用户参数）
-            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1668,7 +1666,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     return 0;
                 }
 
-                string dbPath = Support.ModuleDeclare.SansMachineFilePath;
+                string dbPath = ModuleDeclare.SansMachineFilePath;
                 int functionId;
                 List<ChannelCell> channelCells;
                 if (!ReleaseChannelListWithCache(dbPath, targetChannel, 1, out functionId, out channelCells))
@@ -1687,7 +1685,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
         private static int FindChannelForParameter(uint paramId)
         {
-            string dbPath = Support.ModuleDeclare.SansMachineFilePath;
+            string dbPath = ModuleDeclare.SansMachineFilePath;
             if (string.IsNullOrEmpty(dbPath))
             {
                 return 0;
@@ -1831,7 +1829,7 @@ namespace CallaRio.Infrastructure.DbHelper
         private static float QueryParamValueFromDatabase(uint paramId)
         {
             // 从标定文件数据库直接查询参数值
-            string dbPath = Support.ModuleDeclare.SansMachineFilePath;
+            string dbPath = ModuleDeclare.SansMachineFilePath;
             if (string.IsNullOrEmpty(dbPath))
             {
                 return 0;
@@ -1904,9 +1902,9 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             // 从参数表中获取参数的文本值
             // 第一优先：CalParam（计算参数）
-            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {
@@ -1916,9 +1914,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第二优先：ResultParm（结果参数）
-            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {
@@ -1928,9 +1926,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第三优先：UserParm（用户参数）
-            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {

@@ -493,10 +493,10 @@ public sealed class CyclicForceDisplacementAnalyzer
             // 0.4. This runs only when neither side already holds a point at 0.
             double ratio = -lastNegative.Displacement / (firstPositive.Displacement - lastNegative.Displacement);
             result.Add(new CyclicForceDisplacementAveragePoint(
-                displacement: 0,
-                loadingForce: Lerp(lastNegative.LoadingForce, firstPositive.LoadingForce, ratio),
-                unloadingForce: Lerp(lastNegative.UnloadingForce, firstPositive.UnloadingForce, ratio),
-                averageForce: Lerp(lastNegative.AverageForce, firstPositive.AverageForce, ratio)));
+                Displacement: 0,
+                LoadingForce: Lerp(lastNegative.LoadingForce, firstPositive.LoadingForce, ratio),
+                UnloadingForce: Lerp(lastNegative.UnloadingForce, firstPositive.UnloadingForce, ratio),
+                AverageForce: Lerp(lastNegative.AverageForce, firstPositive.AverageForce, ratio)));
         }
 
         foreach (CyclicForceDisplacementAveragePoint point in positiveSide)

@@ -2,6 +2,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.Globalization;
+using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
 
 namespace CallaRio.Features.Charting.Analysis;
 

@@ -55,6 +55,7 @@ internal sealed class FixFileBoxEditorForm : AntdUI.BorderlessForm, ISectionNode
         // The editor is filled from the node once, here. Later edits live only in the editor until
         // Data is read.
         _editor.LoadData(node.Data);
+        _editor.CommandRequested += Editor_CommandRequested;
         layout.Controls.Add(_editor, 0, 0);
 
         var buttons = new System.Windows.Forms.FlowLayoutPanel

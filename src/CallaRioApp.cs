@@ -1,0 +1,6 @@
+namespace CallaRio;
+
+internal static class CallaRioApp
+{
+    public const string AppName = "CallaRio";
+}

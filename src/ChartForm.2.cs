@@ -328,7 +328,7 @@ namespace CallaRio
         /// </summary>
         private Control BuildTourPopoverContent(string title, string content, int index, int total)
         {
-            var panel = new Panel
+            var panel = new System.Windows.Forms.Panel
             {
                 AutoSize = false,
                 BackColor = Color.White,
@@ -336,7 +336,7 @@ namespace CallaRio
                 Size = new Size(260, TourPopoverHeight)
             };
 
-            var label = new Label
+            var label = new System.Windows.Forms.Label
             {
                 Dock = DockStyle.Top,
                 Height = 28,
@@ -345,7 +345,7 @@ namespace CallaRio
                 TextAlign = ContentAlignment.MiddleLeft
             };
 
-            var desc = new Label
+            var desc = new System.Windows.Forms.Label
             {
                 Dock = DockStyle.Fill,
                 AutoSize = false,

@@ -125,7 +125,7 @@ namespace CallaRio
                 logoHeightMm = 0;
             }
 
-            TableRow row = new TableRow();
+            DocumentFormat.OpenXml.Wordprocessing.TableRow row = new DocumentFormat.OpenXml.Wordprocessing.TableRow();
 
             // A table cell must hold at least one paragraph, so an empty one stands in until the
             // logo replaces it.

@@ -335,7 +335,7 @@ namespace CallaRio
             {
                 Title = LocalizeText("PrintWordTitle"),
                 Filter = "Word |*.docx",
-                FileName = $"{DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.docx"
+                FileName = $"{Infrastructure.DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.docx"
             };
 
             // A cancelled dialog returns before any file is written.

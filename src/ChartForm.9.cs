@@ -16,7 +16,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             using var saveFileDialog = new SaveFileDialog {
                 Title = LocalizeText("PrintDialogTitle"),
                 Filter = "PDF |*.pdf",
-                FileName = $"{DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.pdf"
+                FileName = $"{Infrastructure.DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.pdf"
             };
             // Cancelling writes nothing and shows no message.
             if (saveFileDialog.ShowDialog(this) != DialogResult.OK) {
@@ -43,7 +43,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             using var saveFileDialog = new SaveFileDialog {
                 Title = "导出 HTML",
                 Filter = "HTML 文件|*.html",
-                FileName = $"{DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.html"
+                FileName = $"{Infrastructure.DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.html"
             };
             if (saveFileDialog.ShowDialog(this) != DialogResult.OK) {
                 return;
@@ -63,7 +63,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             using var saveFileDialog = new SaveFileDialog {
                 Title = "导出 Excel",
                 Filter = "Excel 文件|*.xlsx",
-                FileName = $"{DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.xlsx"
+                FileName = $"{Infrastructure.DbHelper.ModuleDeclare.fileNameWithoutExtension}_{DateTime.Now:ddMMyy_HHmmss}.xlsx"
             };
             if (saveFileDialog.ShowDialog(this) != DialogResult.OK) {
                 return;

@@ -46,7 +46,7 @@ public partial class ChartForm
     private IReadOnlyList<TableSection> BuildSummaryTablesForNode(ReportSectionNode node)
     {
         // Segments take precedence over the single summary table.
-        var sections = _reportViewModel.SummaryTableSegments.Count > 0
+        IReadOnlyList<TableSection> sections = _reportViewModel.SummaryTableSegments.Count > 0
             ? _reportViewModel.SummaryTableSegments
             : _reportViewModel.SummaryTable == null ? Array.Empty<TableSection>() : [_reportViewModel.SummaryTable];
         if (sections.Count == 0)
@@ -703,10 +703,10 @@ public partial class ChartForm
         var firstInput = fixfile.Controls.OfType<Input>().FirstOrDefault();
         if (firstInput != null)
         {
-            return PixelsToMillimeters(firstInput.Width, firstInput.DeviceDpi);
+            return PixelsToMillimeters(firstInput.Width, firstInput.ScreenDpi);
         }
 
-        return PixelsToMillimeters(fixfile.ClientSize.Width, fixfile.DeviceDpi);
+        return PixelsToMillimeters(fixfile.ClientSize.Width, fixfile.ScreenDpi);
     }
 
     /// <summary>

@@ -550,12 +550,12 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             // chosen axes. Units are selected only afterwards, against the refreshed lists.
             if (cboX is not null)
             {
-                RefreshAxisUnits(cboX, cboXUnit, isX: true);
+                RefreshAxisUnits(cboX, cboXUnit, isXAxis: true);
             }
 
             if (cboY is not null)
             {
-                RefreshAxisUnits(cboY, cboYUnit, isX: false);
+                RefreshAxisUnits(cboY, cboYUnit, isXAxis: false);
             }
 
             changed |= ApplyPlotComboSelection(cboXUnit, xUnit);

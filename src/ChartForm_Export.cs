@@ -176,14 +176,14 @@ namespace CallaRio
                         {
                             // The signature line depends only on the global flag, never on scoped
                             // content. Null names are written as empty text.
-                            if (!DbHelper.ModuleDeclare.isSignEnabled)
+                            if (!Infrastructure.DbHelper.ModuleDeclare.isSignEnabled)
                             {
                                 break;
                             }
 
                             AppendSignatureLine(doc, body,
-                                DbHelper.ModuleDeclare.Name1 ?? string.Empty,
-                                DbHelper.ModuleDeclare.Name2 ?? string.Empty,
+                                Infrastructure.DbHelper.ModuleDeclare.Name1 ?? string.Empty,
+                                Infrastructure.DbHelper.ModuleDeclare.Name2 ?? string.Empty,
                                 contentWidthMm);
                             break;
                         }
@@ -254,7 +254,7 @@ namespace CallaRio
 
             // At 1440 twips per inch, 210 mm is about 11906 twips. The size is clamped to at least
             // 1. Orient is set only for landscape; for portrait the attribute is left out.
-            sectionProps.Append(new PageSize
+            sectionProps.Append(new DocumentFormat.OpenXml.Wordprocessing.PageSize
             {
                 Width = (UInt32Value)(uint)System.Math.Max(1, MmToTwip(widthMm)),
                 Height = (UInt32Value)(uint)System.Math.Max(1, MmToTwip(heightMm)),

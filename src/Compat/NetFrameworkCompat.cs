@@ -52,6 +52,21 @@ internal static class NetFrameworkCompat
         }
     }
 
+    extension(Control control)
+    {
+        /// <summary>
+        /// The DPI of the control's display, for Control.DeviceDpi, which Mono's WinForms lacks.
+        /// </summary>
+        public int ScreenDpi
+        {
+            get
+            {
+                using var graphics = control.CreateGraphics();
+                return (int)Math.Round(graphics.DpiX);
+            }
+        }
+    }
+
     extension(RSA rsa)
     {
         /// <summary>

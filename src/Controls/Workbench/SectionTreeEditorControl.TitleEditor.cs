@@ -86,7 +86,7 @@ namespace CallaRio.Controls.Workbench
             }
 
             var textBounds = item.Rect("Text", false);
-            var dpiScale = _tree.DeviceDpi / 96f;
+            var dpiScale = _tree.ScreenDpi / 96f;
             var padding = (int)Math.Ceiling(4f * dpiScale);
             var rightEdge = _tree.ClientSize.Width - (int)Math.Ceiling(18f * dpiScale);
             var left = Math.Max(0, textBounds.Left - padding);

@@ -7,6 +7,7 @@ using CallaRio.Localization;
 using CallaRio.Models;
 using CallaRio.Models.SectionWorkbench;
 using ModuleDeclare = CallaRio.Infrastructure.DbHelper.ModuleDeclare;
+using ContentAlignment = System.Drawing.ContentAlignment;
 
 namespace CallaRio.Features.Charting.SectionWorkbench
 {

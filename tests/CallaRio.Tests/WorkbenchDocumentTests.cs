@@ -1,0 +1,173 @@
+using System.Text.Json.Nodes;
+using CallaRio.Infrastructure.Export;
+using CallaRio.Models.SectionWorkbench;
+
+namespace CallaRio.Tests;
+
+public class WorkbenchDocumentTests
+{
+    private static ReportSectionNode Root(ReportWorkbenchDocument document)
+        => document.Sections.Single(node => node.Type == SectionNodeType.Root);
+
+    private static List<ReportSectionNode> RootChildren(ReportWorkbenchDocument document)
+        => document.Sections.Where(node => node.ParentId == Root(document).Id).OrderBy(node => node.Order).ToList();
+
+    /// <summary>A pre-title (schema 1) layout: root, Header, then the info section under a custom name.</summary>
+    private static ReportWorkbenchDocument LegacyDocument(string infoName)
+    {
+        var document = new ReportWorkbenchDocument { SchemaVersion = 1, Settings = new JsonObject { ["infoSectionTitle"] = infoName } };
+        document.Sections.Add(new ReportSectionNode { Id = "root", Type = SectionNodeType.Root });
+        ReportWorkbenchDocumentFactory.AddChild(document, "root", SectionNodeType.PageSettings);
+        ReportWorkbenchDocumentFactory.AddChild(document, "root", SectionNodeType.Header).Order = 4;
+        ReportWorkbenchDocumentFactory.AddChild(document, "root", SectionNodeType.InfoSection).DisplayName = infoName;
+        ReportWorkbenchDocumentFactory.AddChild(document, "root", SectionNodeType.DetailTable).Order = 9;
+        return document;
+    }
+
+    [Fact]
+    public void Default_document_has_a_hidden_root_and_the_standard_sections_in_order()
+    {
+        var document = ReportWorkbenchDocumentFactory.CreateDefault();
+
+        var root = Root(document);
+        Assert.Null(root.ParentId);
+        Assert.False(root.Visible);
+        var children = RootChildren(document);
+        Assert.Equal(document.Sections.Count - 1, children.Count);
+        Assert.Equal(
+            new[]
+            {
+                SectionNodeType.PageSettings, SectionNodeType.Header, SectionNodeType.ReportTitle, SectionNodeType.InfoSection,
+                SectionNodeType.DetailTable, SectionNodeType.PlotSection, SectionNodeType.SummaryTable, SectionNodeType.ImageSection,
+                SectionNodeType.NoteSection, SectionNodeType.SignatureSection, SectionNodeType.Footer,
+            },
+            children.Select(node => node.Type));
+        Assert.Equal(Enumerable.Range(0, children.Count), children.Select(node => node.Order));
+        Assert.All(children, node => Assert.Contains(node.Type, ReportWorkbenchCatalog.GetChildTypes(SectionNodeType.Root)));
+        Assert.Equal(ReportWorkbenchDocumentFactory.CurrentSchemaVersion, document.SchemaVersion);
+        Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
+    }
+
+    [Theory]
+    [InlineData(SectionNodeType.Root, SectionNodeType.SummaryTable, true)]
+    [InlineData(SectionNodeType.Root, SectionNodeType.InfoField, false)]
+    [InlineData(SectionNodeType.Root, SectionNodeType.Root, false)]
+    [InlineData(SectionNodeType.InfoSection, SectionNodeType.InfoField, true)]
+    [InlineData(SectionNodeType.InfoSection, SectionNodeType.DetailColumn, false)]
+    [InlineData(SectionNodeType.DetailTable, SectionNodeType.DetailColumn, true)]
+    [InlineData(SectionNodeType.PlotSection, SectionNodeType.PlotSeries, true)]
+    [InlineData(SectionNodeType.Footer, SectionNodeType.FooterItem, true)]
+    [InlineData(SectionNodeType.Header, SectionNodeType.InfoField, false)]
+    [InlineData(SectionNodeType.DetailColumn, SectionNodeType.DetailColumn, false)]
+    public void Each_node_type_allows_only_its_own_child_types(SectionNodeType parent, SectionNodeType child, bool allowed)
+    {
+        Assert.Equal(allowed, ReportWorkbenchCatalog.GetChildTypes(parent).Contains(child));
+    }
+
+    [Fact]
+    public void AddChild_numbers_names_per_type_and_orders_after_the_highest_sibling()
+    {
+        var document = ReportWorkbenchDocumentFactory.CreateDefault();
+        var root = Root(document).Id;
+        RootChildren(document).Last().Order = 20;
+
+        var second = ReportWorkbenchDocumentFactory.AddChild(document, root, SectionNodeType.DetailTable);
+
+        Assert.Equal(21, second.Order);
+        Assert.Equal(ReportWorkbenchCatalog.GetDefaultDisplayName(SectionNodeType.DetailTable, 1) + " 2", second.DisplayName);
+    }
+
+    [Fact]
+    public void Document_round_trips_through_the_report_profile_json()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}.json");
+        try
+        {
+            var document = ReportWorkbenchDocumentFactory.CreateDefault(new JsonObject { ["reportTitle"] = "T" });
+            Root(document).Data!["Custom"] = new JsonArray(1, "二");
+            var store = new ModuleJsonReadandWrite(path);
+            store.UpsertTemplate(new ModuleJsonReadandWrite.TemplateItem { TemplateKey = "t", Workbench = document });
+            Assert.True(store.Save());
+
+            var reread = new ModuleJsonReadandWrite(path);
+            Assert.True(reread.Load());
+            var back = reread.GetTemplate("t")!.Workbench!;
+
+            static IEnumerable<string> Describe(ReportWorkbenchDocument d) => d.Sections.Select(n =>
+                $"{n.Id}|{n.ParentId}|{n.Type}|{n.DisplayName}|{n.Order}|{n.Visible}|{n.TitleVisible}|{n.EditorKind}|{n.Data?.ToJsonString()}");
+            Assert.Equal(Describe(document), Describe(back));
+            Assert.Equal(document.SchemaVersion, back.SchemaVersion);
+            Assert.Equal(document.Settings!.ToJsonString(), back.Settings!.ToJsonString());
+            // Types are stored by name, so adding enum members never shifts stored layouts.
+            Assert.Contains("\"Type\": \"ReportTitle\"", File.ReadAllText(path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void Legacy_document_gets_a_report_title_after_the_header_and_contiguous_orders()
+    {
+        var document = LegacyDocument("基础信息");
+
+        Assert.True(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
+
+        var children = RootChildren(document);
+        Assert.Equal(
+            new[] { SectionNodeType.PageSettings, SectionNodeType.Header, SectionNodeType.ReportTitle, SectionNodeType.InfoSection, SectionNodeType.DetailTable },
+            children.Select(node => node.Type));
+        Assert.Equal(Enumerable.Range(0, children.Count), children.Select(node => node.Order));
+        Assert.Equal(ReportWorkbenchDocumentFactory.CurrentSchemaVersion, document.SchemaVersion);
+        Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
+    }
+
+    [Fact]
+    public void Legacy_custom_info_name_becomes_the_report_title_and_the_info_section_gets_its_default_name()
+    {
+        var document = LegacyDocument("  Steel Bar Test ");
+
+        ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document);
+
+        var children = RootChildren(document);
+        var title = children.Single(node => node.Type == SectionNodeType.ReportTitle);
+        var info = children.Single(node => node.Type == SectionNodeType.InfoSection);
+        Assert.Equal("Steel Bar Test", title.DisplayName);
+        Assert.Equal(ReportWorkbenchCatalog.GetDefaultDisplayName(SectionNodeType.InfoSection, 1), info.DisplayName);
+        Assert.Equal("Steel Bar Test", document.Settings!["reportTitle"]!.ToString());
+        Assert.Equal(info.DisplayName, document.Settings!["infoSectionTitle"]!.ToString());
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Legacy_header_before_page_settings_is_swapped_once(bool legacyOrder)
+    {
+        var document = ReportWorkbenchDocumentFactory.CreateDefault();
+        var children = RootChildren(document);
+        var (pageSettings, header) = (children[0], children[1]);
+        if (legacyOrder)
+        {
+            (pageSettings.Order, header.Order) = (header.Order, pageSettings.Order);
+        }
+
+        Assert.Equal(legacyOrder, ReportWorkbenchDocumentFactory.MovePageSettingsBeforeHeaderForLegacyDefaults(document));
+        Assert.True(pageSettings.Order < header.Order);
+        Assert.False(ReportWorkbenchDocumentFactory.MovePageSettingsBeforeHeaderForLegacyDefaults(document));
+    }
+
+    [Fact]
+    public void Documents_without_a_root_are_left_unchanged()
+    {
+        var document = new ReportWorkbenchDocument { SchemaVersion = 1 };
+        ReportWorkbenchDocumentFactory.AddChild(document, null!, SectionNodeType.Header);
+        ReportWorkbenchDocumentFactory.AddChild(document, null!, SectionNodeType.PageSettings);
+
+        Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
+        Assert.False(ReportWorkbenchDocumentFactory.MovePageSettingsBeforeHeaderForLegacyDefaults(document));
+        Assert.Equal(new[] { SectionNodeType.Header, SectionNodeType.PageSettings }, document.Sections.Select(node => node.Type));
+        Assert.Equal(new[] { 0, 1 }, document.Sections.Select(node => node.Order));
+        Assert.Equal(1, document.SchemaVersion);
+    }
+}

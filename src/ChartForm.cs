@@ -554,9 +554,9 @@ namespace CallaRio
 
         private void ReportProgress(int value, string text = null)
         {
-            // Out-of-range values are clamped, so 120 shows as 100 and -5 as 0. A blank text keeps
-            // the current one.
-            Progress.Value = Math.Clamp(value, 0, 100);
+            // Out-of-range values are clamped, so 120 shows as 100 and -5 as 0; the bar takes the
+            // percentage as a fraction. A blank text keeps the current one.
+            Progress.Value = Math.Clamp(value, 0, 100) / 100f;
             if (!string.IsNullOrWhiteSpace(text)) Progress.Text = text;
         }
 
@@ -568,7 +568,7 @@ namespace CallaRio
             _progressOwners--;
             if (_progressOwners == 0)
             {
-                Progress.Value = 100;
+                Progress.Value = 1;
                 Progress.State = AntdUI.TType.Success;
             }
         }

@@ -92,6 +92,7 @@ public class Table : Control
     private List<Column> _cols = new();
     private int[] _widths = new int[0];
     private string _emptyText;
+    private bool _dirty = true;
 
     public delegate void CellPaintEventHandler(object sender, TablePaintEventArgs e);
 
@@ -103,7 +104,7 @@ public class Table : Control
     {
         SetStyle(Style.Paint | ControlStyles.Selectable, true);
         BackColor = Color.White;
-        Columns.Changed = Reload;
+        Columns.Changed = Changed;
         _vBar.ValueChanged += (_, _) => Invalidate();
         _hBar.ValueChanged += (_, _) => Invalidate();
         Controls.Add(_vBar);
@@ -130,7 +131,7 @@ public class Table : Control
             _source = value;
             _view = value as DataView ?? (value as DataTable)?.DefaultView;
             if (_view != null) _view.ListChanged += OnListChanged;
-            Reload();
+            Changed();
         }
     }
 
@@ -139,8 +140,15 @@ public class Table : Control
 
     private void OnListChanged(object sender, EventArgs e)
     {
-        if (InvokeRequired) BeginInvoke(new Action(Reload));
-        else Reload();
+        if (!InvokeRequired) Changed();
+        else if (IsHandleCreated) BeginInvoke(new Action(Changed));
+    }
+
+    /// <summary>Rows, columns and widths are worked out again at the next paint.</summary>
+    private void Changed()
+    {
+        _dirty = true;
+        Invalidate();
     }
 
     private static object GetValue(object record, string key)
@@ -154,6 +162,7 @@ public class Table : Control
 
     private void Reload()
     {
+        _dirty = false;
         _rows = _view != null ? _view.Cast<object>().ToList()
             : _source is System.Collections.IEnumerable list && _source is not string ? list.Cast<object>().ToList() : new List<object>();
         _cols = Columns.Count > 0 || _view == null ? Columns.ToList()
@@ -166,7 +175,6 @@ public class Table : Control
             return Math.Max(c.MinWidth, Math.Min(w, 320) + 2 * Pad);
         }).ToArray();
         UpdateBars();
-        Invalidate();
     }
 
     /// <summary>Shows the scroll bars the content needs.</summary>
@@ -194,7 +202,7 @@ public class Table : Control
     }
 
     protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); UpdateBars(); }
-    protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); Reload(); }
+    protected override void OnFontChanged(EventArgs e) { base.OnFontChanged(e); Changed(); }
 
     protected override void OnMouseWheel(MouseEventArgs e)
     {
@@ -206,6 +214,7 @@ public class Table : Control
 
     protected override void OnPaint(PaintEventArgs e)
     {
+        if (_dirty) Reload();
         var g = e.Graphics;
         int rowH = RowHeight, scrollY = _vBar.Visible ? _vBar.Value : 0, scrollX = _hBar.Visible ? _hBar.Value : 0;
         int viewW = ClientSize.Width - (_vBar.Visible ? _vBar.Width : 0), viewH = ClientSize.Height - (_hBar.Visible ? _hBar.Height : 0);

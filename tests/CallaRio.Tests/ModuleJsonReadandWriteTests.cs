@@ -43,17 +43,21 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
     }
 
     [Fact]
-    public void CorruptProfileFailsToLoad()
+    public void CorruptProfileFailsToLoadAndIsNotOverwritten()
     {
-        File.WriteAllText(ProfilePath, "{ \"Templates\": [ { \"DisplayName\": ");
+        const string corrupt = "{ \"Templates\": [ { \"DisplayName\": ";
+        File.WriteAllText(ProfilePath, corrupt);
+        var store = new ModuleJsonReadandWrite(ProfilePath);
 
-        Assert.False(new ModuleJsonReadandWrite(ProfilePath).Load());
+        Assert.False(store.Load());
+        Assert.False(store.Save());
+        Assert.Equal(corrupt, File.ReadAllText(ProfilePath));
     }
 
     [Fact]
     public void TemplateWithWorkbenchRoundTripsThroughSaveAndLoad()
     {
-        var workbench = ReportWorkbenchDocumentFactory.CreateDefault(new JsonObject { ["reportTitle"] = "拉伸试验" });
+        var workbench = ReportWorkbenchDocumentFactory.CreateDefault(new JsonObject { ["infoSectionTitle"] = "拉伸试验" });
         var item = new ModuleJsonReadandWrite.TemplateItem
         {
             ItemID = Guid.NewGuid(),
@@ -72,7 +76,7 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
         var loaded = Assert.Single(reloaded.GetTemplates());
         Assert.Same(loaded, reloaded.GetTemplate(item.ItemID.ToString("N")));
         Assert.Equal(("tensile-1", "Tensile", true), (loaded.TemplateKey, loaded.DisplayName, loaded.IsDefault));
-        Assert.Equal("拉伸试验", loaded.Workbench!.Settings!["reportTitle"]!.GetValue<string>());
+        Assert.Equal(workbench.Settings!.ToJsonString(), loaded.Workbench!.Settings!.ToJsonString());
         Assert.Equal(
             workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())),
             loaded.Workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())));

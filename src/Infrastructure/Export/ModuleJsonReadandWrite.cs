@@ -79,6 +79,11 @@ public sealed class ModuleJsonReadandWrite
     private readonly List<TemplateItem> _templates = new();
     private JsonObject _root = new(ProfileNodeOptions);
 
+    /// <summary>
+    /// Set when the last Load found a profile it could not read, so Save does not overwrite it.
+    /// </summary>
+    private bool _unreadable;
+
     public ModuleJsonReadandWrite(string profilePath)
     {
         _profilePath = profilePath ?? throw new ArgumentNullException(nameof(profilePath));
@@ -90,23 +95,26 @@ public sealed class ModuleJsonReadandWrite
     /// Reads the profile, replacing whatever this instance held. A missing or blank file loads as
     /// an empty profile. False means the file exists but cannot be read or is not a profile
     /// (malformed JSON, a root that is not an object, a "Templates" member that is not an array of
-    /// templates); the instance is then empty.
+    /// templates); the instance is then empty, and <see cref="Save"/> refuses to replace the file.
     /// </summary>
     public bool Load()
     {
         _templates.Clear();
         _root = new JsonObject(ProfileNodeOptions);
+        _unreadable = true;
 
         try
         {
             if (!File.Exists(_profilePath))
             {
+                _unreadable = false;
                 return true;
             }
 
             var text = File.ReadAllText(_profilePath, Encoding.UTF8);
             if (string.IsNullOrWhiteSpace(text))
             {
+                _unreadable = false;
                 return true;
             }
 
@@ -144,10 +152,12 @@ public sealed class ModuleJsonReadandWrite
 
             _root = root;
             _templates.AddRange(templates);
+            _unreadable = false;
             return true;
         }
-        catch (Exception ex) when (ex is JsonException or IOException or UnauthorizedAccessException or NotSupportedException or FormatException or InvalidOperationException)
+        catch (Exception)
         {
+            // Malformed JSON, a value of the wrong type, or a file that cannot be read.
             _templates.Clear();
             return false;
         }
@@ -155,10 +165,16 @@ public sealed class ModuleJsonReadandWrite
 
     /// <summary>
     /// Writes the templates back, through a temporary file beside the profile so a failed write
-    /// never leaves half a file. Returns false when the file cannot be written.
+    /// never leaves half a file. Returns false when the file cannot be written, or when the last
+    /// <see cref="Load"/> failed (the unreadable profile is left for the user to repair).
     /// </summary>
     public bool Save()
     {
+        if (_unreadable)
+        {
+            return false;
+        }
+
         var tempPath = _profilePath + ".tmp";
         try
         {
@@ -325,9 +341,10 @@ public sealed class ModuleJsonReadandWrite
         lock (ComputeLock)
         {
             EnsureModuleData(dbPath);
+            using var source = new CurveSource(dbPath);
 
-            var xAxis = DescribeChannel(DefaultXChannel);
-            var yAxis = DescribeChannel(DefaultYChannel);
+            var xAxis = source.DescribeChannel(DefaultXChannel);
+            var yAxis = source.DescribeChannel(DefaultYChannel);
             var layout = new CurveItem
             {
                 Name = yAxis.Name + "-" + xAxis.Name,
@@ -346,7 +363,6 @@ public sealed class ModuleJsonReadandWrite
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .ToList();
 
-            using var source = new CurveSource(dbPath);
             foreach (var testNo in wanted)
             {
                 var specimen = source.GetSpecimen(testNo);
@@ -421,8 +437,9 @@ public sealed class ModuleJsonReadandWrite
     }
 
     /// <summary>
-    /// Loads the database into the module globals (parameters, channels, runs and MainCurve)
-    /// unless they already hold this file, as they do after the form's own load.
+    /// Loads the database into the module globals (parameters, runs and MainCurve) unless they
+    /// already hold this file, as they do after the form's own load. Failures are thrown (no
+    /// message box), since this runs on a pool thread.
     /// </summary>
     private static void EnsureModuleData(string dbPath)
     {
@@ -444,57 +461,10 @@ public sealed class ModuleJsonReadandWrite
             return;
         }
 
-        if (!ModuleFunction.OpenDataAndTemplate(dbPath, 0))
+        if (!ModuleFunction.LoadDatabase(dbPath))
         {
             throw new InvalidOperationException(LocalizationProvider.Format("ErrorLoadDatabase", dbPath));
         }
-    }
-
-    /// <summary>
-    /// The name and default unit of a channel. The name follows the form: the fixed names of time,
-    /// load and displacement, then the channel table's name, then "CH-id"; the unit is the one the
-    /// channel table assigns it.
-    /// </summary>
-    private static (string Name, string Unit, double Coefficient) DescribeChannel(int channelId)
-    {
-        var name = channelId switch
-        {
-            ModuleDeclare.CD_TIME => LocalizationProvider.T("AxisTime"),
-            ModuleDeclare.CD_LOAD => LocalizationProvider.T("AxisLoad"),
-            ModuleDeclare.CD_POSI => LocalizationProvider.T("AxisDisplacement"),
-            _ => string.Empty
-        };
-        var unit = string.Empty;
-        var coefficient = 1d;
-        var found = false;
-
-        foreach (var axis in ModuleDeclare.AxisChannelName ?? Array.Empty<ModuleDeclare.AxisStu>())
-        {
-            if (axis.ParamId != channelId)
-            {
-                continue;
-            }
-
-            if (string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(axis.Name))
-            {
-                name = axis.Name;
-            }
-
-            // The first entry with the id gives the unit, as in the form's own lookup.
-            if (!found)
-            {
-                unit = axis.UnitName ?? string.Empty;
-                coefficient = axis.UnitCoeffi > 0 ? axis.UnitCoeffi : 1d;
-                found = true;
-            }
-        }
-
-        if (string.IsNullOrWhiteSpace(name))
-        {
-            name = "CH-" + channelId.ToString(CultureInfo.InvariantCulture);
-        }
-
-        return (name, unit, coefficient);
     }
 
     private static CurveSeries? BuildSeries(
@@ -659,11 +629,13 @@ public sealed class ModuleJsonReadandWrite
 
     /// <summary>
     /// One extraction's view of the database: the loaded curves by test number, the result
-    /// parameters' channels, and one open connection for the per-specimen parameter values.
+    /// parameters' channels, the channels' units, and one open connection for the per-specimen
+    /// parameter values.
     /// </summary>
     private sealed class CurveSource : IDisposable
     {
         private readonly Dictionary<string, int> _curveIndex = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<int, (int UnitClass, int UnitIndex)> _channelUnits = new();
         private long _db;
 
         public CurveSource(string dbPath)
@@ -706,6 +678,16 @@ public sealed class ModuleJsonReadandWrite
                     ResultChannels[paramId] = channel;
                 }
             }
+
+            foreach (var row in Query("SELECT channelid, UnitClass, UnitIndex FROM ChannelList WHERE IsSample=1", 3))
+            {
+                if (TryParseInt(row[0], out var channelId) && !_channelUnits.ContainsKey(channelId))
+                {
+                    TryParseInt(row[1], out var unitClass);
+                    TryParseInt(row[2], out var unitIndex);
+                    _channelUnits[channelId] = (unitClass, unitIndex);
+                }
+            }
         }
 
         public string DbPath { get; }
@@ -714,6 +696,41 @@ public sealed class ModuleJsonReadandWrite
         public List<string> TestNos { get; } = new();
 
         public Dictionary<int, int> ResultChannels { get; } = new();
+
+        /// <summary>
+        /// A channel's name and its own unit. The name follows the form: the fixed names of time,
+        /// load and displacement, then the loaded channel table's name, then "CH-id". The unit is
+        /// the one the database's channel table gives the channel (UnitClass, UnitIndex), looked up
+        /// in the unit tables; without one it is blank with coefficient 1.
+        /// </summary>
+        public (string Name, string Unit, double Coefficient) DescribeChannel(int channelId)
+        {
+            var name = channelId switch
+            {
+                ModuleDeclare.CD_TIME => LocalizationProvider.T("AxisTime"),
+                ModuleDeclare.CD_LOAD => LocalizationProvider.T("AxisLoad"),
+                ModuleDeclare.CD_POSI => LocalizationProvider.T("AxisDisplacement"),
+                _ => string.Empty
+            };
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                name = (ModuleDeclare.AxisChannelName ?? Array.Empty<ModuleDeclare.AxisStu>())
+                    .Where(axis => axis.ParamId == channelId && !string.IsNullOrWhiteSpace(axis.Name))
+                    .Select(axis => axis.Name)
+                    .FirstOrDefault() ?? "CH-" + channelId.ToString(CultureInfo.InvariantCulture);
+            }
+
+            var unit = string.Empty;
+            var coefficient = 1f;
+            var offset = 0f;
+            if (!_channelUnits.TryGetValue(channelId, out var unitKey)
+                || !ModuleFunction.GetUniAndCoeffi(unitKey.UnitClass, unitKey.UnitIndex, ref unit, ref coefficient, ref offset))
+            {
+                return (name, string.Empty, 1d);
+            }
+
+            return (name, unit ?? string.Empty, coefficient > 0 ? coefficient : 1d);
+        }
 
         public Specimen? GetSpecimen(string testNo)
         {

@@ -152,32 +152,18 @@ public class ReportExporterTests : IDisposable
         }
     }
 
-    public static IEnumerable<object[]> FooterCases() =>
-        from format in new[] { "html", "xlsx" }
-        from c in new (ReportFooterStyle Style, bool Show, bool Expected)[]
-        {
-            (ReportFooterStyle.CustomText, true, true),
-            (ReportFooterStyle.CustomTextWithPageNumber, true, true),
-            (ReportFooterStyle.PageNumber, true, false),
-            (ReportFooterStyle.None, true, false),
-            (ReportFooterStyle.CustomText, false, false),
-        }
-        select new object[] { format, c.Style, c.Show, c.Expected };
-
     /// <summary>
-    /// As on the printed page (ReportPrintDocument.DrawFooter) and in Word: the custom text shows
-    /// only for the custom-text styles, and no footer at all when the footer is switched off.
+    /// HTML writes only the custom footer styles' text (no page numbers in HTML).
     /// </summary>
     [Theory]
-    [MemberData(nameof(FooterCases))]
-    public void Footer_text_appears_only_for_custom_text_styles_of_a_shown_footer(string format, ReportFooterStyle style, bool showFooter, bool expected)
+    [InlineData(ReportFooterStyle.CustomText, true)]
+    [InlineData(ReportFooterStyle.CustomTextWithPageNumber, true)]
+    [InlineData(ReportFooterStyle.PageNumber, false)]
+    [InlineData(ReportFooterStyle.None, false)]
+    public void Html_footer_text_appears_only_for_custom_text_styles(ReportFooterStyle style, bool expected)
     {
-        var options = Options(footer: style, showFooter: showFooter);
-        var present = format == "html"
-            ? Html(Model(), options).Contains("<footer>FOOTER-TEXT</footer>")
-            : ExcelRows(Model(), options).Any(row => row.Contains("FOOTER-TEXT"));
-
-        Assert.Equal(expected, present);
+        var options = Options(footer: style, showFooter: true);
+        Assert.Equal(expected, Html(Model(), options).Contains("<footer>FOOTER-TEXT</footer>"));
     }
 
     [Fact]

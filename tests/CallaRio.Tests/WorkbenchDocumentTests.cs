@@ -41,7 +41,7 @@ public class WorkbenchDocumentTests
                 SectionNodeType.DetailTable, SectionNodeType.PlotSection, SectionNodeType.SummaryTable, SectionNodeType.ImageSection,
                 SectionNodeType.NoteSection, SectionNodeType.SignatureSection, SectionNodeType.Footer,
             },
-            children.Select(node => node.Type));
+            children.Select(node => node.Type).ToArray());
         Assert.Equal(Enumerable.Range(0, children.Count), children.Select(node => node.Order));
         Assert.All(children, node => Assert.Contains(node.Type, ReportWorkbenchCatalog.GetChildTypes(SectionNodeType.Root)));
         Assert.Equal(ReportWorkbenchDocumentFactory.CurrentSchemaVersion, document.SchemaVersion);
@@ -77,14 +77,19 @@ public class WorkbenchDocumentTests
         Assert.Equal(ReportWorkbenchCatalog.GetDefaultDisplayName(SectionNodeType.DetailTable, 1) + " 2", second.DisplayName);
     }
 
+    /// <summary>
+    /// The full node round trip is ModuleJsonReadandWriteTests.TemplateWithWorkbenchRoundTripsThroughSaveAndLoad;
+    /// this covers what it leaves out: visibility, editor kind, schema version, and types stored by name.
+    /// </summary>
     [Fact]
-    public void Document_round_trips_through_the_report_profile_json()
+    public void Profile_json_keeps_hidden_sections_hidden_and_stores_types_by_name()
     {
         var path = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}.json");
         try
         {
-            var document = ReportWorkbenchDocumentFactory.CreateDefault(new JsonObject { ["reportTitle"] = "T" });
-            Root(document).Data!["Custom"] = new JsonArray(1, "二");
+            var document = ReportWorkbenchDocumentFactory.CreateDefault();
+            var footer = RootChildren(document).Single(node => node.Type == SectionNodeType.Footer);
+            (footer.Visible, footer.TitleVisible, footer.EditorKind) = (false, false, SectionEditorKind.Text);
             var store = new ModuleJsonReadandWrite(path);
             store.UpsertTemplate(new ModuleJsonReadandWrite.TemplateItem { TemplateKey = "t", Workbench = document });
             Assert.True(store.Save());
@@ -93,12 +98,9 @@ public class WorkbenchDocumentTests
             Assert.True(reread.Load());
             var back = reread.GetTemplate("t")!.Workbench!;
 
-            static IEnumerable<string> Describe(ReportWorkbenchDocument d) => d.Sections.Select(n =>
-                $"{n.Id}|{n.ParentId}|{n.Type}|{n.DisplayName}|{n.Order}|{n.Visible}|{n.TitleVisible}|{n.EditorKind}|{n.Data?.ToJsonString()}");
-            Assert.Equal(Describe(document), Describe(back));
+            static IEnumerable<string> Flags(ReportWorkbenchDocument d) => d.Sections.Select(n => $"{n.Id}|{n.Visible}|{n.TitleVisible}|{n.EditorKind}");
+            Assert.Equal(Flags(document), Flags(back));
             Assert.Equal(document.SchemaVersion, back.SchemaVersion);
-            Assert.Equal(document.Settings!.ToJsonString(), back.Settings!.ToJsonString());
-            // Types are stored by name, so adding enum members never shifts stored layouts.
             Assert.Contains("\"Type\": \"ReportTitle\"", File.ReadAllText(path));
         }
         finally
@@ -117,7 +119,7 @@ public class WorkbenchDocumentTests
         var children = RootChildren(document);
         Assert.Equal(
             new[] { SectionNodeType.PageSettings, SectionNodeType.Header, SectionNodeType.ReportTitle, SectionNodeType.InfoSection, SectionNodeType.DetailTable },
-            children.Select(node => node.Type));
+            children.Select(node => node.Type).ToArray());
         Assert.Equal(Enumerable.Range(0, children.Count), children.Select(node => node.Order));
         Assert.Equal(ReportWorkbenchDocumentFactory.CurrentSchemaVersion, document.SchemaVersion);
         Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
@@ -166,7 +168,7 @@ public class WorkbenchDocumentTests
 
         Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
         Assert.False(ReportWorkbenchDocumentFactory.MovePageSettingsBeforeHeaderForLegacyDefaults(document));
-        Assert.Equal(new[] { SectionNodeType.Header, SectionNodeType.PageSettings }, document.Sections.Select(node => node.Type));
+        Assert.Equal(new[] { SectionNodeType.Header, SectionNodeType.PageSettings }, document.Sections.Select(node => node.Type).ToArray());
         Assert.Equal(new[] { 0, 1 }, document.Sections.Select(node => node.Order));
         Assert.Equal(1, document.SchemaVersion);
     }

@@ -92,6 +92,11 @@ public sealed class SectionTreeTests : IDisposable
         Assert.Equal(kept, _document.Sections);
         Assert.Null(_editor.SelectedNode);
         Assert.NotEqual(0, _changes);
+
+        // The deletion leaves a gap in the Orders; a node added next still goes last.
+        Call("AddNode", null, SectionNodeType.SummaryTable);
+        Assert.Equal(SectionNodeType.SummaryTable, RootChildren().Last().Type);
+        Assert.Equal(RootChildren().Count, RootChildren().Select(node => node.Order).Distinct().Count());
     }
 
     /// <summary>Delete asks for confirmation only for a deletable node and never deletes without it.</summary>

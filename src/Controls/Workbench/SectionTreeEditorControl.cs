@@ -601,8 +601,8 @@ namespace CallaRio.Controls.Workbench
 
             var siblings = GetSiblings(parentId).ToList();
             // The default name is numbered after the siblings of the same type, and the new node
-            // goes last. Example: two existing NoteSections among five siblings give name number 3
-            // and Order 5.
+            // goes last, after the highest sibling Order. Example: two existing NoteSections among
+            // five siblings ordered 0–4 give name number 3 and Order 5.
             var index = siblings.Count(x => x.Type == type) + 1;
             var newNode = new ReportSectionNode
             {
@@ -610,7 +610,7 @@ namespace CallaRio.Controls.Workbench
                 ParentId = parentId,
                 Type = type,
                 DisplayName = ReportWorkbenchCatalog.GetDefaultDisplayName(type, index),
-                Order = siblings.Count,
+                Order = ReportWorkbenchDocumentFactory.GetNextOrder(_document, parentId),
                 Visible = true,
                 EditorKind = ReportWorkbenchCatalog.GetDefaultEditorKind(type),
                 Data = CreateDefaultNodeData(type),
@@ -698,7 +698,7 @@ namespace CallaRio.Controls.Workbench
                 DisplayName = ReportWorkbenchCatalog.GetDefaultDisplayName(
                     SectionNodeType.ImageItem,
                     siblings.Count(x => x.Type == SectionNodeType.ImageItem) + 1),
-                Order = siblings.Count,
+                Order = ReportWorkbenchDocumentFactory.GetNextOrder(_document, imageSection.Id),
                 Visible = true,
                 TitleVisible = true,
                 EditorKind = ReportWorkbenchCatalog.GetDefaultEditorKind(SectionNodeType.ImageItem),

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Globalization;
 using System.Text.Json.Nodes;
 using CallaRio.Infrastructure.Export;
@@ -101,7 +100,7 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
     public void ExtractGivesEachChosenSpecimenItsStoredPointsInTheLayoutUnits()
     {
         var db = MakeSampleDatabase();
-        var chosen = QueryColumn(db, "SELECT TestNo FROM TestRunList ORDER BY TestNo DESC").Take(2).ToList();
+        var chosen = SampleData.Query(db, "SELECT TestNo FROM TestRunList ORDER BY TestNo DESC").Take(2).ToList();
 
         var result = new ModuleJsonReadandWrite(ProfilePath).Extract(db, chosen, includeDisabled: false);
 
@@ -119,7 +118,7 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
     public void SelectionSeriesAreInTheRequestedUnits()
     {
         var db = MakeSampleDatabase();
-        var testNo = QueryColumn(db, "SELECT TestNo FROM TestRunList ORDER BY TestNo").First();
+        var testNo = SampleData.Query(db, "SELECT TestNo FROM TestRunList ORDER BY TestNo").First();
 
         var series = Assert.Single(new ModuleJsonReadandWrite(ProfilePath).BuildCurveSeriesForSelection(
             db, new HashSet<string> { testNo }, "Load-Time", "Time", 4096, "ms", 0.001, "Load", 4097, "kN", 1000));
@@ -142,55 +141,17 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
 
     private string MakeSampleDatabase()
     {
-        var script = FindRepositoryFile(Path.Combine("stubs", "data", "make-sample-db.sh"));
         var output = Path.Combine(_folder, "sample.ctd");
-        Run("bash", $"\"{script}\" \"{output}\"");
+        SampleData.MakeDatabase(output);
         Assert.True(File.Exists(output), "make-sample-db.sh wrote no database");
         return output;
     }
 
     private static List<(double X, double Y)> StoredPoints(string db, string testNo, string xColumn, string yColumn)
     {
-        return QueryColumn(db, $"SELECT [{xColumn}] || '|' || [{yColumn}] FROM [{testNo}] ORDER BY rowid")
+        return SampleData.Query(db, $"SELECT [{xColumn}] || '|' || [{yColumn}] FROM [{testNo}] ORDER BY rowid")
             .Select(line => line.Split('|'))
             .Select(parts => (double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture)))
             .ToList();
-    }
-
-    private static List<string> QueryColumn(string db, string sql)
-    {
-        return Run("sqlite3", $"\"{db}\" \"{sql}\"")
-            .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
-            .Select(line => line.Trim())
-            .ToList();
-    }
-
-    private static string Run(string program, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(program, arguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        var output = process.StandardOutput.ReadToEnd();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        Assert.True(process.ExitCode == 0, $"{program} {arguments} failed: {error}");
-        return output;
-    }
-
-    private static string FindRepositoryFile(string relativePath)
-    {
-        for (var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); directory != null; directory = directory.Parent)
-        {
-            var candidate = Path.Combine(directory.FullName, relativePath);
-            if (File.Exists(candidate))
-            {
-                return candidate;
-            }
-        }
-
-        throw new FileNotFoundException("Not found above the test folder.", relativePath);
     }
 }

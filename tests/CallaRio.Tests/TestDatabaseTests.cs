@@ -1,5 +1,4 @@
 using System.Data;
-using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using CallaRio.Features.Charting;
@@ -20,7 +19,7 @@ public sealed class TestDatabaseTests : IDisposable
 {
     private static readonly Lazy<bool> UnitsRegistry = new(() =>
     {
-        Run("bash", $"\"{FindRepositoryFile(Path.Combine("stubs", "data", "make-units-registry.sh"))}\"");
+        SampleData.WriteUnitTables();
         return true;
     });
 
@@ -33,7 +32,7 @@ public sealed class TestDatabaseTests : IDisposable
         _ = UnitsRegistry.Value;
         Directory.CreateDirectory(_folder);
         _db = Path.Combine(_folder, "sample.ctd");
-        Run("bash", $"\"{FindRepositoryFile(Path.Combine("stubs", "data", "make-sample-db.sh"))}\" \"{_db}\"");
+        SampleData.MakeDatabase(_db);
     }
 
     public void Dispose()
@@ -215,35 +214,5 @@ public sealed class TestDatabaseTests : IDisposable
         return (parts[0], float.Parse(parts[1], CultureInfo.InvariantCulture));
     }
 
-    private List<string> Query(string sql)
-        => Run("sqlite3", $"\"{_db}\" \"{sql}\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.Trim()).ToList();
-
-    private static string Run(string program, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(program, arguments)
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        var output = process.StandardOutput.ReadToEnd();
-        var error = process.StandardError.ReadToEnd();
-        process.WaitForExit();
-        Assert.True(process.ExitCode == 0, $"{program} {arguments} failed: {error}");
-        return output;
-    }
-
-    private static string FindRepositoryFile(string relativePath)
-    {
-        for (var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); directory != null; directory = directory.Parent)
-        {
-            var candidate = Path.Combine(directory.FullName, relativePath);
-            if (File.Exists(candidate))
-            {
-                return candidate;
-            }
-        }
-
-        throw new FileNotFoundException("Not found above the test folder.", relativePath);
-    }
+    private List<string> Query(string sql) => SampleData.Query(_db, sql);
 }

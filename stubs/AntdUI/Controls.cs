@@ -76,7 +76,7 @@ public class Button : Control, IButtonControl
         var fore = accent.IsEmpty ? (_hover ? Style.Primary : ForeColor) : accent;
         if (!accent.IsEmpty && !Ghost)
         {
-            Style.FillRound(g, _down ? ControlPaint.Dark(accent, 0.1f) : _hover ? ControlPaint.Light(accent, 0.3f) : accent, rect, Radius);
+            Style.FillRound(g, !Enabled ? Style.Fill : _down ? ControlPaint.Dark(accent, 0.1f) : _hover ? ControlPaint.Light(accent, 0.3f) : accent, rect, Radius);
             fore = Color.White;
         }
         else

@@ -5,7 +5,7 @@ cd "$(dirname "$0")/.."
 dotnet build CallaRio.sln -nologo -v:q
 out=$(mktemp)
 set +e
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
+xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
     tests/CallaRio.Tests/bin/Debug/CallaRio.Tests.dll -noshadow 2>&1 | tee "$out"
 status=${PIPESTATUS[0]}
 set -e

@@ -1,10 +1,11 @@
+using System.Data;
 using System.Globalization;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using CallaRio.Infrastructure.Data;
 using CallaRio.Infrastructure.DbHelper;
 using CallaRio.Localization;
 using CallaRio.Models.SectionWorkbench;
@@ -45,7 +46,6 @@ public sealed class ModuleJsonReadandWrite
     private const int ParamIdGaugeLength = 69702;
     private const int ParamIdParallelLength = 69722;
 
-    private const long RowReady = 100;
 
     /// <summary>
     /// ModuleChannelCal keeps its formula lists, cache and switch state in static fields, and the
@@ -505,7 +505,7 @@ public sealed class ModuleJsonReadandWrite
 
         for (var i = 0; i < xs.Length; i++)
         {
-            if (IsFinite(xs[i]) && IsFinite(ys[i]))
+            if (double.IsFinite(xs[i]) && double.IsFinite(ys[i]))
             {
                 series.Points.Add((xs[i] / xCoeff, ys[i] / yCoeff));
             }
@@ -574,7 +574,7 @@ public sealed class ModuleJsonReadandWrite
     private static bool TryLocate(double[] values, double[] xs, double[] ys, double target, out double x, out double y)
     {
         x = y = double.NaN;
-        if (!IsFinite(target))
+        if (!double.IsFinite(target))
         {
             return false;
         }
@@ -582,7 +582,7 @@ public sealed class ModuleJsonReadandWrite
         for (var i = 0; i + 1 < values.Length; i++)
         {
             double a = values[i], b = values[i + 1];
-            if (!IsFinite(a) || !IsFinite(b) || !IsFinite(xs[i]) || !IsFinite(xs[i + 1]) || !IsFinite(ys[i]) || !IsFinite(ys[i + 1]))
+            if (!double.IsFinite(a) || !double.IsFinite(b) || !double.IsFinite(xs[i]) || !double.IsFinite(xs[i + 1]) || !double.IsFinite(ys[i]) || !double.IsFinite(ys[i + 1]))
             {
                 continue;
             }
@@ -602,7 +602,7 @@ public sealed class ModuleJsonReadandWrite
         var bestDistance = double.MaxValue;
         for (var i = 0; i < values.Length; i++)
         {
-            if (!IsFinite(values[i]) || !IsFinite(xs[i]) || !IsFinite(ys[i]))
+            if (!double.IsFinite(values[i]) || !double.IsFinite(xs[i]) || !double.IsFinite(ys[i]))
             {
                 continue;
             }
@@ -625,8 +625,6 @@ public sealed class ModuleJsonReadandWrite
         return true;
     }
 
-    private static bool IsFinite(double value) => !double.IsNaN(value) && !double.IsInfinity(value);
-
     /// <summary>
     /// One extraction's view of the database: the loaded curves by test number, the result
     /// parameters' channels, the channels' units, and one open connection for the per-specimen
@@ -636,7 +634,7 @@ public sealed class ModuleJsonReadandWrite
     {
         private readonly Dictionary<string, int> _curveIndex = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<int, (int UnitClass, int UnitIndex)> _channelUnits = new();
-        private long _db;
+        private readonly SqlDb? _db;
 
         public CurveSource(string dbPath)
         {
@@ -658,20 +656,16 @@ public sealed class ModuleJsonReadandWrite
                 }
             }
 
-            var path = Utf8Pointer(dbPath);
             try
             {
-                if (SqliteDbHelper.sdb_open_db(path, out var handle) == 0)
-                {
-                    _db = handle;
-                }
+                _db = new SqlDb(dbPath);
             }
-            finally
+            catch (InvalidOperationException)
             {
-                Marshal.FreeHGlobal(path);
+                // Without a connection every query below gives no rows.
             }
 
-            foreach (var row in Query("SELECT ParamId, Channel FROM ResultParam", 2))
+            foreach (var row in Query("SELECT ParamId, Channel FROM ResultParam"))
             {
                 if (TryParseInt(row[0], out var paramId) && TryParseInt(row[1], out var channel) && !ResultChannels.ContainsKey(paramId))
                 {
@@ -679,7 +673,7 @@ public sealed class ModuleJsonReadandWrite
                 }
             }
 
-            foreach (var row in Query("SELECT channelid, UnitClass, UnitIndex FROM ChannelList WHERE IsSample=1", 3))
+            foreach (var row in Query("SELECT channelid, UnitClass, UnitIndex FROM ChannelList WHERE IsSample=1"))
             {
                 if (TryParseInt(row[0], out var channelId) && !_channelUnits.ContainsKey(channelId))
                 {
@@ -746,7 +740,7 @@ public sealed class ModuleJsonReadandWrite
             var key = TryParseInt(testNo, out var number)
                 ? number.ToString(CultureInfo.InvariantCulture)
                 : "'" + testNo.Replace("'", "''") + "'";
-            foreach (var row in Query($"SELECT ParamId, ParamValue, ParamText FROM ParamValue WHERE TestNo = {key}", 3))
+            foreach (var row in Query($"SELECT ParamId, ParamValue, ParamText FROM ParamValue WHERE TestNo = {key}"))
             {
                 if (!TryParseInt(row[0], out var paramId) || specimen.ParameterTexts.ContainsKey(paramId))
                 {
@@ -768,56 +762,29 @@ public sealed class ModuleJsonReadandWrite
         }
 
         /// <summary>
-        /// Rows as text (SQL NULL as null). A query that cannot be prepared, such as one on a
-        /// table this database lacks, gives no rows.
+        /// Rows as text. A query that cannot be prepared, such as one on a table this database
+        /// lacks, gives no rows.
         /// </summary>
-        private List<string?[]> Query(string sql, int columns)
+        private List<string?[]> Query(string sql)
         {
-            var rows = new List<string?[]>();
-            if (_db == 0 || SqliteDbHelper.sdb_open_query(_db, sql, out var query) != 0)
+            if (_db == null)
             {
-                return rows;
+                return new List<string?[]>();
             }
 
             try
             {
-                while (SqliteDbHelper.sdb_move_next(query) == RowReady)
-                {
-                    var row = new string?[columns];
-                    for (var i = 0; i < columns; i++)
-                    {
-                        var text = SqliteDbHelper.sdb_column_text16(query, i);
-                        row[i] = text == IntPtr.Zero ? null : Marshal.PtrToStringUni(text);
-                    }
-
-                    rows.Add(row);
-                }
+                return SqliteQueryHelper.Execute(_db.Handle, sql).Rows.Cast<DataRow>()
+                    .Select(row => row.ItemArray.Select(value => value?.ToString()).ToArray())
+                    .ToList();
             }
-            finally
+            catch (InvalidOperationException)
             {
-                SqliteDbHelper.sdb_close_query(query);
-            }
-
-            return rows;
-        }
-
-        public void Dispose()
-        {
-            if (_db != 0)
-            {
-                SqliteDbHelper.sdb_close_db(_db);
-                _db = 0;
+                return new List<string?[]>();
             }
         }
 
-        private static IntPtr Utf8Pointer(string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-            var pointer = Marshal.AllocHGlobal(bytes.Length + 1);
-            Marshal.Copy(bytes, 0, pointer, bytes.Length);
-            Marshal.WriteByte(pointer, bytes.Length, 0);
-            return pointer;
-        }
+        public void Dispose() => _db?.Dispose();
 
         private static bool TryParseInt(string? text, out int value)
         {

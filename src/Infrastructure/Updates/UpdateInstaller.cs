@@ -42,9 +42,7 @@ internal static class UpdateInstaller
         foreach (var resource in new[]
         {
             "CallaRio.Updater.exe",
-            "CallaRio.Updater.dll",
-            "CallaRio.Updater.deps.json",
-            "CallaRio.Updater.runtimeconfig.json"
+            "CallaRio.Updater.exe.config"
         })
         {
             using var source = assembly.GetManifestResourceStream("Updater." + resource)

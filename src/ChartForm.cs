@@ -683,7 +683,7 @@ namespace CallaRio
             }
         }
 
-        // 处理快捷键：Ctrl+H 切换表头显示模式，Ctrl+P 打印
+        // 处理快捷键：Ctrl+H 切换表头显示模式
         protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, System.Windows.Forms.Keys keyData)
         {
             // While startup is loading, every command key is swallowed except Alt+F4, so the
@@ -696,12 +696,6 @@ namespace CallaRio
             if (keyData == (System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.H))
             {
                 ToggleHeaderDisplayMode();
-                return true;
-            }
-            // Ctrl+P
-            if (keyData == (System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.P))
-            {
-                ShowPrintDialog();
                 return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);

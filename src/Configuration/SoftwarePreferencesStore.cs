@@ -72,7 +72,7 @@ internal sealed class SoftwarePreferencesStore
         {
             var document = Load();
             var updates = document.Updates;
-            if (!updates.AutoCheck || (updates.LastCheckedAtUtc is { } last && now - last < AutomaticCheckInterval && last <= now))
+            if (!updates.AutoCheck || (updates.LastCheckedAtUtc is { } last && now - last < AutomaticCheckInterval))
             {
                 return false;
             }

@@ -1,5 +1,5 @@
 // Stand-in for OxyPlot.WindowsForms.PlotView (package OxyPlot.WindowsForms, which no registry
-// reachable here serves). Written from CallaRio's own calls only (shared/plotview-usage.md):
+// reachable here serves). Written from CallaRio's own calls only:
 // a WinForms control that holds a PlotModel and draws it. Drawing goes through
 // OxyPlot.SkiaSharp's PngExporter: the model is rendered to a PNG at the control's client size,
 // decoded into a Bitmap and painted. There is no mouse interaction (pan/zoom/tracker); the

@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
 # Stand-in for what the testing software's installation writes to the registry: the unit tables
-# under HKCU\Software\ElvoDex\TestReady\Units (read by ModuleFunction.LoadUnitsFromRegistry /
+# under ModuleDeclare.UnitsRegistryRoot (read by ModuleFunction.LoadUnitsFromRegistry /
 # ReleaseRegistryUnit / TryGetUnitFromRegistry / GetSystemLanuageID in
 # src/Infrastructure/DbHelper/ModuleFunction.cs). Written for Mono's registry store, which keeps
 # a key as a folder (lower-cased path) with a values.xml:
-#   ~/.mono/registry/CurrentUser/software/elvodex/testready/units/{lang}/{unitClass}/values.xml
+#   <root key folder>/{lang}/{unitClass}/values.xml
 # holding string values "0","1",... each "name,coefficient,offset", and the value Language in
-#   ~/.mono/registry/CurrentUser/software/elvodex/testready/units/values.xml
+#   <root key folder>/values.xml
 #
 # A stored (raw) value v is shown as (v + offset) / coefficient, so the coefficient is the size of
 # the unit in the base unit the test data are stored in: N, mm, s, MPa (= N/mm²), mm/mm (strain),

@@ -18,7 +18,7 @@
  *  - sdb_column_name16 / sdb_column_text16: NUL-terminated UTF-16 in native byte order (what
  *    Marshal.PtrToStringUni reads), not wchar_t; sdb_column_text: the raw UTF-8 bytes; the text
  *    getters give a NULL pointer for SQL NULL. sdb_column_double gives 0 for NULL. The pointers
- *    stay valid until the next step/reset/close of the same record set (SQLite's rules).
+ *    stay valid until the next step/close of the same record set (SQLite's rules).
  *  - sdb_close_query(0) and sdb_close_db(0) are harmless.
  *  - Several connections may be open at once on different threads: there is no shared mutable
  *    state here, and each connection is opened with SQLITE_OPEN_FULLMUTEX.
@@ -35,36 +35,19 @@
 #define SDB_API __attribute__((visibility("default")))
 #endif
 
-#define SDB_CONN_MAGIC 0x5344424355u   /* "SDBCU" */
-#define SDB_QUERY_MAGIC 0x5344425155u  /* "SDBQU" */
-
-typedef struct sdb_conn {
-    uint64_t magic;
-    sqlite3 *db;
-} sdb_conn;
-
 typedef struct sdb_query {
-    uint64_t magic;
     sqlite3_stmt *stmt;
     int last_rc;   /* 0 before the first step, then the last sqlite3_step code */
 } sdb_query;
 
-static sdb_conn *as_conn(int64_t h)
+static sqlite3 *as_conn(int64_t h)
 {
-    sdb_conn *c = (sdb_conn *)(intptr_t)h;
-    if (c == NULL || c->magic != SDB_CONN_MAGIC || c->db == NULL) {
-        return NULL;
-    }
-    return c;
+    return (sqlite3 *)(intptr_t)h;
 }
 
 static sdb_query *as_query(int64_t h)
 {
-    sdb_query *q = (sdb_query *)(intptr_t)h;
-    if (q == NULL || q->magic != SDB_QUERY_MAGIC || q->stmt == NULL) {
-        return NULL;
-    }
-    return q;
+    return (sdb_query *)(intptr_t)h;
 }
 
 /* A column getter is meaningful only while a row is current and the index is in range. */
@@ -85,20 +68,10 @@ SDB_API int64_t sdb_initialize(void)
     return sqlite3_initialize();
 }
 
-/*
- * Returns 0 without calling sqlite3_shutdown(): other connections may still be open on other
- * threads, and sqlite3_shutdown() must not race with them. The process exit releases SQLite.
- */
-SDB_API int64_t sdb_shutdown(void)
-{
-    return SQLITE_OK;
-}
-
 SDB_API int64_t sdb_open_db(const char *utf8Path, int64_t *connectionHandle)
 {
     sqlite3 *db = NULL;
     sqlite3_stmt *probe = NULL;
-    sdb_conn *c;
     int rc;
 
     if (connectionHandle != NULL) {
@@ -133,35 +106,19 @@ SDB_API int64_t sdb_open_db(const char *utf8Path, int64_t *connectionHandle)
         return rc;
     }
 
-    c = (sdb_conn *)calloc(1, sizeof(*c));
-    if (c == NULL) {
-        sqlite3_close(db);
-        return SQLITE_NOMEM;
-    }
-    c->magic = SDB_CONN_MAGIC;
-    c->db = db;
-    *connectionHandle = (int64_t)(intptr_t)c;
+    *connectionHandle = (int64_t)(intptr_t)db;
     return SQLITE_OK;
 }
 
 SDB_API int64_t sdb_close_db(int64_t connectionHandle)
 {
-    sdb_conn *c = as_conn(connectionHandle);
-    int rc;
-    if (c == NULL) {
-        return connectionHandle == 0 ? SQLITE_OK : SQLITE_MISUSE;
-    }
     /* close_v2: if a record set is still open, SQLite frees the connection when it is closed. */
-    rc = sqlite3_close_v2(c->db);
-    c->magic = 0;
-    c->db = NULL;
-    free(c);
-    return rc;
+    return sqlite3_close_v2(as_conn(connectionHandle));
 }
 
 SDB_API int64_t sdb_open_query(int64_t connectionHandle, const char *sql, int64_t *recordSetHandle)
 {
-    sdb_conn *c = as_conn(connectionHandle);
+    sqlite3 *db = as_conn(connectionHandle);
     sqlite3_stmt *stmt = NULL;
     sdb_query *q;
     int rc;
@@ -169,11 +126,11 @@ SDB_API int64_t sdb_open_query(int64_t connectionHandle, const char *sql, int64_
     if (recordSetHandle != NULL) {
         *recordSetHandle = 0;
     }
-    if (c == NULL || sql == NULL || recordSetHandle == NULL) {
+    if (db == NULL || sql == NULL || recordSetHandle == NULL) {
         return SQLITE_MISUSE;
     }
 
-    rc = sqlite3_prepare_v2(c->db, sql, -1, &stmt, NULL);
+    rc = sqlite3_prepare_v2(db, sql, -1, &stmt, NULL);
     if (rc != SQLITE_OK) {
         sqlite3_finalize(stmt);
         return rc;
@@ -188,7 +145,6 @@ SDB_API int64_t sdb_open_query(int64_t connectionHandle, const char *sql, int64_
         sqlite3_finalize(stmt);
         return SQLITE_NOMEM;
     }
-    q->magic = SDB_QUERY_MAGIC;
     q->stmt = stmt;
     q->last_rc = 0;
     *recordSetHandle = (int64_t)(intptr_t)q;
@@ -198,27 +154,13 @@ SDB_API int64_t sdb_open_query(int64_t connectionHandle, const char *sql, int64_
 SDB_API int64_t sdb_close_query(int64_t recordSetHandle)
 {
     sdb_query *q = as_query(recordSetHandle);
-    int rc;
     if (q == NULL) {
-        return recordSetHandle == 0 ? SQLITE_OK : SQLITE_MISUSE;
+        return SQLITE_OK;
     }
-    rc = sqlite3_finalize(q->stmt);
-    q->magic = 0;
-    q->stmt = NULL;
-    free(q);
     /* finalize repeats the last step error; closing itself succeeded. */
-    (void)rc;
+    sqlite3_finalize(q->stmt);
+    free(q);
     return SQLITE_OK;
-}
-
-SDB_API int64_t sdb_reset_query(int64_t recordSetHandle)
-{
-    sdb_query *q = as_query(recordSetHandle);
-    if (q == NULL) {
-        return SQLITE_MISUSE;
-    }
-    q->last_rc = 0;
-    return sqlite3_reset(q->stmt);
 }
 
 SDB_API int64_t sdb_move_next(int64_t recordSetHandle)
@@ -244,15 +186,6 @@ SDB_API int64_t sdb_column_count(int64_t recordSetHandle)
     return sqlite3_column_count(q->stmt);
 }
 
-SDB_API const char *sdb_column_name(int64_t recordSetHandle, int64_t index)
-{
-    sdb_query *q = as_query(recordSetHandle);
-    if (q == NULL || index < 0 || index >= sqlite3_column_count(q->stmt)) {
-        return NULL;
-    }
-    return sqlite3_column_name(q->stmt, (int)index);
-}
-
 SDB_API const void *sdb_column_name16(int64_t recordSetHandle, int64_t index)
 {
     sdb_query *q = as_query(recordSetHandle);
@@ -260,15 +193,6 @@ SDB_API const void *sdb_column_name16(int64_t recordSetHandle, int64_t index)
         return NULL;
     }
     return sqlite3_column_name16(q->stmt, (int)index);
-}
-
-SDB_API int64_t sdb_column_int(int64_t recordSetHandle, int64_t index)
-{
-    sqlite3_stmt *stmt = row_column(recordSetHandle, index);
-    if (stmt == NULL) {
-        return 0;
-    }
-    return sqlite3_column_int64(stmt, (int)index);
 }
 
 SDB_API double sdb_column_double(int64_t recordSetHandle, int64_t index)

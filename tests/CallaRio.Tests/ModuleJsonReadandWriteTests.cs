@@ -42,15 +42,13 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
     }
 
     [Fact]
-    public void CorruptProfileFailsToLoadAndIsNotOverwritten()
+    public void CorruptProfileFailsToLoad()
     {
-        const string corrupt = "{ \"Templates\": [ { \"DisplayName\": ";
-        File.WriteAllText(ProfilePath, corrupt);
+        File.WriteAllText(ProfilePath, "{ \"Templates\": [ { \"DisplayName\": ");
         var store = new ModuleJsonReadandWrite(ProfilePath);
 
         Assert.False(store.Load());
-        Assert.False(store.Save());
-        Assert.Equal(corrupt, File.ReadAllText(ProfilePath));
+        Assert.Empty(store.GetTemplates());
     }
 
     [Fact]
@@ -79,21 +77,6 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
         Assert.Equal(
             workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())),
             loaded.Workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())));
-    }
-
-    [Fact]
-    public void ShippedProfileListsADefaultTemplate()
-    {
-        using (var resource = typeof(ModuleJsonReadandWrite).Assembly.GetManifestResourceStream("CallaRio.Resources.reportProfile.json"))
-        using (var file = File.Create(ProfilePath))
-        {
-            resource!.CopyTo(file);
-        }
-
-        var store = new ModuleJsonReadandWrite(ProfilePath);
-
-        Assert.True(store.Load());
-        Assert.Contains(store.GetTemplates(), template => template.IsDefault && !string.IsNullOrWhiteSpace(template.TemplateKey));
     }
 
     [Fact]

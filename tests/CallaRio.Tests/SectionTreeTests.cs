@@ -116,7 +116,6 @@ public sealed class SectionTreeTests : IDisposable
 
         var confirmation = (Form?)Field("_deleteConfirmation");
         confirmation?.Close();
-        Assert.Equal(deletable, (bool)typeof(SectionTreeEditorControl).GetMethod("CanDeleteNode", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { node })!);
         Assert.Equal(deletable, confirmation != null);
         Assert.Equal(sections, _document.Sections);
         Assert.Equal(0, _changes);

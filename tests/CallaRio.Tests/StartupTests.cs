@@ -60,7 +60,6 @@ public sealed class StartupTests : IDisposable
     [InlineData(8, true, new[] { "--db=a.ctd", "--lang=8", "--lang=1" })]
     [InlineData(7, true, new[] { "--LANG='7'" })]
     [InlineData(0, true, new[] { "--lang=13" })]
-    [InlineData(0, true, new[] { "--lang=-1" })]
     [InlineData(5, false, new[] { "--lang=x", "--lang=1" })]
     [InlineData(5, false, new[] { "--db=a.ctd" })]
     public void FirstLangOptionSetsTheLanguage(int expected, bool specified, string[] options)

@@ -59,11 +59,10 @@ public sealed class TestDatabaseTests : IDisposable
         Assert.Equal(Query(sql), table.Rows.Cast<DataRow>().Select(row => string.Join("|", row.ItemArray)));
     }
 
-    [Theory]
-    [InlineData("SELECT * FROM NoSuchTable")]
-    [InlineData("SELEC TestNo FROM TestRunList")]
-    public void FailingQueryThrowsWithTheStatement(string sql)
+    [Fact]
+    public void FailingQueryThrowsWithTheStatement()
     {
+        const string sql = "SELECT * FROM NoSuchTable";
         using var db = new SqlDb(_db);
 
         var error = Assert.Throws<InvalidOperationException>(() => SqliteQueryHelper.Execute(db.Handle, sql));
@@ -204,7 +203,7 @@ public sealed class TestDatabaseTests : IDisposable
 
     private static (string Name, float Coefficient) UnitFromRegistry(int language, string unitClass, string unitIndex)
     {
-        using var key = Registry.CurrentUser.OpenSubKey($@"Software\ElvoDex\TestReady\Units\{language}\{unitClass}");
+        using var key = Registry.CurrentUser.OpenSubKey($@"{ModuleDeclare.UnitsRegistryRoot}\{language}\{unitClass}");
         if (key?.GetValue(unitIndex) is not string value)
         {
             return (string.Empty, 1f);

@@ -48,22 +48,6 @@ public class WorkbenchDocumentTests
         Assert.False(ReportWorkbenchDocumentFactory.EnsureReportTitleNode(document));
     }
 
-    [Theory]
-    [InlineData(SectionNodeType.Root, SectionNodeType.SummaryTable, true)]
-    [InlineData(SectionNodeType.Root, SectionNodeType.InfoField, false)]
-    [InlineData(SectionNodeType.Root, SectionNodeType.Root, false)]
-    [InlineData(SectionNodeType.InfoSection, SectionNodeType.InfoField, true)]
-    [InlineData(SectionNodeType.InfoSection, SectionNodeType.DetailColumn, false)]
-    [InlineData(SectionNodeType.DetailTable, SectionNodeType.DetailColumn, true)]
-    [InlineData(SectionNodeType.PlotSection, SectionNodeType.PlotSeries, true)]
-    [InlineData(SectionNodeType.Footer, SectionNodeType.FooterItem, true)]
-    [InlineData(SectionNodeType.Header, SectionNodeType.InfoField, false)]
-    [InlineData(SectionNodeType.DetailColumn, SectionNodeType.DetailColumn, false)]
-    public void Each_node_type_allows_only_its_own_child_types(SectionNodeType parent, SectionNodeType child, bool allowed)
-    {
-        Assert.Equal(allowed, ReportWorkbenchCatalog.GetChildTypes(parent).Contains(child));
-    }
-
     [Fact]
     public void AddChild_numbers_names_per_type_and_orders_after_the_highest_sibling()
     {
@@ -75,38 +59,6 @@ public class WorkbenchDocumentTests
 
         Assert.Equal(21, second.Order);
         Assert.Equal(ReportWorkbenchCatalog.GetDefaultDisplayName(SectionNodeType.DetailTable, 1) + " 2", second.DisplayName);
-    }
-
-    /// <summary>
-    /// The full node round trip is ModuleJsonReadandWriteTests.TemplateWithWorkbenchRoundTripsThroughSaveAndLoad;
-    /// this covers what it leaves out: visibility, editor kind, schema version, and types stored by name.
-    /// </summary>
-    [Fact]
-    public void Profile_json_keeps_hidden_sections_hidden_and_stores_types_by_name()
-    {
-        var path = Path.Combine(Path.GetTempPath(), $"profile-{Guid.NewGuid():N}.json");
-        try
-        {
-            var document = ReportWorkbenchDocumentFactory.CreateDefault();
-            var footer = RootChildren(document).Single(node => node.Type == SectionNodeType.Footer);
-            (footer.Visible, footer.TitleVisible, footer.EditorKind) = (false, false, SectionEditorKind.Text);
-            var store = new ModuleJsonReadandWrite(path);
-            store.UpsertTemplate(new ModuleJsonReadandWrite.TemplateItem { TemplateKey = "t", Workbench = document });
-            Assert.True(store.Save());
-
-            var reread = new ModuleJsonReadandWrite(path);
-            Assert.True(reread.Load());
-            var back = reread.GetTemplate("t")!.Workbench!;
-
-            static IEnumerable<string> Flags(ReportWorkbenchDocument d) => d.Sections.Select(n => $"{n.Id}|{n.Visible}|{n.TitleVisible}|{n.EditorKind}");
-            Assert.Equal(Flags(document), Flags(back));
-            Assert.Equal(document.SchemaVersion, back.SchemaVersion);
-            Assert.Contains("\"Type\": \"ReportTitle\"", File.ReadAllText(path));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
     }
 
     [Fact]

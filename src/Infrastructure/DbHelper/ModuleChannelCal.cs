@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
+using Support = CallaRio.Infrastructure.DbHelper;
 
 namespace CallaRio.Infrastructure.DbHelper
 {
@@ -780,9 +781,9 @@ namespace CallaRio.Infrastructure.DbHelper
         private static double GetUserParamValue(int paramId)
         {
             // 查询：UserParm（用户参数）
-            if (ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -800,9 +801,9 @@ namespace CallaRio.Infrastructure.DbHelper
         /// </summary>
         private static double GetCalcOrResultParamValue(int paramId)
         {
-            if (ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -811,9 +812,9 @@ namespace CallaRio.Infrastructure.DbHelper
                 }
             }
 
-            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == paramId)
                     {
@@ -824,7 +825,7 @@ namespace CallaRio.Infrastructure.DbHelper
             return 0;
         }
 
-        public static ChannelCalculator.CalcResult CalculateChannelBatch(string fileName, int channelId, List<PublicStructure.CurveInnerData> sampleData, int axisType, int switchPoint, double gaugeLength, double parallelLength, double area, IReadOnlyDictionary<int, float> paramValues, double bendingStrainCoeff, out float[] destChannel)
+        public static ChannelCalculator.CalcResult CalculateChannelBatch(string fileName, int channelId, List<Support.PublicStructure.CurveInnerData> sampleData, int axisType, int switchPoint, double gaugeLength, double parallelLength, double area, IReadOnlyDictionary<int, float> paramValues, double bendingStrainCoeff, out float[] destChannel)
         {
             // The output array is allocated before any check, so destChannel is never null. An
             // empty sample list returns ParameterError.
@@ -931,7 +932,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 复合通道的处理
-            string standardName = ModuleDeclare.SearchDataInfo.StandardName ?? string.Empty;
+            string standardName = Support.ModuleDeclare.SearchDataInfo.StandardName ?? string.Empty;
             int functionId;
             List<ModuleChannelCal.ChannelCell> channelCells;
             if (!ReleaseChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells))
@@ -1225,7 +1226,7 @@ namespace CallaRio.Infrastructure.DbHelper
             return result;
         }
 
-        public static double GetDataChannelValue(string fileName, int channelId, PublicStructure.CurveInnerData sampleData, float coefficient, double gaugeLength, double parallelLength, double area, int dot, int switchPoint)
+        public static double GetDataChannelValue(string fileName, int channelId, Support.PublicStructure.CurveInnerData sampleData, float coefficient, double gaugeLength, double parallelLength, double area, int dot, int switchPoint)
         {
             switch (channelId)
             {
@@ -1592,9 +1593,9 @@ namespace CallaRio.Infrastructure.DbHelper
         private static float GetParamValueFromDatabase(uint paramId)
         {
             // 第一优先：CalParam（计算参数）
-            if (ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1604,9 +1605,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第二优先：ResultParm（结果参数）
-            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1616,9 +1617,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第三优先：UserParm（用户参数）
-            if (ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == (int)paramId)
                     {
@@ -1666,7 +1667,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     return 0;
                 }
 
-                string dbPath = ModuleDeclare.SansMachineFilePath;
+                string dbPath = Support.ModuleDeclare.SansMachineFilePath;
                 int functionId;
                 List<ChannelCell> channelCells;
                 if (!ReleaseChannelListWithCache(dbPath, targetChannel, 1, out functionId, out channelCells))
@@ -1685,7 +1686,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
         private static int FindChannelForParameter(uint paramId)
         {
-            string dbPath = ModuleDeclare.SansMachineFilePath;
+            string dbPath = Support.ModuleDeclare.SansMachineFilePath;
             if (string.IsNullOrEmpty(dbPath))
             {
                 return 0;
@@ -1829,7 +1830,7 @@ namespace CallaRio.Infrastructure.DbHelper
         private static float QueryParamValueFromDatabase(uint paramId)
         {
             // 从标定文件数据库直接查询参数值
-            string dbPath = ModuleDeclare.SansMachineFilePath;
+            string dbPath = Support.ModuleDeclare.SansMachineFilePath;
             if (string.IsNullOrEmpty(dbPath))
             {
                 return 0;
@@ -1902,9 +1903,9 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             // 从参数表中获取参数的文本值
             // 第一优先：CalParam（计算参数）
-            if (ModuleDeclare.SearchDataInfo.CalParam != null)
+            if (Support.ModuleDeclare.SearchDataInfo.CalParam != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.CalParam)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.CalParam)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {
@@ -1914,9 +1915,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第二优先：ResultParm（结果参数）
-            if (ModuleDeclare.SearchDataInfo.ResultParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.ResultParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.ResultParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.ResultParm)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {
@@ -1926,9 +1927,9 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 第三优先：UserParm（用户参数）
-            if (ModuleDeclare.SearchDataInfo.UserParm != null)
+            if (Support.ModuleDeclare.SearchDataInfo.UserParm != null)
             {
-                foreach (var param in ModuleDeclare.SearchDataInfo.UserParm)
+                foreach (var param in Support.ModuleDeclare.SearchDataInfo.UserParm)
                 {
                     if (param.ParamID == (int)paramId && !string.IsNullOrEmpty(param.ParamValue))
                     {

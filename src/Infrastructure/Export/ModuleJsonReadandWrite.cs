@@ -58,31 +58,18 @@ public sealed class ModuleJsonReadandWrite
     {
         WriteIndented = true,
         PropertyNameCaseInsensitive = true,
-        ReadCommentHandling = JsonCommentHandling.Skip,
-        AllowTrailingCommas = true,
         DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
         // Chinese names and the like stay readable in the file.
         Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         // Section types are written by name, so adding enum members never shifts stored values.
-        Converters = { new JsonStringEnumConverter(), new LenientGuidConverter() }
+        Converters = { new JsonStringEnumConverter() }
     };
 
     private static readonly JsonNodeOptions ProfileNodeOptions = new() { PropertyNameCaseInsensitive = true };
 
-    private static readonly JsonDocumentOptions ProfileDocumentOptions = new()
-    {
-        CommentHandling = JsonCommentHandling.Skip,
-        AllowTrailingCommas = true
-    };
-
     private readonly string _profilePath;
     private readonly List<TemplateItem> _templates = new();
     private JsonObject _root = new(ProfileNodeOptions);
-
-    /// <summary>
-    /// Set when the last Load found a profile it could not read, so Save does not overwrite it.
-    /// </summary>
-    private bool _unreadable;
 
     public ModuleJsonReadandWrite(string profilePath)
     {
@@ -95,30 +82,27 @@ public sealed class ModuleJsonReadandWrite
     /// Reads the profile, replacing whatever this instance held. A missing or blank file loads as
     /// an empty profile. False means the file exists but cannot be read or is not a profile
     /// (malformed JSON, a root that is not an object, a "Templates" member that is not an array of
-    /// templates); the instance is then empty, and <see cref="Save"/> refuses to replace the file.
+    /// templates); the instance is then empty.
     /// </summary>
     public bool Load()
     {
         _templates.Clear();
         _root = new JsonObject(ProfileNodeOptions);
-        _unreadable = true;
 
         try
         {
             if (!File.Exists(_profilePath))
             {
-                _unreadable = false;
                 return true;
             }
 
             var text = File.ReadAllText(_profilePath, Encoding.UTF8);
             if (string.IsNullOrWhiteSpace(text))
             {
-                _unreadable = false;
                 return true;
             }
 
-            if (JsonNode.Parse(text, ProfileNodeOptions, ProfileDocumentOptions) is not JsonObject root)
+            if (JsonNode.Parse(text, ProfileNodeOptions) is not JsonObject root)
             {
                 return false;
             }
@@ -152,7 +136,6 @@ public sealed class ModuleJsonReadandWrite
 
             _root = root;
             _templates.AddRange(templates);
-            _unreadable = false;
             return true;
         }
         catch (Exception)
@@ -164,18 +147,10 @@ public sealed class ModuleJsonReadandWrite
     }
 
     /// <summary>
-    /// Writes the templates back, through a temporary file beside the profile so a failed write
-    /// never leaves half a file. Returns false when the file cannot be written, or when the last
-    /// <see cref="Load"/> failed (the unreadable profile is left for the user to repair).
+    /// Writes the templates back. Returns false when the file cannot be written.
     /// </summary>
     public bool Save()
     {
-        if (_unreadable)
-        {
-            return false;
-        }
-
-        var tempPath = _profilePath + ".tmp";
         try
         {
             _root["Templates"] = JsonSerializer.SerializeToNode(_templates, ProfileJsonOptions);
@@ -186,32 +161,11 @@ public sealed class ModuleJsonReadandWrite
                 Directory.CreateDirectory(directory);
             }
 
-            File.WriteAllText(tempPath, _root.ToJsonString(ProfileJsonOptions), new UTF8Encoding(false));
-            if (File.Exists(_profilePath))
-            {
-                File.Replace(tempPath, _profilePath, null);
-            }
-            else
-            {
-                File.Move(tempPath, _profilePath);
-            }
-
+            File.WriteAllText(_profilePath, _root.ToJsonString(ProfileJsonOptions), new UTF8Encoding(false));
             return true;
         }
         catch (Exception)
         {
-            try
-            {
-                if (File.Exists(tempPath))
-                {
-                    File.Delete(tempPath);
-                }
-            }
-            catch
-            {
-                // The stray temporary file is harmless.
-            }
-
             return false;
         }
     }
@@ -289,34 +243,6 @@ public sealed class ModuleJsonReadandWrite
         }
 
         return item.ItemID != Guid.Empty && Guid.TryParse(id, out var guid) && guid == item.ItemID;
-    }
-
-    /// <summary>
-    /// Reads an ItemID written in any Guid format ("N" as the form shows it, or with hyphens or
-    /// braces); a blank one reads as Guid.Empty. Writes the hyphenated form.
-    /// </summary>
-    private sealed class LenientGuidConverter : JsonConverter<Guid>
-    {
-        public override Guid Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-        {
-            if (reader.TokenType == JsonTokenType.Null)
-            {
-                return Guid.Empty;
-            }
-
-            var text = reader.TokenType == JsonTokenType.String ? reader.GetString() : null;
-            if (string.IsNullOrWhiteSpace(text))
-            {
-                return text == null ? throw new JsonException("A Guid must be a string.") : Guid.Empty;
-            }
-
-            return Guid.TryParse(text, out var value) ? value : throw new JsonException($"'{text}' is not a Guid.");
-        }
-
-        public override void Write(Utf8JsonWriter writer, Guid value, JsonSerializerOptions options)
-        {
-            writer.WriteStringValue(value.ToString("D"));
-        }
     }
 
     #endregion
@@ -627,13 +553,13 @@ public sealed class ModuleJsonReadandWrite
 
     /// <summary>
     /// One extraction's view of the database: the loaded curves by test number, the result
-    /// parameters' channels, the channels' units, and one open connection for the per-specimen
-    /// parameter values.
+    /// parameters' channels, the channels' units and the parameter values by test number.
     /// </summary>
     private sealed class CurveSource : IDisposable
     {
         private readonly Dictionary<string, int> _curveIndex = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<int, (int UnitClass, int UnitIndex)> _channelUnits = new();
+        private readonly Dictionary<string, List<string?[]>> _parameterRows = new(StringComparer.OrdinalIgnoreCase);
         private readonly SqlDb? _db;
 
         public CurveSource(string dbPath)
@@ -681,6 +607,17 @@ public sealed class ModuleJsonReadandWrite
                     TryParseInt(row[2], out var unitIndex);
                     _channelUnits[channelId] = (unitClass, unitIndex);
                 }
+            }
+
+            foreach (var row in Query("SELECT TestNo, ParamId, ParamValue, ParamText FROM ParamValue"))
+            {
+                var key = TestNoKey(row[0]);
+                if (!_parameterRows.TryGetValue(key, out var rows))
+                {
+                    _parameterRows[key] = rows = new List<string?[]>();
+                }
+
+                rows.Add(row);
             }
         }
 
@@ -737,17 +674,15 @@ public sealed class ModuleJsonReadandWrite
             var file = ModuleDeclare.SearchFileInfo[index];
             var specimen = new Specimen(curve.TestNo, curve.SampleData ?? new List<PublicStructure.CurveInnerData>(), file.DeformSwitch);
 
-            var key = TryParseInt(testNo, out var number)
-                ? number.ToString(CultureInfo.InvariantCulture)
-                : "'" + testNo.Replace("'", "''") + "'";
-            foreach (var row in Query($"SELECT ParamId, ParamValue, ParamText FROM ParamValue WHERE TestNo = {key}"))
+            _parameterRows.TryGetValue(TestNoKey(testNo), out var rows);
+            foreach (var row in rows ?? new List<string?[]>())
             {
-                if (!TryParseInt(row[0], out var paramId) || specimen.ParameterTexts.ContainsKey(paramId))
+                if (!TryParseInt(row[1], out var paramId) || specimen.ParameterTexts.ContainsKey(paramId))
                 {
                     continue;
                 }
 
-                var text = !string.IsNullOrWhiteSpace(row[1]) ? row[1] : row[2] ?? string.Empty;
+                var text = !string.IsNullOrWhiteSpace(row[2]) ? row[2] : row[3] ?? string.Empty;
                 specimen.ParameterTexts[paramId] = text;
                 if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
                 {
@@ -785,6 +720,12 @@ public sealed class ModuleJsonReadandWrite
         }
 
         public void Dispose() => _db?.Dispose();
+
+        /// <summary>A test number as its rows are matched: numbers by value, text as it is.</summary>
+        private static string TestNoKey(string? testNo)
+        {
+            return TryParseInt(testNo, out var number) ? number.ToString(CultureInfo.InvariantCulture) : testNo ?? string.Empty;
+        }
 
         private static bool TryParseInt(string? text, out int value)
         {

@@ -237,11 +237,13 @@ public partial class ChartForm
                 break;
             case SectionEditorCommandKind.ChangeHeaderLogo:
                 PromptChangeLogo();
+                WriteWorkbenchSectionData(SectionNodeType.Header, BuildHeaderSectionData());
                 SyncWorkbenchContainerDataFromState();
                 RefreshPreview(force: false);
                 break;
             case SectionEditorCommandKind.EditReportTime:
                 PromptChangeReportTime();
+                WriteWorkbenchSectionData(SectionNodeType.PageSettings, BuildPageSettingsSectionData());
                 SyncWorkbenchContainerDataFromState();
                 RefreshPreview(force: false);
                 break;
@@ -358,6 +360,7 @@ public partial class ChartForm
             _cyclicCurveAnalysisResult = result;
             _showCyclicCurveAnalysis = true;
             ExportCyclicExcel.Visible = true;
+            ExportCyclicExcel.Enabled = true;
             DrawAll();
             RefreshPreview(force: true);
         }
@@ -381,6 +384,7 @@ public partial class ChartForm
         if (ExportCyclicExcel != null)
         {
             ExportCyclicExcel.Visible = false;
+            ExportCyclicExcel.Enabled = false;
         }
     }
 

@@ -443,6 +443,27 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
         };
     }
 
+    /// <summary>
+    /// Writes what a header or date command chose into its section's node, over what the node
+    /// held for those keys, so the tree and a saved template carry it.
+    /// </summary>
+    private void WriteWorkbenchSectionData(SectionNodeType type, JsonObject data)
+    {
+        var node = GetWorkbenchNode(type);
+        if (node is null)
+        {
+            return;
+        }
+
+        node.Data ??= new JsonObject();
+        foreach (var pair in data)
+        {
+            node.Data[pair.Key] = pair.Value?.DeepClone();
+        }
+
+        sectionTreeEditor?.LoadDocument(_workbenchDocument!);
+    }
+
     private void SyncWorkbenchContainerDataFromState()
     {
         var shouldReloadTree = false;

@@ -121,6 +121,25 @@ public class PageHeader : Control
     protected override void OnTextChanged(EventArgs e) { base.OnTextChanged(e); Changed(); }
     protected override void OnParentChanged(EventArgs e) { base.OnParentChanged(e); Changed(); }
 
+    /// <summary>
+    /// Children docked left, right or fill are docked in the space between the title and the
+    /// window buttons; the others stand in a row there from the left, in the order they were
+    /// added, each keeping its width and taking the header's height.
+    /// </summary>
+    protected override void OnLayout(LayoutEventArgs e)
+    {
+        base.OnLayout(e);
+        var area = DisplayRectangle;
+        int x = area.Left;
+        foreach (Control c in Controls)
+        {
+            if (!c.Visible || c.Dock is DockStyle.Left or DockStyle.Right or DockStyle.Fill) continue;
+            c.Dock = DockStyle.None;
+            c.SetBounds(x, area.Top, c.Width, area.Height);
+            x += c.Width;
+        }
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         var g = e.Graphics;

@@ -81,7 +81,8 @@ internal static class NetFrameworkCompat
             if (der[position] == 0x30)
             {
                 // SubjectPublicKeyInfo: skip the algorithm, then open the BIT STRING.
-                position += ReadHeader(der, ref position, 0x30);
+                var algorithm = ReadHeader(der, ref position, 0x30);
+                position += algorithm;
                 ReadHeader(der, ref position, 0x03);
                 position++;
                 ReadHeader(der, ref position, 0x30);

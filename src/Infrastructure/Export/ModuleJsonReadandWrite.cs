@@ -267,7 +267,7 @@ public sealed class ModuleJsonReadandWrite
         lock (ComputeLock)
         {
             EnsureModuleData(dbPath);
-            using var source = new CurveSource(dbPath);
+            var source = new CurveSource(dbPath);
 
             var xAxis = source.DescribeChannel(DefaultXChannel);
             var yAxis = source.DescribeChannel(DefaultYChannel);
@@ -340,7 +340,7 @@ public sealed class ModuleJsonReadandWrite
         {
             EnsureModuleData(dbPath);
 
-            using var source = new CurveSource(dbPath);
+            var source = new CurveSource(dbPath);
             foreach (var testNo in source.TestNos)
             {
                 if (!testNos.Contains(testNo))
@@ -553,14 +553,14 @@ public sealed class ModuleJsonReadandWrite
 
     /// <summary>
     /// One extraction's view of the database: the loaded curves by test number, the result
-    /// parameters' channels, the channels' units and the parameter values by test number.
+    /// parameters' channels, the channels' units and the parameter values by test number, read
+    /// through one connection that is closed once they are read.
     /// </summary>
-    private sealed class CurveSource : IDisposable
+    private sealed class CurveSource
     {
         private readonly Dictionary<string, int> _curveIndex = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<int, (int UnitClass, int UnitIndex)> _channelUnits = new();
         private readonly Dictionary<string, List<string?[]>> _parameterRows = new(StringComparer.OrdinalIgnoreCase);
-        private readonly SqlDb? _db;
 
         public CurveSource(string dbPath)
         {
@@ -582,16 +582,9 @@ public sealed class ModuleJsonReadandWrite
                 }
             }
 
-            try
-            {
-                _db = new SqlDb(dbPath);
-            }
-            catch (InvalidOperationException)
-            {
-                // Without a connection every query below gives no rows.
-            }
+            using var db = TryOpen(dbPath);
 
-            foreach (var row in Query("SELECT ParamId, Channel FROM ResultParam"))
+            foreach (var row in Query(db, "SELECT ParamId, Channel FROM ResultParam"))
             {
                 if (TryParseInt(row[0], out var paramId) && TryParseInt(row[1], out var channel) && !ResultChannels.ContainsKey(paramId))
                 {
@@ -599,7 +592,7 @@ public sealed class ModuleJsonReadandWrite
                 }
             }
 
-            foreach (var row in Query("SELECT channelid, UnitClass, UnitIndex FROM ChannelList WHERE IsSample=1"))
+            foreach (var row in Query(db, "SELECT channelid, UnitClass, UnitIndex FROM ChannelList WHERE IsSample=1"))
             {
                 if (TryParseInt(row[0], out var channelId) && !_channelUnits.ContainsKey(channelId))
                 {
@@ -609,7 +602,7 @@ public sealed class ModuleJsonReadandWrite
                 }
             }
 
-            foreach (var row in Query("SELECT TestNo, ParamId, ParamValue, ParamText FROM ParamValue"))
+            foreach (var row in Query(db, "SELECT TestNo, ParamId, ParamValue, ParamText FROM ParamValue"))
             {
                 var key = TestNoKey(row[0]);
                 if (!_parameterRows.TryGetValue(key, out var rows))
@@ -700,16 +693,16 @@ public sealed class ModuleJsonReadandWrite
         /// Rows as text. A query that cannot be prepared, such as one on a table this database
         /// lacks, gives no rows.
         /// </summary>
-        private List<string?[]> Query(string sql)
+        private static List<string?[]> Query(SqlDb? db, string sql)
         {
-            if (_db == null)
+            if (db == null)
             {
                 return new List<string?[]>();
             }
 
             try
             {
-                return SqliteQueryHelper.Execute(_db.Handle, sql).Rows.Cast<DataRow>()
+                return SqliteQueryHelper.Execute(db.Handle, sql).Rows.Cast<DataRow>()
                     .Select(row => row.ItemArray.Select(value => value?.ToString()).ToArray())
                     .ToList();
             }
@@ -719,7 +712,18 @@ public sealed class ModuleJsonReadandWrite
             }
         }
 
-        public void Dispose() => _db?.Dispose();
+        /// <summary>The database's connection; without one every query gives no rows.</summary>
+        private static SqlDb? TryOpen(string dbPath)
+        {
+            try
+            {
+                return new SqlDb(dbPath);
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
 
         /// <summary>A test number as its rows are matched: numbers by value, text as it is.</summary>
         private static string TestNoKey(string? testNo)

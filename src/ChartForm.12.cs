@@ -322,6 +322,7 @@ namespace CallaRio
                 table1.DataSource = null;
                 _reportDetailTable = null;
                 _reportSummaryTable = null;
+                UpdateDetailTableSections(null);
                 ResetSummarySections(_showSummaryStats);
                 RefreshPreview();
                 return;

@@ -144,8 +144,8 @@ namespace CallaRio
             var tableColumns = new List<TableColumn>(columns.Count);
             foreach (var column in columns)
             {
-                // The translated column name is used only when the caption is blank.
-                var caption = string.IsNullOrWhiteSpace(column.Caption) ? TranslateColumnCaption(column.ColumnName) : column.Caption;
+                // The translated column name is used when the caption is blank or only repeats the column name.
+                var caption = string.IsNullOrWhiteSpace(column.Caption) || string.Equals(column.Caption, column.ColumnName, StringComparison.Ordinal) ? TranslateColumnCaption(column.ColumnName) : column.Caption;
                 var isColor = treatColorColumn && string.Equals(column.ColumnName, ColumnColor, StringComparison.OrdinalIgnoreCase);
                 // Auto-size: dynamic widths based on column content type.
                 // Color: narrow, Specimen: wider (names can be long), Others: standard default.

@@ -99,6 +99,34 @@ public sealed class SectionTreeTests : IDisposable
         Assert.Equal(RootChildren().Count, RootChildren().Select(node => node.Order).Distinct().Count());
     }
 
+    /// <summary>Ctrl+Up and Ctrl+Down move no system node, and no node past one.</summary>
+    [Theory]
+    [InlineData(SectionNodeType.ReportTitle, 1)]
+    [InlineData(SectionNodeType.InfoSection, -1)]
+    public void SystemNodesKeepTheirPlaces(SectionNodeType type, int delta)
+    {
+        var children = RootChildren();
+        Select(children.Single(node => node.Type == type));
+
+        Call("MoveSelected", delta);
+
+        Assert.Equal(children, RootChildren());
+        Assert.Equal(0, _changes);
+    }
+
+    [Fact]
+    public void DeletingAStatisticTakesItOutOfTheSummaryTable()
+    {
+        Call("AddNode", null, SectionNodeType.SummaryTable);
+        var summary = RootChildren().Last();
+        var mean = _document.Sections.Single(node => node.ParentId == summary.Id && node.DisplayName.Contains("Mean"));
+
+        Call("RemoveSubtree", mean.Id);
+        Call("SaveAndRefresh", new object?[] { null });
+
+        Assert.Equal(new[] { "StdDev" }, summary.Data!["SelectedStats"]!.AsArray().Select(stat => stat!.ToString()));
+    }
+
     /// <summary>Delete asks for confirmation only for a deletable node and never deletes without it.</summary>
     [Theory]
     [InlineData(SectionNodeType.PageSettings, false)]

@@ -153,6 +153,7 @@ namespace CallaRio.Controls.Workbench
                          .OrderBy(x => x.Order)
                          .ToList())
             {
+                EnsureInfoSectionDataFromChildren(infoNode);
                 SyncInfoSectionChildrenFromData(infoNode);
             }
             EnsureDetailTableChildrenFromData();
@@ -1273,7 +1274,7 @@ namespace CallaRio.Controls.Workbench
         private void MoveSelected(int delta)
         {
             var node = SelectedNode;
-            if (_document == null || node == null || node.Type == SectionNodeType.Root)
+            if (_document == null || node == null || IsSystemNode(node))
             {
                 return;
             }
@@ -1286,7 +1287,7 @@ namespace CallaRio.Controls.Workbench
             }
 
             var target = index + delta;
-            if (target < 0 || target >= siblings.Count)
+            if (target < 0 || target >= siblings.Count || IsSystemNode(siblings[target]))
             {
                 return;
             }
@@ -1343,6 +1344,7 @@ namespace CallaRio.Controls.Workbench
 
             SyncInfoSectionsFromChildren();
             SyncDetailSectionsFromChildren();
+            SyncSummarySectionsFromChildren();
             DocumentChanged?.Invoke(this, EventArgs.Empty);
             RebuildTree(selectNodeId);
             UpdateCommandSurface();

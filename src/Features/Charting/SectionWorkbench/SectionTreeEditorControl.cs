@@ -224,6 +224,7 @@ public class SectionTreeEditorControl : UserControl
         {
             // Load order: info, detail and summary children are built from Data before the tree is
             // drawn.
+            EnsureInfoSectionDataFromChildren(infoNode);
             SyncInfoSectionChildrenFromData(infoNode);
         }
 
@@ -1175,7 +1176,7 @@ public class SectionTreeEditorControl : UserControl
     private void MoveSelected(int delta)
     {
         var node = SelectedNode;
-        if (_document is null || node is null || node.Type == SectionNodeType.Root)
+        if (_document is null || node is null || IsSystemNode(node))
         {
             return;
         }
@@ -1189,7 +1190,7 @@ public class SectionTreeEditorControl : UserControl
 
         var targetIndex = index + delta;
         // Moving past either end is a no-op.
-        if (targetIndex < 0 || targetIndex >= siblings.Count)
+        if (targetIndex < 0 || targetIndex >= siblings.Count || IsSystemNode(siblings[targetIndex]))
         {
             return;
         }
@@ -1238,10 +1239,12 @@ public class SectionTreeEditorControl : UserControl
             return;
         }
 
-        // Info and detail Data is rebuilt from their child nodes here, before listeners hear of
-        // the change. Whatever the children say wins over any Rows written directly into Data.
+        // Info, detail and summary Data is rebuilt from their child nodes here, before listeners
+        // hear of the change. Whatever the children say wins over any Rows written directly into
+        // Data.
         SyncInfoSectionsFromChildren();
         SyncDetailSectionsFromChildren();
+        SyncSummarySectionsFromChildren();
         DocumentChanged?.Invoke(this, EventArgs.Empty);
         RebuildTree(selectNodeId);
         UpdateCommandSurface();

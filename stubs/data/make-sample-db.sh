@@ -67,7 +67,7 @@ CREATE TABLE ParamValue (TestNo INTEGER, ParamId INTEGER, ParamValue REAL, Param
 INSERT INTO InPutList (ParamID, ParamName, UnitClass, UnitIndex, InputType, ModifyRule, ModifyType, IsSelected,
   displayName0, displaySymbol0, displayName1, displaySymbol1, displayName7, displaySymbol7, displayName8, displaySymbol8) VALUES
  (69632, 'Material',        0, 0, 20,  0,  0, 1, '材料牌号',     '',   'Material',                 '',   'Materiał',                     '',   'Материал',                         ''),
- (69682, 'Width',           3, 0, 10, 40, 20, 1, '试样宽度',     'b0', 'Width',                    'b0', 'Szerokość próbki',             'b0', 'Ширина образца',                   'b0'),
+ (69682, 'Width',           3, 0, 10, 40, 20, 1, '试样宽度',     'b0', 'Specimen width',           'b0', 'Szerokość próbki',             'b0', 'Ширина образца',                   'b0'),
  (69692, 'Thickness',       3, 0, 10, 40, 20, 1, '试样厚度',     'a0', 'Thickness',                'a0', 'Grubość próbki',               'a0', 'Толщина образца',                  'a0'),
  (69712, 'GaugeLength',     3, 0, 10, 40, 20, 1, '原始标距',     'L0', 'Original gauge length',    'L0', 'Początkowa długość pomiarowa', 'L0', 'Начальная расчётная длина',        'L0'),
  (69702, 'ExtGaugeLength',  3, 0, 10, 40, 20, 0, '引伸计标距',   'Le', 'Extensometer gauge length','Le', 'Baza ekstensometru',           'Le', 'База экстензометра',               'Le'),

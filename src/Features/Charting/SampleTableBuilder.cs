@@ -434,8 +434,8 @@ static class SampleTableBuilder
             return false;
         }
 
-        // Matching is by substring after removing spaces and underscores. "Sample No" becomes
-        // "sampleno" and matches, while "Specimen" alone has no id word and does not.
+        // Specimen words match by substring after removing spaces and underscores; a Latin id word
+        // must end a word. "Sample No" matches, while "Specimen" alone has no id word and does not.
         var normalized = title.Replace(" ", string.Empty)
                              .Replace("_", string.Empty)
                              .ToLowerInvariant();
@@ -447,12 +447,15 @@ static class SampleTableBuilder
             normalized.Contains("试件") ||
             normalized.Contains("样品");
 
+        var latinTokens = new string(title.Select(c => char.IsLetter(c) ? char.ToLowerInvariant(c) : ' ').ToArray())
+            .Split(' ', StringSplitOptions.RemoveEmptyEntries);
+
         bool hasIdWord =
-            normalized.Contains("id") ||
+            latinTokens.Any(t => t.EndsWith("id", StringComparison.Ordinal)) ||
             normalized.Contains("编号") ||
             normalized.Contains("號") ||
             normalized.Contains("号") ||
-            normalized.Contains("no");
+            latinTokens.Any(t => t.EndsWith("no", StringComparison.Ordinal));
 
         return (hasSpecimenWord && hasIdWord) || normalized is "specimenid" or "sampleid" or "试样id" or "试样编号" or "样品编号";
     }

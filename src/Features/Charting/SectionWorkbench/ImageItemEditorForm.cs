@@ -336,11 +336,17 @@ namespace CallaRio.Features.Charting.SectionWorkbench
             // SourcePath wins over ImagePath. BuildData writes only SourcePath, so a node read
             // through ImagePath is saved back under SourcePath.
             _txtPath.Text = ReadString(node.Data, "SourcePath") ?? ReadString(node.Data, "ImagePath") ?? string.Empty;
-            _nudWidth.Value = ReadDecimal(node.Data, "WidthMm");
-            _nudHeight.Value = ReadDecimal(node.Data, "HeightMm");
+            RefreshImageState(_txtPath.Text);
+            if (ReadString(node.Data, "WidthMm") != null)
+            {
+                _nudWidth.Value = ReadDecimal(node.Data, "WidthMm");
+            }
+            if (ReadString(node.Data, "HeightMm") != null)
+            {
+                _nudHeight.Value = ReadDecimal(node.Data, "HeightMm");
+            }
             // A missing or unreadable flag shows the caption by default.
             _chkCaptionVisible.Checked = ReadBool(node.Data, "CaptionVisible", defaultValue: true);
-            RefreshImageState(_txtPath.Text);
 
             var fitMode = ReadString(node.Data, "FitMode");
             if (!string.IsNullOrWhiteSpace(fitMode))

@@ -2247,7 +2247,7 @@ public class SectionTreeEditorControl : UserControl
                      .Where(x => string.Equals(x.ParentId, parentId, StringComparison.OrdinalIgnoreCase))
                      .OrderBy(x => x.Order)
                      .ThenBy(x => x.DisplayName, StringComparer.OrdinalIgnoreCase)
-                     ?? [])
+                     ?? Enumerable.Empty<ReportSectionNode>())
         {
             // Root nodes are never listed as children. The root itself is not shown, and its
             // children become the top-level items.

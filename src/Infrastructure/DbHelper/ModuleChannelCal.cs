@@ -42,8 +42,8 @@ namespace CallaRio.Infrastructure.DbHelper
         /// <summary>
         /// One entry of a channel formula. ParamId selects the source kind: 10 constant, 20 data
         /// channel, 30 user parameter, 40 calculation or result parameter. Value is the constant or
-        /// the id to look up. jisuanValue is set only for records of four or more fields, and then
-        /// it replaces the lookup.
+        /// the id to look up. jisuanValue is set only for constant records of four or more fields,
+        /// and then it replaces the lookup.
         /// </summary>
         public struct ChannelCell
         {
@@ -62,6 +62,8 @@ namespace CallaRio.Infrastructure.DbHelper
 
         // 通道缓存
         private static readonly Dictionary<string, Tuple<int, List<ChannelCell>>> ChannelCache = new Dictionary<string, Tuple<int, List<ChannelCell>>>();
+        // Composite source channels currently being computed by CalculateChannelBatch.
+        private static readonly HashSet<int> BatchChannelsInProgress = new HashSet<int>();
         /// <summary>
         /// These hold the extensometer and crosshead readings at the frame before the switch point.
         /// They persist between calls until ResetSwitchState clears them.
@@ -676,8 +678,9 @@ namespace CallaRio.Infrastructure.DbHelper
         }
 
         /// <summary>
-        /// In this recursive path, only the ids listed here are read straight from the sample.
-        /// Every other id goes through the formula lookup, and one without a formula contributes 0.
+        /// In this recursive path, the ids listed here and other physical channel ids are read
+        /// straight from the sample. Every other id goes through the formula lookup, and one
+        /// without a formula contributes 0.
         /// </summary>
         private static double GetDataChannelValueRecursive(string fileName, int channelId, PublicStructure.CurveInnerData sampleData, float coefficient, int type, double gaugeLength, double parallelLength, double area, int dot, int switchPoint, HashSet<int> visitedChannels)
         {
@@ -693,6 +696,11 @@ namespace CallaRio.Infrastructure.DbHelper
                 case 0x4000: return sampleData.fGaugeStrain1;       // FD_EXT0_SRC
                 case 0x4001: return sampleData.fGaugeStrain2;       // FD_EXT1_SRC
                 default:
+                    if (IsPhysicalChannel(channelId))
+                    {
+                        return GetDataChannelValue(fileName, channelId, sampleData, coefficient, gaugeLength, parallelLength, area, dot, switchPoint);
+                    }
+
                     // 对于计算通道，需要递归计算和循环依赖检测
                     if (visitedChannels.Contains(channelId))
                     {
@@ -1153,14 +1161,26 @@ namespace CallaRio.Infrastructure.DbHelper
                     // 复合通道：递归计算
                     float[] recursiveResult = new float[sampleData.Count];
                     // A nested composite source channel is computed as a full curve by this same
-                    // method. If that fails, its row is zeroed and this formula still runs.
-                    if (CalculateChannelBatch(fileName, channelId, sampleData, axisType, switchPoint, gaugeLength, parallelLength, area, paramValues, bendingStrainCoeff, out recursiveResult) == ChannelCalculator.CalcResult.Success)
+                    // method. If that fails, or the channel is already being computed further up,
+                    // its row is zeroed and this formula still runs.
+                    bool entered = BatchChannelsInProgress.Add(channelId);
+                    try
                     {
-                        Array.Copy(recursiveResult, sourceChannels[i], sampleData.Count);
+                        if (entered && CalculateChannelBatch(fileName, channelId, sampleData, axisType, switchPoint, gaugeLength, parallelLength, area, paramValues, bendingStrainCoeff, out recursiveResult) == ChannelCalculator.CalcResult.Success)
+                        {
+                            Array.Copy(recursiveResult, sourceChannels[i], sampleData.Count);
+                        }
+                        else
+                        {
+                            Array.Fill(sourceChannels[i], 0f);
+                        }
                     }
-                    else
+                    finally
                     {
-                        Array.Fill(sourceChannels[i], 0f);
+                        if (entered)
+                        {
+                            BatchChannelsInProgress.Remove(channelId);
+                        }
                     }
                 }
             }
@@ -1527,6 +1547,10 @@ namespace CallaRio.Infrastructure.DbHelper
                 case 0x2800: // FD_AUTO_EXT (10240)
                     return sampleData.fAutoExtensometer;
                 // 应变片通道 (FD_EXT0_SRC_EX 到 FD_EXT14_SRC)
+                case 0x4000: // FD_EXT0_SRC
+                    return sampleData.fGaugeStrain1;
+                case 0x4001: // FD_EXT1_SRC
+                    return sampleData.fGaugeStrain2;
                 case 0x4002: // FD_EXT0_SRC_EX
                     return sampleData.fGaugeStrain3;
                 case 0x4003: // FD_EXT1_SRC_EX
@@ -1971,14 +1995,16 @@ namespace CallaRio.Infrastructure.DbHelper
                 Value = ParseInt(items[1])
             };
 
-            // With four or more fields, the second field is also kept as a double, so a fractional
-            // constant survives. "10,2.5,0,0" gives Value 0 (it does not parse as int) but
-            // jisuanValue 2.5, and jisuanValue is what gets used. Records of two or three fields
-            // have no jisuanValue and are resolved by ParamId; a third field on its own is
-            // ignored.
+            // With four or more fields, a constant's second field is also kept as a double, so a
+            // fractional constant survives. "10,2.5,0,0" gives Value 0 (it does not parse as int)
+            // but jisuanValue 2.5, and jisuanValue is what gets used. Other records have no
+            // jisuanValue and are resolved by ParamId; a third field on its own is ignored.
             if (items.Length >= 4)
             {
-                cell.jisuanValue = SafeParseDouble(items[1]);
+                if (cell.ParamId == 10)
+                {
+                    cell.jisuanValue = SafeParseDouble(items[1]);
+                }
                 cell.UnitClass = ParseInt(items[2]);
                 cell.UnitIndex = ParseInt(items[3]);
             }

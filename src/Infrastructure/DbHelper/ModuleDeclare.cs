@@ -1568,7 +1568,7 @@ public static class ModuleDeclare
             }
             addr = address;
 
-            // The pattern is unanchored and takes upper-case letters only. The first "$COL$ROW"
+            // The pattern is unanchored and takes letters of either case. The first "$COL$ROW"
             // found anywhere is used, so "$B$4:$C$5" yields B4, while Address keeps the full input
             // text.
             var matches = AddressRegex.Matches(address);
@@ -1587,7 +1587,7 @@ public static class ModuleDeclare
         /// The pattern is compiled once and shared by all instances.
         /// </summary>
         private static readonly System.Text.RegularExpressions.Regex AddressRegex
-    = new System.Text.RegularExpressions.Regex(@"\$([A-Z]+)\$([1-9][0-9]*)", System.Text.RegularExpressions.RegexOptions.Compiled);
+    = new System.Text.RegularExpressions.Regex(@"\$([A-Za-z]+)\$([1-9][0-9]*)", System.Text.RegularExpressions.RegexOptions.Compiled);
     }
 
     /// <summary>
@@ -1741,15 +1741,14 @@ public static class ModuleDeclare
             }
             else
             {
-                // Pieces after a comma keep their leading space. Ranges with a colon still parse
-                // because CellWrapper's pattern is unanchored, but a lone cell such as " $B$4"
-                // fails the anchored single-cell check. Empty pieces from ",," or a trailing comma
+                // Each piece is trimmed of surrounding spaces, so a lone cell such as " $B$4"
+                // passes the anchored single-cell check. Empty pieces from ",," or a trailing comma
                 // become ranges with no corners.
-                addrs = addr.Split(',');
+                addrs = Array.ConvertAll(addr.Split(','), s => s.Trim());
             }
             foreach (var x in addrs)
             {
-                // For "$A$4, $E$3:$F$8, $3:$9", Areas[0] is 1 by 1, Areas[1] (" $E$3:$F$8") is 2
+                // For "$A$4, $E$3:$F$8, $3:$9", Areas[0] is 1 by 1, Areas[1] ("$E$3:$F$8") is 2
                 // by 6, and Areas[2] is wide with Width and Height 0.
                 rectRanges.Add(new RectRangeWrapper(x));
             }

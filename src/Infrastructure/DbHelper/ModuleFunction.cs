@@ -2545,7 +2545,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
             try
             {
-                return Encoding.UTF8.GetString(bytes);
+                return new UTF8Encoding(false, true).GetString(bytes);
             }
             catch (DecoderFallbackException)
             {

@@ -54,6 +54,8 @@ public sealed class ReportPrintDocument : PrintDocument
     private int _sectionCursor;
     private int _pageNumber;
     private string? _pendingNoteText; // 存储分页时未渲染的备注正文
+    private int _infoRowCursor; // First info grid row not yet drawn when an info section spans pages
+    private float _pageBodyTop; // y where the first block of the current page starts
     private bool UsesFullTableBorders =>
         _options.TableBorderStyle == TableBorderStyle.Full;
 
@@ -117,6 +119,7 @@ public sealed class ReportPrintDocument : PrintDocument
         _sectionCursor = 0;
         _pageNumber = 1;
         _pendingNoteText = null;
+        _infoRowCursor = 0;
         _detailSectionIndices.Clear();
         _detailRowIndices.Clear();
         _summarySectionIndices.Clear();
@@ -237,6 +240,7 @@ public sealed class ReportPrintDocument : PrintDocument
             headerDrawn = true;
         }
 
+        _pageBodyTop = y;
         var renderOrder = GetRenderOrder();
         // _sectionCursor survives between OnPrintPage calls. When a block reports it did not fit,
         // the page ends without advancing the cursor, and the same block resumes on the next page
@@ -396,7 +400,7 @@ public sealed class ReportPrintDocument : PrintDocument
             fixFileRow))
         {
             // The key is only kept once the whole section has been drawn. A failure removes it so
-            // the section is tried again from its start on the next page.
+            // the section is tried again on the next page, from the first row not yet drawn.
             _renderedInfoSections.Remove(key);
             return false;
         }
@@ -782,7 +786,7 @@ public sealed class ReportPrintDocument : PrintDocument
         float bottom,
         int desiredRows)
     {
-        if (!string.IsNullOrWhiteSpace(sectionTitle))
+        if (_infoRowCursor == 0 && !string.IsNullOrWhiteSpace(sectionTitle))
         {
             var sectionHeight = _fontSectionTitle.GetHeight(g) + MmToHi(2);
             if (y + sectionHeight > bottom)
@@ -864,10 +868,11 @@ public sealed class ReportPrintDocument : PrintDocument
         var rowHeight = Math.Max(MmToHi((float)_options.InfoLineHeightMm), Math.Max(labelHeight, valueHeight));
         var rowGap = MmToHi(2);
 
-        for (var row = 0; row < desiredRowCount; row++)
+        for (var row = _infoRowCursor; row < desiredRowCount; row++)
         {
             if (y + rowHeight > bottom)
             {
+                _infoRowCursor = row;
                 return false;
             }
 
@@ -930,6 +935,7 @@ public sealed class ReportPrintDocument : PrintDocument
             }
         }
 
+        _infoRowCursor = 0;
         return true;
     }
 
@@ -1155,7 +1161,7 @@ public sealed class ReportPrintDocument : PrintDocument
     private bool RenderNoteBox_Simple(Graphics g, string title, string text, float left, ref float y, float width, float bottom)
     {
         var titleText = string.IsNullOrWhiteSpace(title) ? string.Empty : title.Trim();
-        var bodyText = text ?? string.Empty;
+        var bodyText = _pendingNoteText ?? text ?? string.Empty;
         // A body made only of blanks still reserves one line height per logical line. Three empty
         // lines reserve three line heights.
         var logicalLineCount = Math.Max(1, CountLogicalLines(bodyText));
@@ -1170,18 +1176,31 @@ public sealed class ReportPrintDocument : PrintDocument
         var textHeight = textSize.Height + MmToHi(4);
         var totalHeight = titleHeight + textHeight;
 
+        string? remainder = null;
         if (y + totalHeight > bottom)
         {
-            // A note box is never split. When the whole box does not fit, the body is held and the
-            // section moves intact to the next page.
-            _pendingNoteText = bodyText;
-            return false;
+            if (y > _pageBodyTop || !hasBodyContent)
+            {
+                // A note box that fits an empty page is never split. When the whole box does not
+                // fit, the body is held and the section moves intact to the next page.
+                _pendingNoteText = bodyText;
+                return false;
+            }
+
+            // A box taller than an empty page fills the rest of this page and carries the
+            // remaining body text over.
+            totalHeight = bottom - y;
+            textHeight = totalHeight - titleHeight;
+            g.MeasureString(bodyText, _fontValue, new SizeF(width - 8, Math.Max(1, textHeight - MmToHi(4))), _formatTopLeft, out var fittedChars, out _);
+            fittedChars = Math.Max(1, fittedChars);
+            remainder = fittedChars < bodyText.Length ? bodyText[fittedChars..] : null;
+            bodyText = bodyText[..fittedChars];
         }
 
-        // The held body from the previous page takes precedence, then the hold is cleared so later
-        // pages draw from the block's own text.
-        var renderText = _pendingNoteText ?? bodyText;
-        _pendingNoteText = null;
+        // The held body from the previous page is already in bodyText; the hold then keeps only
+        // text still to draw, so later pages draw from the block's own text.
+        var renderText = bodyText;
+        _pendingNoteText = remainder;
 
         g.DrawRectangle(Pens.Black, left, y, width, totalHeight);
         var innerLeft = left + MmToHi(1);
@@ -1213,7 +1232,7 @@ public sealed class ReportPrintDocument : PrintDocument
         }
 
         y += totalHeight;
-        return true;
+        return remainder is null;
     }
 
     private static int CountLogicalLines(string text)
@@ -1418,10 +1437,17 @@ public sealed class ReportPrintDocument : PrintDocument
 
             var totalBlockHeight = displayHeight + captionHeight + MmToHi(4);
             // Each image moves whole to the next page. index keeps pointing at it, so images
-            // already drawn are not repeated.
+            // already drawn are not repeated. One taller than an empty page is scaled down to fit.
             if (y + totalBlockHeight > bottom)
             {
-                return false; // 本页放不下
+                var fittedHeight = bottom - y - captionHeight - MmToHi(4);
+                if (y > _pageBodyTop + MmToHi(1) || fittedHeight <= 0)
+                {
+                    return false; // 本页放不下
+                }
+
+                maxWidth *= fittedHeight / displayHeight;
+                displayHeight = fittedHeight;
             }
 
             var rowTop = y;

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Drawing.Printing;
 using System.Text.RegularExpressions;
 using CallaRio.Models;
 using CallaRio.Models.SectionWorkbench;
@@ -204,5 +206,31 @@ public class ReportExporterTests : IDisposable
         Assert.True(box.Success);
         Assert.Equal(841.9, double.Parse(box.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0);
         Assert.Equal(595.3, double.Parse(box.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0);
+    }
+
+    /// <summary>
+    /// Info rows, a note box and an image that are each taller than a page go on from where they
+    /// stopped, are split or are shrunk to the page, so the print ends.
+    /// </summary>
+    [Fact]
+    public void Print_ends_when_info_rows_a_note_or_an_image_are_taller_than_a_page()
+    {
+        using var tall = new Bitmap(100, 1000);
+        using var png = new MemoryStream();
+        tall.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+        var model = Model() with
+        {
+            InfoFields = Enumerable.Range(1, 60).Select(field => new InfoField("Field " + field, "Value")).ToList(),
+            Images = new[] { new ImageSection("Tall", png.ToArray(), 0, 0, true) },
+            NoteTitle = "Notes",
+            NoteText = string.Join("\n", Enumerable.Range(1, 150).Select(line => "Line " + line)),
+        };
+        using var document = new ReportPrintDocument(model, Options() with { FixFileRow = 60 }) { PrintController = new PreviewPrintController() };
+        var pages = 0;
+        document.PrintPage += (_, e) => e.Cancel = ++pages > 20;
+
+        document.Print();
+
+        Assert.InRange(pages, 4, 10);
     }
 }

@@ -344,11 +344,12 @@ namespace CallaRio
             SyncPageSettingsStateFromWorkbenchNode();
             SyncFooterStateFromWorkbenchNode();
             SyncFieldsFromWorkbenchInfoNodes();
-            // The first matching branch wins. A changed detail selection rebinds the sample table
-            // and returns, so a summary or plot change made in the same event is not handled until
-            // the next one.
+            // The first matching branch wins. A detail selection takes the summary selection too,
+            // rebinds the sample table and returns, so a plot change made in the same event is not
+            // handled until the next one.
             if (SyncDetailSelectionFromWorkbenchNode())
             {
+                SyncSummarySelectionFromWorkbenchNode();
                 BindSampleTable();
                 return;
             }

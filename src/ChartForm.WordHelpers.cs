@@ -1,7 +1,7 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using DocB = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
 using Pic = DocumentFormat.OpenXml.Drawing.Pictures;
 using A = DocumentFormat.OpenXml.Drawing;
 using Color = System.Drawing.Color;
@@ -57,21 +57,21 @@ namespace CallaRio
             long cy = Math.Max(1L, MmToEmu(heightMm > 0 ? heightMm : widthMm * 0.6));
 
             return new Drawing(
-                new DocB.Inline(
-                    new DocB.Extent { Cx = cx, Cy = cy },
-                    new DocB.EffectExtent
+                new DW.Inline(
+                    new DW.Extent { Cx = cx, Cy = cy },
+                    new DW.EffectExtent
                     {
                         LeftEdge = 0L,
                         TopEdge = 0L,
                         RightEdge = 0L,
                         BottomEdge = 0L
                     },
-                    new DocB.DocProperties
+                    new DW.DocProperties
                     {
                         Id = (uint)drawingId++,
                         Name = description ?? $"Image{drawingId}"
                     },
-                    new DocB.NonVisualGraphicFrameDrawingProperties(
+                    new DW.NonVisualGraphicFrameDrawingProperties(
                         new A.GraphicFrameLocks { NoChangeAspect = true }),
                     new A.Graphic(
                         new A.GraphicData(

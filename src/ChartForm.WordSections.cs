@@ -24,7 +24,6 @@ using TableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
 using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
 using WordBold = DocumentFormat.OpenXml.Wordprocessing.Bold;
 using WordColor = DocumentFormat.OpenXml.Wordprocessing.Color;
-using WordHorizontalAlignmentValues = DocumentFormat.OpenXml.Spreadsheet.HorizontalAlignmentValues;
 using WordItalic = DocumentFormat.OpenXml.Wordprocessing.Italic;
 using WordJustificationValues = DocumentFormat.OpenXml.Wordprocessing.JustificationValues;
 using WordParagraphMarkRunProperties = DocumentFormat.OpenXml.Wordprocessing.ParagraphMarkRunProperties;
@@ -34,9 +33,6 @@ using WordRunProperties = DocumentFormat.OpenXml.Wordprocessing.RunProperties;
 using WordTableRowHeight = DocumentFormat.OpenXml.Wordprocessing.TableRowHeight;
 using WordTableStyle = DocumentFormat.OpenXml.Wordprocessing.TableStyle;
 using WordUnderlineValues = DocumentFormat.OpenXml.Wordprocessing.UnderlineValues;
-using OpenColor = System.Drawing.Color;
-using SimpleDataTable = System.Data.DataTable;
-using SimpleTable = DocumentFormat.OpenXml.Wordprocessing.Table;
 
 namespace CallaRio
 {
@@ -82,7 +78,7 @@ namespace CallaRio
 
             // A width of 5000 in Pct units (fiftieths of a percent) is 100% of the text width. All
             // borders are nil, so the grid prints as plain aligned text.
-            SimpleTable table = new SimpleTable(
+            Table table = new Table(
                 new TableProperties(
                     new TableWidth { Type = TableWidthUnitValues.Pct, Width = "5000" },
                     new TableBorders(
@@ -177,7 +173,7 @@ namespace CallaRio
                     CreateStyledParagraph(section.Title, (_printOptions.FontOptions ?? new ReportFontOptions()).SectionTitle, WordJustificationValues.Left, false)
                 });
             }
-            SimpleTable element = BuildSectionTable(section);
+            Table element = BuildSectionTable(section);
             body.Append(new OpenXmlElement[1]
             {
                 element

@@ -55,11 +55,11 @@ namespace CallaRio
                     continue;
                 }
 
-                // Only IDs in the range 1 to 131071 overwrite itemIDs from the runtime channel
-                // table. Other IDs keep whatever name itemIDs already holds.
+                // Only IDs in the range 1 to 131071 overwrite channelNamesById from the runtime channel
+                // table. Other IDs keep whatever name channelNamesById already holds.
                 if (axis.ParamId > 0 && !string.IsNullOrWhiteSpace(axis.Name) && axis.ParamId < 131072)
                 {
-                    itemIDs[axis.ParamId] = axis.Name;
+                    channelNamesById[axis.ParamId] = axis.Name;
                 }
             }
 
@@ -74,9 +74,9 @@ namespace CallaRio
                     cboX.Items.Clear();
                     cboY.Items.Clear();
 
-                    // X and Y receive the same list in the same itemIDs enumeration order. Blank
+                    // X and Y receive the same list in the same channelNamesById enumeration order. Blank
                     // names are skipped so they never appear as choices.
-                    foreach (KeyValuePair<int, string> item in itemIDs)
+                    foreach (KeyValuePair<int, string> item in channelNamesById)
                     {
                         if (string.IsNullOrWhiteSpace(item.Value))
                         {
@@ -135,7 +135,7 @@ namespace CallaRio
                 return (currentChannelId, text);
             }
 
-            // TryResolveChannelId may add the resolved name to itemIDs as a side effect.
+            // TryResolveChannelId may add the resolved name to channelNamesById as a side effect.
             if (!string.IsNullOrWhiteSpace(text) && TryResolveChannelId(text, out int resolvedId))
             {
                 return (resolvedId, text);
@@ -150,7 +150,7 @@ namespace CallaRio
         /// </summary>
         private void RestoreAxisSelection(ComboBox combo, ValueTuple<int?, string> snapshot)
         {
-            if (snapshot.Item1.HasValue && itemIDs.TryGetValue(snapshot.Item1.Value, out string? channelName)
+            if (snapshot.Item1.HasValue && channelNamesById.TryGetValue(snapshot.Item1.Value, out string? channelName)
                 && !string.IsNullOrWhiteSpace(channelName))
             {
                 EnsureComboSelection(combo, channelName);
@@ -282,12 +282,12 @@ namespace CallaRio
         }
 
         /// <summary>
-        /// Looks up the name in itemIDs, then the runtime channel table, then the curve layout. Any
-        /// hit is cached in itemIDs. Unlike RefreshAxisComboItems, no ID range limit applies here.
+        /// Looks up the name in channelNamesById, then the runtime channel table, then the curve layout. Any
+        /// hit is cached in channelNamesById. Unlike RefreshAxisComboItems, no ID range limit applies here.
         /// </summary>
         private bool TryResolveChannelName(int channelId, out string channelName)
         {
-            if (itemIDs.TryGetValue(channelId, out channelName))
+            if (channelNamesById.TryGetValue(channelId, out channelName))
             {
                 return true;
             }
@@ -297,7 +297,7 @@ namespace CallaRio
                 if (axis.ParamId == channelId && !string.IsNullOrWhiteSpace(axis.Name))
                 {
                     channelName = axis.Name;
-                    itemIDs[channelId] = channelName;
+                    channelNamesById[channelId] = channelName;
                     EnsureAxisSelection(cboX, channelName);
                     EnsureAxisSelection(cboY, channelName);
                     return true;
@@ -313,7 +313,7 @@ namespace CallaRio
                     if (int.TryParse(row.XParamId, out int xParamId) && xParamId == channelId && !string.IsNullOrWhiteSpace(row.XName))
                     {
                         channelName = row.XName;
-                        itemIDs[channelId] = channelName;
+                        channelNamesById[channelId] = channelName;
                         EnsureAxisSelection(cboX, channelName);
                         EnsureAxisSelection(cboY, channelName);
                         return true;
@@ -322,7 +322,7 @@ namespace CallaRio
                     if (int.TryParse(row.YParamId, out int yParamId) && yParamId == channelId && !string.IsNullOrWhiteSpace(row.YName))
                     {
                         channelName = row.YName;
-                        itemIDs[channelId] = channelName;
+                        channelNamesById[channelId] = channelName;
                         EnsureAxisSelection(cboX, channelName);
                         EnsureAxisSelection(cboY, channelName);
                         return true;
@@ -337,11 +337,11 @@ namespace CallaRio
         /// <summary>
         /// Names are matched case-insensitively, and the first match in lookup order decides the
         /// ID. The lookup order is the same as TryResolveChannelName, and hits from later sources
-        /// are cached into itemIDs.
+        /// are cached into channelNamesById.
         /// </summary>
         private bool TryResolveChannelId(string channelName, out int channelId)
         {
-            foreach (KeyValuePair<int, string> item in itemIDs)
+            foreach (KeyValuePair<int, string> item in channelNamesById)
             {
                 if (string.Equals(item.Value, channelName, StringComparison.OrdinalIgnoreCase))
                 {
@@ -355,7 +355,7 @@ namespace CallaRio
                 if (!string.IsNullOrWhiteSpace(axis.Name) && string.Equals(axis.Name, channelName, StringComparison.OrdinalIgnoreCase))
                 {
                     channelId = axis.ParamId;
-                    itemIDs[channelId] = axis.Name;
+                    channelNamesById[channelId] = axis.Name;
                     return true;
                 }
             }
@@ -366,14 +366,14 @@ namespace CallaRio
                 {
                     if (!string.IsNullOrWhiteSpace(row.XName) && string.Equals(row.XName, channelName, StringComparison.OrdinalIgnoreCase) && int.TryParse(row.XParamId, out int xId))
                     {
-                        itemIDs[xId] = row.XName;
+                        channelNamesById[xId] = row.XName;
                         channelId = xId;
                         return true;
                     }
 
                     if (!string.IsNullOrWhiteSpace(row.YName) && string.Equals(row.YName, channelName, StringComparison.OrdinalIgnoreCase) && int.TryParse(row.YParamId, out int yId))
                     {
-                        itemIDs[yId] = row.YName;
+                        channelNamesById[yId] = row.YName;
                         channelId = yId;
                         return true;
                     }
@@ -777,25 +777,25 @@ namespace CallaRio
         {
             // Returns an empty list, never null. Units are kept in first-seen order and
             // deduplicated case-insensitively.
-            var uords = new List<string>();
+            var units = new List<string>();
             if (_extraction?.CurveLayout == null || string.IsNullOrWhiteSpace(axisName))
             {
-                return uords;
+                return units;
             }
 
-            var uHash = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var seenUnits = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (CurveItem row in _extraction.CurveLayout)
             {
                 string rowName = isXAxis ? row.XName : row.YName;
                 string rowUnit = isXAxis ? row.XUnit : row.YUnit;
                 if (!string.IsNullOrWhiteSpace(rowName)
                     && string.Equals(rowName, axisName, StringComparison.OrdinalIgnoreCase)
-                    && !string.IsNullOrWhiteSpace(rowUnit) && uHash.Add(rowUnit))
+                    && !string.IsNullOrWhiteSpace(rowUnit) && seenUnits.Add(rowUnit))
                 {
-                    uords.Add(rowUnit);
+                    units.Add(rowUnit);
                 }
             }
-            return uords;
+            return units;
         }
 
         private void SuppressAxisEvents(Action action)

@@ -144,16 +144,16 @@ namespace CallaRio
 
 
         /// <summary>
-        /// Draws a progress fill on one row, scaled by tmpProg. Example: a row 400 px wide at
-        /// tmpProg 0.25 gets a 100 px fill, and tmpProg also sets the alpha.
+        /// Draws a progress fill on one row, scaled by rowProgress. Example: a row 400 px wide at
+        /// rowProgress 0.25 gets a 100 px fill, and rowProgress also sets the alpha.
         /// </summary>
         private void table1_RowPaint(object sender, TablePaintRowEventArgs e)
         {
-            if (tmpRowIndex == e.RowIndex && tmpProg > 0)
+            if (progressRowIndex == e.RowIndex && rowProgress > 0)
             {
                 e.g.Fill(
-                    Style.rgba(Style.Db.SuccessBorder, tmpProg),
-                    new Rectangle(e.Rect.X, e.Rect.Y, (int)(e.Rect.Width * tmpProg), e.Rect.Height)
+                    Style.rgba(Style.Db.SuccessBorder, rowProgress),
+                    new Rectangle(e.Rect.X, e.Rect.Y, (int)(e.Rect.Width * rowProgress), e.Rect.Height)
                 );
             }
         }
@@ -174,7 +174,7 @@ namespace CallaRio
                 fixfile.BindFields(_fields);
             }
         }
-        private void FrmChartSetup_Load()
+        private void InitializeAxisCombos()
         {
             RefreshAxisComboItems(preserveSelection: false);
         }

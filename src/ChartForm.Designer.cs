@@ -518,7 +518,7 @@ namespace CallaRio
             this.toolStripButton1.Name = "toolStripButton1";
             this.toolStripButton1.Size = new System.Drawing.Size(44, 22);
             this.toolStripButton1.Text = "100%";
-            this.toolStripButton1.Click += new System.EventHandler(this.BtnZoomClick);
+            this.toolStripButton1.Click += new System.EventHandler(this.BtnZoomReset_Click);
             // 
             // btnZoomAuto
             // 

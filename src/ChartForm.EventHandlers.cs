@@ -398,7 +398,7 @@ public partial class ChartForm
 
         try
         {
-            if (!TryGetAxisSelection(out _, out string xAxisChannel, out _, out string yAxisChannel))
+            if (!TryGetAxisSelection(out _, out string xUnit, out _, out string yUnit))
             {
                 ShowInfo("InfoSelectAxis");
                 return;
@@ -406,12 +406,12 @@ public partial class ChartForm
 
             // Units are chosen by channel, not by axis position, so the exporter receives them in
             // a fixed channel order whichever axis holds each channel.
-            string xAxisUnit = _xChan == 4098 ? xAxisChannel : yAxisChannel;
-            string yAxisUnit = _xChan == 4097 ? xAxisChannel : yAxisChannel;
+            string displacementUnit = _xChan == 4098 ? xUnit : yUnit;
+            string forceUnit = _xChan == 4097 ? xUnit : yUnit;
             // The scale is the inverse of the unit coefficient, so a coefficient of 1000 gives
             // 0.001. Clamping to double.Epsilon keeps the divisor positive.
-            double xAxisScale = 1d / Math.Max(GetSelectedUnitCoefficient(4098, xAxisUnit, 1d), double.Epsilon);
-            double yAxisScale = 1d / Math.Max(GetSelectedUnitCoefficient(4097, yAxisUnit, 1d), double.Epsilon);
+            double displacementScale = 1d / Math.Max(GetSelectedUnitCoefficient(4098, displacementUnit, 1d), double.Epsilon);
+            double forceScale = 1d / Math.Max(GetSelectedUnitCoefficient(4097, forceUnit, 1d), double.Epsilon);
 
             using SaveFileDialog saveFileDialog = new SaveFileDialog
             {
@@ -428,10 +428,10 @@ public partial class ChartForm
             CyclicForceDisplacementExcelExporter.Export(
                 saveFileDialog.FileName,
                 _cyclicCurveAnalysisResult,
-                xAxisScale,
-                yAxisScale,
-                xAxisUnit,
-                yAxisUnit);
+                displacementScale,
+                forceScale,
+                displacementUnit,
+                forceUnit);
             ShowInfo("InfoCyclicCurveExportSuccess", saveFileDialog.FileName);
         }
         catch (Exception ex)

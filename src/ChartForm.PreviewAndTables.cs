@@ -124,7 +124,7 @@ namespace CallaRio
             AdjustZoom(1.1);
         }
 
-        private void BtnZoomClick(object sender, EventArgs e)
+        private void BtnZoomReset_Click(object sender, EventArgs e)
         {
             ResetZoom();
         }
@@ -517,11 +517,11 @@ namespace CallaRio
                 // Columns are sliced by position, so the colour and specimen columns land only in
                 // the group that holds them. With the colour column first in the table, only the
                 // first section is marked as carrying the sample.
-                var includeSample = columnsForSection.Any(c => string.Equals(c.ColumnName, ColumnColor, StringComparison.OrdinalIgnoreCase));
+                var hasColorColumn = columnsForSection.Any(c => string.Equals(c.ColumnName, ColumnColor, StringComparison.OrdinalIgnoreCase));
                 // Only the first section carries the title, so continuation groups print without a
                 // repeated heading.
                 var sectionTitle = index == 0 ? title : string.Empty;
-                yield return CreateTableSection(source, sectionTitle, includeSample, columnsForSection);
+                yield return CreateTableSection(source, sectionTitle, hasColorColumn, columnsForSection);
             }
         }
 

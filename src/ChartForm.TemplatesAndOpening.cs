@@ -787,8 +787,8 @@ public partial class ChartForm
     {
         // Entries are only added or overwritten, never removed, so names from every earlier
         // language stay mapped. For the same text, an axis name processed later replaces the
-        // itemIDs entry.
-        foreach (var pair in itemIDs)
+        // channelNamesById entry.
+        foreach (var pair in channelNamesById)
         {
             if (string.IsNullOrWhiteSpace(pair.Value))
             {
@@ -825,7 +825,7 @@ public partial class ChartForm
 
     /// <summary>
     /// Series are matched to layouts by name, ignoring case. Series without a layout keep their old
-    /// axis names. itemIDs receives the localized names.
+    /// axis names. channelNamesById receives the localized names.
     /// </summary>
     private void ApplyLocalizedCurveLayoutNames()
     {
@@ -843,14 +843,14 @@ public partial class ChartForm
                 {
                     var newName = ResolveLocalizedChannelName(xId, layout.XName);
                     layout.XName = newName;
-                    itemIDs[xId] = newName;
+                    channelNamesById[xId] = newName;
                 }
 
                 if (int.TryParse(layout.YParamId, out var yId))
                 {
                     var newName = ResolveLocalizedChannelName(yId, layout.YName);
                     layout.YName = newName;
-                    itemIDs[yId] = newName;
+                    channelNamesById[yId] = newName;
                 }
 
                 localized[layout.Name] = (layout.XName, layout.YName);
@@ -899,7 +899,7 @@ public partial class ChartForm
     }
 
     /// <summary>
-    /// The axis and unit selections are captured before itemIDs and the extraction are reset,
+    /// The axis and unit selections are captured before channelNamesById and the extraction are reset,
     /// because the combos are then refilled with names in the new language. If EnsureExtraction
     /// fails, the method returns without redrawing and the snapshots are dropped. Errors are shown,
     /// not rethrown.
@@ -918,7 +918,7 @@ public partial class ChartForm
         var yUnitSnapshot = CaptureComboText(cboYUnit);
         try
         {
-            itemIDs = new Dictionary<int, string>();
+            channelNamesById = new Dictionary<int, string>();
             _moduleDataLoaded = false;
             _extraction = null;
             EnsureModuleDataLoaded();

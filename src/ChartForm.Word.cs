@@ -56,15 +56,15 @@ public partial class ChartForm
 
         // The header has top, left and right borders and the content has bottom, left and right,
         // so the two paragraphs together draw one closed box.
-        var borders = new ParagraphBorders(
+        var headerBorders = new ParagraphBorders(
             new TopBorder { Val = BorderValues.Single, Size = 4, Color = "000000" },
             new LeftBorder { Val = BorderValues.Single, Size = 4, Color = "000000" },
             new RightBorder { Val = BorderValues.Single, Size = 4, Color = "000000" });
 
-        var spacing = new SpacingBetweenLines() { Before = "100", After = "100" };
+        var headerSpacing = new SpacingBetweenLines() { Before = "100", After = "100" };
 
-        pPropsH.Append(new OpenXmlElement[] { borders });
-        pPropsH.Append(new OpenXmlElement[] { spacing });
+        pPropsH.Append(new OpenXmlElement[] { headerBorders });
+        pPropsH.Append(new OpenXmlElement[] { headerSpacing });
 
         pHeader.Append(new OpenXmlElement[] { pPropsH });
 
@@ -82,21 +82,21 @@ public partial class ChartForm
         var pContent = new Paragraph();
         var pPropsC = new ParagraphProperties();
 
-        var borders2 = new ParagraphBorders(
+        var contentBorders = new ParagraphBorders(
             new BottomBorder { Val = BorderValues.Single, Size = 4, Color = "000000" },
             new LeftBorder { Val = BorderValues.Single, Size = 4, Color = "000000" },
             new RightBorder { Val = BorderValues.Single, Size = 4, Color = "000000" });
 
         // Use exact height to control box size
-        var spacing2 = new SpacingBetweenLines();
+        var contentSpacing = new SpacingBetweenLines();
         // 56.7 is roughly twips per millimetre (1440 / 25.4). A 30 mm box gives 1701 twips, and
         // the exact rule fixes each line at that height, so one line of text sets the box height.
         int twips = (int)(heightMm * 56.7); // Approx conversion
-        spacing2.Line = twips.ToString();
-        spacing2.LineRule = LineSpacingRuleValues.Exact; // Force height
+        contentSpacing.Line = twips.ToString();
+        contentSpacing.LineRule = LineSpacingRuleValues.Exact; // Force height
 
-        pPropsC.Append(new OpenXmlElement[] { borders2 });
-        pPropsC.Append(new OpenXmlElement[] { spacing2 });
+        pPropsC.Append(new OpenXmlElement[] { contentBorders });
+        pPropsC.Append(new OpenXmlElement[] { contentSpacing });
 
         pContent.Append(new OpenXmlElement[] { pPropsC });
 

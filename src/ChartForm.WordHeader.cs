@@ -147,9 +147,9 @@ namespace CallaRio
             }
 
             row.Append(logoCell);
-            double titleWidthMm = logoDrawing == null ? 0 : 5;
+            double logoGapMm = logoDrawing == null ? 0 : 5;
             // With a 42 mm logo and the 5 mm gap in 180 mm content, this cell gets 133 mm.
-            double middleCellWidthMm = Math.Max(PhysicalPrinterBottomMarginCompensationMm, contentWidthMm - logoWidthMm - titleWidthMm);
+            double middleCellWidthMm = Math.Max(PhysicalPrinterBottomMarginCompensationMm, contentWidthMm - logoWidthMm - logoGapMm);
             TableCell middleCell = new TableCell();
 
             middleCell.Append(new TableCellProperties(

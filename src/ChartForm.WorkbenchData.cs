@@ -304,7 +304,7 @@ namespace CallaRio
 
             var axisItems = new JsonArray();
             // Axis items are ordered by key, and blank values are skipped.
-            foreach (var item in itemIDs.OrderBy(k => k.Key))
+            foreach (var item in channelNamesById.OrderBy(k => k.Key))
             {
                 if (!string.IsNullOrWhiteSpace(item.Value))
                 {

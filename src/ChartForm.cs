@@ -90,7 +90,7 @@ namespace CallaRio
         /// <summary>
         /// 功能:处理数据库/数据源相关操作。
         /// </summary>
-        private Dictionary<int, string> itemIDs = new Dictionary<int, string>();
+        private Dictionary<int, string> channelNamesById = new Dictionary<int, string>();
 
         /// <summary>
         /// 功能:处理页眉相关设置与编辑。
@@ -190,8 +190,8 @@ namespace CallaRio
         private readonly System.Windows.Forms.Timer _selectionPreviewTimer = new System.Windows.Forms.Timer { Interval = 220 };
 
         // UI editing state
-        private int tmpRowIndex = -1;
-        private float tmpProg = 0;
+        private int progressRowIndex = -1;
+        private float rowProgress = 0;
 
         // Multiline summary selection (middle button + panels)
         private readonly ListBox lstSelectedParameters = new ListBox();
@@ -271,12 +271,12 @@ namespace CallaRio
             fixfile.CommandRequested += Fixfile_CommandRequested;
 
             //修改字体大小
-            var bigFont = new System.Drawing.Font("Segoe UI", table2.Font.Size, System.Drawing.FontStyle.Regular);
-            table2.Font = bigFont;
+            var tableFont = new System.Drawing.Font("Segoe UI", table2.Font.Size, System.Drawing.FontStyle.Regular);
+            table2.Font = tableFont;
             if (dgvFixfile != null)
             {
-                dgvFixfile.DefaultCellStyle.Font = bigFont;
-                dgvFixfile.ColumnHeadersDefaultCellStyle.Font = bigFont;
+                dgvFixfile.DefaultCellStyle.Font = tableFont;
+                dgvFixfile.ColumnHeadersDefaultCellStyle.Font = tableFont;
             }
             // These calls run before _dbPath and _samples are assigned below. _samples is still
             // null here, so nothing called from this point may read HasStartupSelection.
@@ -633,7 +633,7 @@ namespace CallaRio
                 CallaRio.Features.Charting.SampleTableBuilder.Build(_dbPath, _samples));
             ThrowIfStartupClosing();
             // 在后台线程完成后，主线程执行 UI 初始化
-            FrmChartSetup_Load();
+            InitializeAxisCombos();
             ApplyInitialAxisSelection();
             ApplyAxisDefaultsFromConfig();
             SyncPlotSelectionFromWorkbenchNode(null);

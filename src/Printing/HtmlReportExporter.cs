@@ -213,8 +213,8 @@ public static class HtmlReportExporter
     {
         // The MIME type is chosen by suffix alone: .jpg or .jpeg gives JPEG, anything else is
         // labelled PNG.
-        var ext = name.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase) ? "image/jpeg" : "image/png";
-        return "data:" + ext + ";base64," + Convert.ToBase64String(data);
+        var mimeType = name.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || name.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase) ? "image/jpeg" : "image/png";
+        return "data:" + mimeType + ";base64," + Convert.ToBase64String(data);
     }
 
     private static void AppendCss(StringBuilder html, ReportRenderOptions options, ReportFontOptions fonts)

@@ -41,8 +41,8 @@ public static class PdfReportExporter
         var (pageWidthMm, pageHeightMm) = ResolvePageSizeMm(options);
         float pageWidthPt = MmToPoint(pageWidthMm);
         float pageHeightPt = MmToPoint(pageHeightMm);
-        int raster215W = Math.Max(1, (int)Math.Round(pageWidthMm / 25.4 * RasterDpi));
-        int raster215H = Math.Max(1, (int)Math.Round(pageHeightMm / 25.4 * RasterDpi));
+        int rasterWidthPx = Math.Max(1, (int)Math.Round(pageWidthMm / 25.4 * RasterDpi));
+        int rasterHeightPx = Math.Max(1, (int)Math.Round(pageHeightMm / 25.4 * RasterDpi));
 
         using var document = SKDocument.CreatePdf(filePath);
         using var paint = new SKPaint { FilterQuality = SKFilterQuality.High, IsAntialias = true };
@@ -50,8 +50,8 @@ public static class PdfReportExporter
         {
             foreach (var source in pages)
             {
-                using var preview215 = RenderPreviewPage(source.Image, raster215W, raster215H);
-                using var skBitmap = ToSkBitmap(preview215);
+                using var pageBitmap = RenderPreviewPage(source.Image, rasterWidthPx, rasterHeightPx);
+                using var skBitmap = ToSkBitmap(pageBitmap);
                 using var canvas = document.BeginPage(pageWidthPt, pageHeightPt);
                 canvas.Clear(SKColors.White);
                 // The bitmap fills the whole page, because margins are already part of the

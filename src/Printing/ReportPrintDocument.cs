@@ -847,10 +847,10 @@ public sealed class ReportPrintDocument : PrintDocument
 
         // FixFileRow is the desired row count; zero or negative is treated as 1. Buckets are then
         // the columns needed to hold every field in that many rows.
-        var bucketsPerPage = Math.Max(1, desiredRows);
-        var bucketsNeeded = (int)Math.Ceiling(fields.Count / (double)bucketsPerPage);
+        var rowsPerBucket = Math.Max(1, desiredRows);
+        var bucketsNeeded = (int)Math.Ceiling(fields.Count / (double)rowsPerBucket);
         var fieldBucketsPerPage = Math.Max(1, Math.Min(maxFieldBucketsForData, bucketsNeeded));
-        var desiredRowCount = bucketsPerPage;
+        var desiredRowCount = rowsPerBucket;
 
         // If the page is too narrow for enough buckets, the row count grows instead. For 7 fields
         // with 3 desired rows but room for only 2 buckets, 2*3 < 7, so the grid becomes 2 buckets
@@ -1266,31 +1266,31 @@ public sealed class ReportPrintDocument : PrintDocument
         using var pen = new Pen(Color.Black, 1);
 
         // 测量姓名文字宽度以便线条紧贴文字的末尾
-        var size1 = g.MeasureString(ModuleDeclare.Name1, _fontSectionTitle);
-        var size2 = g.MeasureString(ModuleDeclare.Name2, _fontSectionTitle);
+        var leftNameSize = g.MeasureString(ModuleDeclare.Name1, _fontSectionTitle);
+        var rightNameSize = g.MeasureString(ModuleDeclare.Name2, _fontSectionTitle);
 
         var lineY = y + MmToHi(2);
         // The line sits 2 units above the bottom of the first name's text box, so it reads as an
         // underline running on from the name.
-        var textY = lineY + size1.Height - 2;
+        var textY = lineY + leftNameSize.Height - 2;
 
         // --- 左侧签名 ---
         var leftTextX = left + margin;
         g.DrawString(ModuleDeclare.Name1, _fontSectionTitle, Brushes.Black, leftTextX, lineY);
         
         // 线条紧贴文字末尾
-        var leftLineX = leftTextX + size1.Width;
+        var leftLineX = leftTextX + leftNameSize.Width;
         g.DrawLine(pen, leftLineX, textY, leftLineX + lineWidth, textY);
 
         // --- 右侧签名 ---
         // 计算右侧名字和右侧线条的总宽度，以此为基准对齐右边缘
-        var rightBlockWidth = size2.Width + lineWidth;
+        var rightBlockWidth = rightNameSize.Width + lineWidth;
         // The right name and its line are placed as one block, ending 10 mm from the right edge.
         var rightStartX = left + width - margin - rightBlockWidth;
 
         g.DrawString(ModuleDeclare.Name2, _fontSectionTitle, Brushes.Black, rightStartX, lineY);
         
-        var rightLineX = rightStartX + size2.Width;
+        var rightLineX = rightStartX + rightNameSize.Width;
         g.DrawLine(pen, rightLineX, textY, rightLineX + lineWidth, textY);
 
         y += sigHeight;
@@ -1506,13 +1506,13 @@ public sealed class ReportPrintDocument : PrintDocument
         }
 
         // 使用纸张实际可打印的宽度
-        var hiToInch = contentWidthHi / 100.0;
+        var widthInch = contentWidthHi / 100.0;
         // Without a set height, the plot is 60% of its width. A 7.48 in width gives 4.49 in, which
         // is 1346 px at 300 DPI and 449 units on the page.
-        var heightInch = plot.HeightMm > 0 ? plot.HeightMm / 25.4 : hiToInch * 0.6;
+        var heightInch = plot.HeightMm > 0 ? plot.HeightMm / 25.4 : widthInch * 0.6;
 
         // 按 300 DPI 导出，保证打印清晰
-        var exportWidth = Math.Max(1, (int)Math.Round(hiToInch * 300));
+        var exportWidth = Math.Max(1, (int)Math.Round(widthInch * 300));
         var exportHeight = Math.Max(1, (int)Math.Round(heightInch * 300));
 
         using var pngStream = new MemoryStream();
@@ -1572,8 +1572,8 @@ public sealed class ReportPrintDocument : PrintDocument
         if (columns.Count == 0) return columnWidths;
 
         var cellPaddingHi = MmToHi(2);  // 保持 2 mm
-        var headerHeightMm = MmToHi((float)_options.TableRowHeightMm);
-        var colorCellMinContentWidth = Math.Max(MmToHi(3), Math.Min(headerHeightMm - MmToHi(4), MmToHi(10)));
+        var rowHeightHi = MmToHi((float)_options.TableRowHeightMm);
+        var colorCellMinContentWidth = Math.Max(MmToHi(3), Math.Min(rowHeightHi - MmToHi(4), MmToHi(10)));
         // 其余列的最小宽度
         var minContentWidth = MmToHi(10);
         var maxColumnContentWidth = MmToHi(15);

@@ -144,7 +144,7 @@ namespace CallaRio.Infrastructure.DbHelper
         }
 
 
-        public static bool ReleaseChannelList(int channelId, string fileName, int type, out int functionId, out List<ChannelCell> channelCells)
+        public static bool ReadChannelList(int channelId, string fileName, int type, out int functionId, out List<ChannelCell> channelCells)
         {
             channelCells = new List<ChannelCell>();
             functionId = 0;
@@ -156,7 +156,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // A row with an empty ChannelCellList still returns false, so callers drop the FuncId
-            // read for it: ReleaseChannelListWithCache resets it to 0.
+            // read for it: ReadChannelListWithCache resets it to 0.
             if (string.IsNullOrEmpty(channelList))
             {
                 // 对于复合计算通道，channelList可能为空
@@ -215,7 +215,7 @@ namespace CallaRio.Infrastructure.DbHelper
             List<ChannelCell> channelCells;
             // When the channel has no usable formula, only the special strain channels 65556 and
             // 65561 can still produce a value, as deformation over gauge or parallel length.
-            if (!ReleaseChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells) || functionId <= 0 || channelCells == null || channelCells.Count == 0)
+            if (!ReadChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells) || functionId <= 0 || channelCells == null || channelCells.Count == 0)
             {
                 if (IsSpecialStrainChannel(channelId))
                 {
@@ -713,7 +713,7 @@ namespace CallaRio.Infrastructure.DbHelper
                         int functionId = 0;
                         List<ChannelCell> subChannelList = new List<ChannelCell>(); // 每次都重新读取，确保使用正确的数据
 
-                        if (ReleaseChannelListWithCache(fileName, channelId, type, out functionId, out subChannelList))
+                        if (ReadChannelListWithCache(fileName, channelId, type, out functionId, out subChannelList))
                         {
                             // 保存当前通道列表
                             var savedParams = type == 0 ? ChannelCellListParamX : ChannelCellListParamY;
@@ -754,7 +754,7 @@ namespace CallaRio.Infrastructure.DbHelper
             return 0;
         }
 
-        private static bool ReleaseChannelListWithCache(string fileName, int channelId, int type, out int functionId, out List<ChannelCell> channelCells)
+        private static bool ReadChannelListWithCache(string fileName, int channelId, int type, out int functionId, out List<ChannelCell> channelCells)
         {
             // The key combines file, channel and axis, so the same channel read for X and Y, or
             // from different files, is cached separately. Entries are dropped only by
@@ -773,7 +773,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
 
             // 从数据库读取
-            if (ReleaseChannelList(channelId, fileName, type, out functionId, out channelCells))
+            if (ReadChannelList(channelId, fileName, type, out functionId, out channelCells))
             {
                 // 缓存结果
                 ChannelCache[cacheKey] = Tuple.Create(functionId, new List<ChannelCell>(channelCells));
@@ -943,7 +943,7 @@ namespace CallaRio.Infrastructure.DbHelper
             string standardName = Support.ModuleDeclare.SearchDataInfo.StandardName ?? string.Empty;
             int functionId;
             List<ModuleChannelCal.ChannelCell> channelCells;
-            if (!ReleaseChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells))
+            if (!ReadChannelListWithCache(fileName, channelId, axisType, out functionId, out channelCells))
             {
                 // Reached when channel 65536 or a special strain channel has no usable formula
                 // record. 65536 yields deformation: the raw extensometer reading, then switched
@@ -1694,7 +1694,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 string dbPath = Support.ModuleDeclare.SansMachineFilePath;
                 int functionId;
                 List<ChannelCell> channelCells;
-                if (!ReleaseChannelListWithCache(dbPath, targetChannel, 1, out functionId, out channelCells))
+                if (!ReadChannelListWithCache(dbPath, targetChannel, 1, out functionId, out channelCells))
                 {
                     return 0;
                 }
@@ -2069,7 +2069,7 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             int functionId;
             List<ChannelCell> channelCells;
-            if (!ReleaseChannelListWithCache(fileName, 65536, 0, out functionId, out channelCells))
+            if (!ReadChannelListWithCache(fileName, 65536, 0, out functionId, out channelCells))
             {
                 return 0;
             }

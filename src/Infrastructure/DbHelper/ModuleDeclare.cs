@@ -1233,7 +1233,7 @@ public static class ModuleDeclare
     /// </summary>
     public static long dbInitOK = 0;
 
-    public static string fileNameWithoutExtension = string.Empty;   //0004修改 
+    public static string fileNameWithoutExtension = string.Empty;
 
     /// <summary>
     /// The Windows call returns a language identifier, not one of the codes 0-12 above.

@@ -78,7 +78,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
         }
 
-        public static void RoHidFile(string path)
+        public static void HideFile(string path)
         {
             if (string.IsNullOrWhiteSpace(path))
             {
@@ -317,9 +317,8 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             try
             {
-                string strUnitNameTemp = string.Empty;
-                List<string> additions = new List<string>();
-                List<string> strUnitNameinfo = new List<string>();
+                string previousUnit = string.Empty;
+                List<string> distinctUnits = new List<string>();
 
                 if (ModuleDeclare.SearchDataInfo.UserParm != null && ModuleDeclare.SearchDataInfo.UserParm.Length > 0)
                 {
@@ -334,20 +333,19 @@ namespace CallaRio.Infrastructure.DbHelper
                         // Within the input parameters a unit is compared only with the one before
                         // it. Calculated and result units are compared with every unit collected
                         // so far.
-                        if (!string.Equals(strUnitNameTemp, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
+                        if (!string.Equals(previousUnit, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
                         {
-                            strUnitNameTemp = parameter.ParamUnit;
-                            if (!string.IsNullOrEmpty(strUnitNameTemp))
+                            previousUnit = parameter.ParamUnit;
+                            if (!string.IsNullOrEmpty(previousUnit))
                             {
-                                additions.Add(strUnitNameTemp);
-                                strUnitNameinfo.Add(strUnitNameTemp);
+                                distinctUnits.Add(previousUnit);
                             }
                         }
                     }
                 }
 
-                strUnitNameTemp = string.Empty;
-                bool flag = false;
+                previousUnit = string.Empty;
+                bool isNewUnit = false;
 
                 if (ModuleDeclare.SearchDataInfo.CalParam != null && ModuleDeclare.SearchDataInfo.CalParam.Length > 0)
                 {
@@ -359,29 +357,29 @@ namespace CallaRio.Infrastructure.DbHelper
                             continue;
                         }
 
-                        if (!string.Equals(strUnitNameTemp, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
+                        if (!string.Equals(previousUnit, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
                         {
-                            strUnitNameTemp = parameter.ParamUnit;
-                            flag = true;
+                            previousUnit = parameter.ParamUnit;
+                            isNewUnit = true;
 
-                            foreach (string existing in additions)
+                            foreach (string existing in distinctUnits)
                             {
-                                if (string.Equals(strUnitNameTemp, existing, StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(previousUnit, existing, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    flag = false;
+                                    isNewUnit = false;
                                     break;
                                 }
                             }
 
-                            if (flag && !string.IsNullOrEmpty(strUnitNameTemp))
+                            if (isNewUnit && !string.IsNullOrEmpty(previousUnit))
                             {
-                                additions.Add(strUnitNameTemp);
+                                distinctUnits.Add(previousUnit);
                             }
                         }
                     }
                 }
 
-                strUnitNameTemp = string.Empty;
+                previousUnit = string.Empty;
                 if (ModuleDeclare.SearchDataInfo.ResultParm != null && ModuleDeclare.SearchDataInfo.ResultParm.Length > 0)
                 {
                     for (int x = 0; x < ModuleDeclare.SearchDataInfo.ResultParm.Length; x++)
@@ -392,23 +390,23 @@ namespace CallaRio.Infrastructure.DbHelper
                             continue;
                         }
 
-                        if (!string.Equals(strUnitNameTemp, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
+                        if (!string.Equals(previousUnit, parameter.ParamUnit, StringComparison.OrdinalIgnoreCase))
                         {
-                            strUnitNameTemp = parameter.ParamUnit;
-                            flag = true;
+                            previousUnit = parameter.ParamUnit;
+                            isNewUnit = true;
 
-                            foreach (string existing in additions)
+                            foreach (string existing in distinctUnits)
                             {
-                                if (string.Equals(strUnitNameTemp, existing, StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(previousUnit, existing, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    flag = false;
+                                    isNewUnit = false;
                                     break;
                                 }
                             }
 
-                            if (flag && !string.IsNullOrEmpty(strUnitNameTemp))
+                            if (isNewUnit && !string.IsNullOrEmpty(previousUnit))
                             {
-                                additions.Add(strUnitNameTemp);
+                                distinctUnits.Add(previousUnit);
                             }
                         }
                     }
@@ -416,9 +414,9 @@ namespace CallaRio.Infrastructure.DbHelper
 
                 // When no parameter has a unit, strUnitName keeps its previous value rather than
                 // being emptied.
-                if (additions.Count > 0)
+                if (distinctUnits.Count > 0)
                 {
-                    ModuleDeclare.strUnitName = additions.ToArray();
+                    ModuleDeclare.strUnitName = distinctUnits.ToArray();
                 }
 
                 return true;
@@ -561,7 +559,7 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             try
             {
-                ReleaseRegistryUnit(inLanguageID, unitClass);
+                LoadRegistryUnit(inLanguageID, unitClass);
             }
             catch (Exception ex)
             {
@@ -1839,7 +1837,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     {
                         if (int.TryParse(subKeyName, NumberStyles.Integer, CultureInfo.InvariantCulture, out int unitClass))
                         {
-                            ReleaseRegistryUnit(candidate, unitClass);
+                            LoadRegistryUnit(candidate, unitClass);
                         }
                     }
 
@@ -1854,7 +1852,7 @@ namespace CallaRio.Infrastructure.DbHelper
             }
         }
 
-        private static void ReleaseRegistryUnit(int languageId, int unitClass)
+        private static void LoadRegistryUnit(int languageId, int unitClass)
         {
             using RegistryKey key = Registry.CurrentUser.OpenSubKey($"Software\\ElvoDex\\TestReady\\Units\\{languageId}\\{unitClass}", false);
             if (key == null)
@@ -2168,17 +2166,17 @@ namespace CallaRio.Infrastructure.DbHelper
             MessageBox.Show(message, "OpenDataAndTemplate", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        private static void ShowUnitError(string scene, Exception ex)
+        private static void ShowUnitError(string operationName, Exception ex)
         {
             string message = ModuleDeclare.LangugeID switch
             {
-                ZH_HANS => $"读取单位数据错误！错误号={scene}Err:{ex.Message}",
-                EN_US => $"Reading unit data error! Wrong number={scene}Err:{ex.Message}",
-                RU_RU => $"Ошибка единицы данных! Неправильный номер.={scene}Err:{ex.Message}",
-                _ => $"{scene} error: {ex.Message}"
+                ZH_HANS => $"读取单位数据错误！错误号={operationName}Err:{ex.Message}",
+                EN_US => $"Reading unit data error! Wrong number={operationName}Err:{ex.Message}",
+                RU_RU => $"Ошибка единицы данных! Неправильный номер.={operationName}Err:{ex.Message}",
+                _ => $"{operationName} error: {ex.Message}"
             };
 
-            MessageBox.Show(message, scene, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(message, operationName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         /// <summary>

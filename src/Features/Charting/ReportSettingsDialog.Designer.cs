@@ -244,18 +244,18 @@ internal class ReportSettingsDialog : BorderlessForm
 
 	private void HookSettingsEvents()
 	{
-		System.Windows.Forms.ComboBox[] array = new global::System.Windows.Forms.ComboBox[3] { cboPageSize, cboOrientation, cboDateFormat };
-		foreach (global::System.Windows.Forms.ComboBox combobox in array)
+		System.Windows.Forms.ComboBox[] comboBoxes = new global::System.Windows.Forms.ComboBox[3] { cboPageSize, cboOrientation, cboDateFormat };
+		foreach (global::System.Windows.Forms.ComboBox combobox in comboBoxes)
 		{
 			combobox.SelectedValueChanged += SettingsChanged;
 		}
-		global::System.Windows.Forms.NumericUpDown[] array2 = new global::System.Windows.Forms.NumericUpDown[10] { marginLeft, marginTop, marginRight, marginBottom, infoLine, tableRow, tableHeaderRow, headerHeight, fixFileRows, detailColumns };
-		foreach (global::System.Windows.Forms.NumericUpDown nud in array2)
+		global::System.Windows.Forms.NumericUpDown[] numericInputs = new global::System.Windows.Forms.NumericUpDown[10] { marginLeft, marginTop, marginRight, marginBottom, infoLine, tableRow, tableHeaderRow, headerHeight, fixFileRows, detailColumns };
+		foreach (global::System.Windows.Forms.NumericUpDown nud in numericInputs)
 		{
 			nud.ValueChanged += SettingsChanged;
 		}
-		global::System.Windows.Forms.CheckBox[] array3 = new global::System.Windows.Forms.CheckBox[5] { autoDetailColumns, showHeader, showFooter, showSign, showPlotGrid };
-		foreach (global::System.Windows.Forms.CheckBox checkbox in array3)
+		global::System.Windows.Forms.CheckBox[] checkBoxes = new global::System.Windows.Forms.CheckBox[5] { autoDetailColumns, showHeader, showFooter, showSign, showPlotGrid };
+		foreach (global::System.Windows.Forms.CheckBox checkbox in checkBoxes)
 		{
 			checkbox.CheckedChanged += SettingsChanged;
 		}

@@ -15,7 +15,7 @@ static class SampleTableBuilder
 {
     private const int PID_AREA = 135178;
     private const int PID_GAUGEEXT = 69702;
-    private const int PID_GAUGECX = 69722;
+    private const int PID_PARALLEL_LENGTH = 69722;
 
     private static readonly int[] SupportedLanguageIds = { 0, 1, 8, 7 };
     public static DataTable Build(string dbPath, IReadOnlyList<SampleKey> samples)
@@ -782,7 +782,7 @@ WHERE v.TestNo IN ({inClause});
         {
             ("Meta_Area",        "截面积 (mm²)",   m => m.AreaMm2),
             ("Meta_GaugeExt",    "引伸计标距 (mm)", m => m.GaugeExtMm),
-            ("Meta_GaugeCross",  "平行长度 (mm)",   m => m.GaugeCrossMm),
+            ("Meta_GaugeCross",  "平行长度 (mm)",   m => m.ParallelLengthMm),
             ("Meta_DeformSwitch","切换行号",        m => m.DeformSwitch > 0 ? (double?)m.DeformSwitch : null),
         };
 
@@ -830,12 +830,12 @@ WHERE v.TestNo IN ({inClause});
 SELECT
   (SELECT ParamValue FROM ParamValue WHERE TestNo={testNo} AND ParamId={PID_AREA}     LIMIT 1) AS Area,
   (SELECT ParamValue FROM ParamValue WHERE TestNo={testNo} AND ParamId={PID_GAUGEEXT} LIMIT 1) AS GaugeExt,
-  (SELECT ParamValue FROM ParamValue WHERE TestNo={testNo} AND ParamId={PID_GAUGECX}  LIMIT 1) AS GaugeCross,
+  (SELECT ParamValue FROM ParamValue WHERE TestNo={testNo} AND ParamId={PID_PARALLEL_LENGTH}  LIMIT 1) AS GaugeCross,
   (SELECT DeformSwitch FROM TestRunList WHERE TestNo={testNo} LIMIT 1) AS DeformSwitch;
 ";
         // PID_AREA      = 135178 → 截面积（mm²）
         // PID_GAUGEEXT  =  69702 → 引伸计标距（mm）
-        // PID_GAUGECX   =  69722 → 平行长度（mm）
+        // PID_PARALLEL_LENGTH   =  69722 → 平行长度（mm）
 
         DataTable table;
         try
@@ -864,9 +864,9 @@ SELECT
             meta.GaugeExtMm = gaugeExt;
         }
 
-        if (TryParseDouble(row["GaugeCross"], out var gaugeCross))
+        if (TryParseDouble(row["GaugeCross"], out var parallelLength))
         {
-            meta.GaugeCrossMm = gaugeCross;
+            meta.ParallelLengthMm = parallelLength;
         }
 
         if (int.TryParse(row["DeformSwitch"]?.ToString(), out var deformSwitch))
@@ -1113,7 +1113,7 @@ SELECT
     {
         public double? AreaMm2;       // 截面积，单位 mm²
         public double? GaugeExtMm;    // 引伸计标距，单位 mm
-        public double? GaugeCrossMm;  // 平行长度，单位 mm
+        public double? ParallelLengthMm;  // 平行长度，单位 mm
         public int DeformSwitch;    // 变形切换行号
     }
     #endregion

@@ -126,24 +126,24 @@ public class SectionTreeEditorControl : UserControl
 
         // For a header, edit, visibility and move items are hidden, leaving rename, date, logo and
         // delete.
-        var isContentSelected = isHeaderNode;
+        var isHeaderSelected = isHeaderNode;
         _menuAddChild.Visible = false;
         _menuAddSibling.Visible = false;
         _menuSeparator1.Visible = false;
         var canEditReportTime = isPageSettingsNode || isHeaderNode;
-        _menuEdit.Visible = (canMutateChild || isPageSettingsNode || isFooterNode || isReportTitleNode) && !isContentSelected;
+        _menuEdit.Visible = (canMutateChild || isPageSettingsNode || isFooterNode || isReportTitleNode) && !isHeaderSelected;
         _menuRename.Visible = hasNode && node!.Type != SectionNodeType.Root && !isDataProjection;
         _menuToggleHeaderDisplay.Visible = canEditDetailTable;
         _menuEditReportTime.Visible = canEditReportTime;
         _menuHeaderLogoVisible.Visible = isHeaderNode;
         _menuDeleteHeaderLogo.Visible = isHeaderNode;
         _menuDelete.Visible = canDelete;
-        _menuSeparator2.Visible = !isContentSelected && (canEdit || canEditDetailTable || canEditReportTime);
-        _menuTitleVisible.Visible = !isContentSelected && canToggleTitle;
-        _menuContentVisible.Visible = !isContentSelected && (canToggleContent || isReportTitleNode);
-        _menuSeparator3.Visible = !isContentSelected && isRemovable && !isDataProjection;
-        _menuMoveUp.Visible = !isContentSelected && isRemovable;
-        _menuMoveDown.Visible = !isContentSelected && isRemovable;
+        _menuSeparator2.Visible = !isHeaderSelected && (canEdit || canEditDetailTable || canEditReportTime);
+        _menuTitleVisible.Visible = !isHeaderSelected && canToggleTitle;
+        _menuContentVisible.Visible = !isHeaderSelected && (canToggleContent || isReportTitleNode);
+        _menuSeparator3.Visible = !isHeaderSelected && isRemovable && !isDataProjection;
+        _menuMoveUp.Visible = !isHeaderSelected && isRemovable;
+        _menuMoveDown.Visible = !isHeaderSelected && isRemovable;
 
         _menuAddChild.Enabled = false;
         _menuAddSibling.Enabled = false;

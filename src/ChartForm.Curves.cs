@@ -88,8 +88,8 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
         _reportViewModel.ReportTime = picker.Value.Date;
         if (labelTime1 is not null)
         {
-            ((Control)labelTime1).Text = picker.Value.Date.ToString("dd-MM-yyyy");
-            ((Control)labelTime1).Tag = picker.Value.Date;
+            labelTime1.Text = picker.Value.Date.ToString("dd-MM-yyyy");
+            labelTime1.Tag = picker.Value.Date;
         }
 
         RefreshPreview(false);
@@ -412,7 +412,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
 
         ReportProgress(90, LocalizationProvider.T("ProgressDrawingPlot"));
         ApplySampleColors();
-        ((Control)table1)?.Refresh();
+        table1?.Refresh();
         ReportProgress(100, LocalizationProvider.T("ProgressComplete"));
         }
         finally

@@ -121,7 +121,7 @@ namespace CallaRio
             // 
             // templateSelector
             // 
-            this.templateSelector.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)));
+            this.templateSelector.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left;
             this.templateSelector.DisplayMember = "DisplayName";
             this.templateSelector.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.templateSelector.FlatStyle = System.Windows.Forms.FlatStyle.System;

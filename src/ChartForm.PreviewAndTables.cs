@@ -207,7 +207,7 @@ namespace CallaRio
             _initialPreviewAutoZoomPending = false;
             // The call is posted rather than run inline, so auto zoom applies after the current
             // handler has returned.
-            BeginInvoke((Action)FitToWindow);
+            BeginInvoke(FitToWindow);
         }
 
         private void ResetSummarySections(bool includePlaceholder)

@@ -256,8 +256,8 @@ namespace CallaRio
             // 1. Orient is set only for landscape; for portrait the attribute is left out.
             sectionProps.Append(new DocumentFormat.OpenXml.Wordprocessing.PageSize
             {
-                Width = (UInt32Value)(uint)System.Math.Max(1, MmToTwip(widthMm)),
-                Height = (UInt32Value)(uint)System.Math.Max(1, MmToTwip(heightMm)),
+                Width = (uint)System.Math.Max(1, MmToTwip(widthMm)),
+                Height = (uint)System.Math.Max(1, MmToTwip(heightMm)),
                 Orient = landscape ? PageOrientationValues.Landscape : null
             });
 
@@ -267,8 +267,8 @@ namespace CallaRio
             {
                 Top = System.Math.Max(0, MmToTwip(options.MarginTopMm)),
                 Bottom = System.Math.Max(0, MmToTwip(options.MarginBottomMm)),
-                Left = (UInt32Value)(uint)System.Math.Max(0, MmToTwip(options.MarginLeftMm)),
-                Right = (UInt32Value)(uint)System.Math.Max(0, MmToTwip(options.MarginRightMm))
+                Left = (uint)System.Math.Max(0, MmToTwip(options.MarginLeftMm)),
+                Right = (uint)System.Math.Max(0, MmToTwip(options.MarginRightMm))
             });
 
             // 720 twips is 0.5 inch between columns, and a 360-twip line pitch is 18 pt.

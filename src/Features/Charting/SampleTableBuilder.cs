@@ -783,7 +783,7 @@ WHERE v.TestNo IN ({inClause});
             ("Meta_Area",        "截面积 (mm²)",   m => m.AreaMm2),
             ("Meta_GaugeExt",    "引伸计标距 (mm)", m => m.GaugeExtMm),
             ("Meta_GaugeCross",  "平行长度 (mm)",   m => m.ParallelLengthMm),
-            ("Meta_DeformSwitch","切换行号",        m => m.DeformSwitch > 0 ? (double?)m.DeformSwitch : null),
+            ("Meta_DeformSwitch","切换行号",        m => m.DeformSwitch > 0 ? m.DeformSwitch : null),
         };
 
         foreach (var extra in metaFields)

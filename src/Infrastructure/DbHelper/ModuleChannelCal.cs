@@ -1131,7 +1131,7 @@ namespace CallaRio.Infrastructure.DbHelper
                         channelList.Add((uint)cell.Value);
                         break;
                     case 10:
-                        paramValueList.Add((float)cell.Value);
+                        paramValueList.Add(cell.Value);
                         break;
                     case 40:
                         float resolvedValue = GetParamValueFromDictionary(paramValues, (uint)cell.Value);

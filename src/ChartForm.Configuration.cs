@@ -18,7 +18,7 @@ namespace CallaRio
         /// </summary>
         private FieldConfig BuildCurrentConfigSnapshot()
         {
-            FieldConfig snapshot = new FieldConfig
+            return new FieldConfig
             {
                 SchemaVersion = 1,
                 Fields = _fields.Select(f => new FieldItem
@@ -41,8 +41,6 @@ namespace CallaRio
                 EnableSummary = _showSummaryStats,
                 SelectedTemplateId = string.Empty
             };
-
-            return snapshot;
         }
 
 

@@ -139,8 +139,7 @@ public partial class ChartForm
             return true;
         }
 
-        CollapseGroupButton button = e.Value;
-        ToggleSummarySection(button.Checked);
+        ToggleSummarySection(e.Value.Checked);
         return true;
     }
 

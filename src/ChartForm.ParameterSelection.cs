@@ -24,8 +24,7 @@ namespace CallaRio
         {
             if (selectedFields != null)
             {
-                var normalized = NormalizeParameterOrder(selectedFields);
-                _selectedParameterOrder = normalized;
+                _selectedParameterOrder = NormalizeParameterOrder(selectedFields);
                 _selectedParameters = new HashSet<string>(_selectedParameterOrder, ParameterComparer);
                 if (_config != null)
                 {
@@ -271,8 +270,7 @@ namespace CallaRio
         IReadOnlyList<DetailTableTransferRow> IDetailTableTransferProvider.OpenDetailParameterTransfer(IReadOnlyCollection<string> selectedKeys)
         {
             // A cancelled dialog yields null, which becomes an empty row list.
-            var chosen = OpenParameterTransferDialog(selectedKeys);
-            return BuildDetailRowsFromSelection(chosen);
+            return BuildDetailRowsFromSelection(OpenParameterTransferDialog(selectedKeys));
         }
 
         /// <summary>
@@ -412,8 +410,7 @@ namespace CallaRio
 
         private void ApplyTransferSelection(IReadOnlyCollection<string> selectedKeys)
         {
-            var normalized = NormalizeParameterOrder(selectedKeys);
-            _selectedParameterOrder = normalized;
+            _selectedParameterOrder = NormalizeParameterOrder(selectedKeys);
             _selectedParameters = new HashSet<string>(_selectedParameterOrder, ParameterComparer);
 
             if (_config != null)

@@ -721,8 +721,7 @@ public partial class ChartForm
         }
 
         var effectiveDpi = dpi > 0 ? dpi : 96;
-        var millimeters = pixels / (double)effectiveDpi * 25.4;
-        return Math.Max(30, Math.Round(millimeters, 1));
+        return Math.Max(30, Math.Round(pixels / (double)effectiveDpi * 25.4, 1));
     }
 
     private void RemoveInfoFieldFromOrder(string label)

@@ -85,8 +85,7 @@ namespace CallaRio
                 return Array.Empty<ReportSectionNode>();
             }
 
-            var container = GetWorkbenchNode(containerType);
-            return GetWorkbenchChildNodes(container);
+            return GetWorkbenchChildNodes(GetWorkbenchNode(containerType));
         }
 
         private IReadOnlyList<ReportSectionNode> GetWorkbenchChildNodes(ReportSectionNode container)

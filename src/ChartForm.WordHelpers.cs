@@ -374,10 +374,9 @@ namespace CallaRio
             {
                 // Empty text is measured as a single space, so the result is never zero.
                 string value = string.IsNullOrEmpty(text) ? " " : text;
-                var s = g.MeasureString(value, font);
                 // Converts pixels to millimetres at the context DPI: 96 px at 96 dpi gives 25.4
                 // mm.
-                return s.Width / g.DpiX * 25.4;
+                return g.MeasureString(value, font).Width / g.DpiX * 25.4;
             }
         }
 

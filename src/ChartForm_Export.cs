@@ -404,10 +404,9 @@ namespace CallaRio
                 ? pageHeightMm
                 : pageWidthMm;
             // For example, A4 portrait with 25 mm side margins gives 210 - 25 - 25 = 160 mm.
-            double contentWidth = width - options.MarginLeftMm - options.MarginRightMm;
             // The width is floored at 40 mm, so very wide margins still leave a usable width for
             // tables and images.
-            return System.Math.Max(40d, contentWidth);
+            return System.Math.Max(40d, width - options.MarginLeftMm - options.MarginRightMm);
         }
     }
 }

@@ -225,8 +225,7 @@ internal static class Program
             .OrderBy(n => n)
             .Select(testNo =>
             {
-                var name = $"{Path.GetFileNameWithoutExtension(dbPath)}#{testNo}";
-                return new SampleKey(testNo, name);
+                return new SampleKey(testNo, $"{Path.GetFileNameWithoutExtension(dbPath)}#{testNo}");
             })
             .ToList();
 

@@ -107,8 +107,7 @@ namespace CallaRio.Localization
         /// <param name="key">Klucz tłumaczenia bez profilu LANGID.</param>
         public static string T(string key)
         {
-            var languageId = CallaRio.Infrastructure.DbHelper.ModuleFunction.NormalizeLanguageIdExternal(CallaRio.Infrastructure.DbHelper.ModuleDeclare.LangugeID);
-            return T(key, languageId);
+            return T(key, CallaRio.Infrastructure.DbHelper.ModuleFunction.NormalizeLanguageIdExternal(CallaRio.Infrastructure.DbHelper.ModuleDeclare.LangugeID));
         }
 
         /// <summary>

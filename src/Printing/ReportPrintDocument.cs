@@ -1245,8 +1245,7 @@ public sealed class ReportPrintDocument : PrintDocument
         // All line ending styles are normalised before counting: "a\r\nb\rc" counts as 3 lines,
         // and empty text counts as 1.
         var normalized = text.Replace("\r\n", "\n").Replace('\r', '\n');
-        var lines = normalized.Split('\n');
-        return Math.Max(1, lines.Length);
+        return Math.Max(1, normalized.Split('\n').Length);
     }
 
     /// <summary>

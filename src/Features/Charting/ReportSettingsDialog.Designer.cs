@@ -338,7 +338,7 @@ internal class ReportSettingsDialog : BorderlessForm
 
 	private ReportRenderOptions BuildOptions()
 	{
-		ReportRenderOptions result = Options with
+		return Options with
 		{
 			PageSize = cboPageSize.SelectedIndex switch
 			{
@@ -377,7 +377,6 @@ internal class ReportSettingsDialog : BorderlessForm
 			ShowPlotGridBackground = showPlotGrid.Checked,
 			FontOptions = _fontOptions
 		};
-		return result;
 	}
 
 	private void PickFont(Action<FontSpec> setter, FontSpec current)

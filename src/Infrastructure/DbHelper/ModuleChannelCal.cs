@@ -392,8 +392,7 @@ namespace CallaRio.Infrastructure.DbHelper
                                          //  id = a*b+c  a为第一个通道值，b为第二个通道值，c为第三个通道值
                         if (channelValues.Count >= 3)
                         {
-                            double id = channelValues[0] * channelValues[1] + channelValues[2];
-                            return id;
+                            return channelValues[0] * channelValues[1] + channelValues[2];
                         }
                         break;
 
@@ -401,8 +400,7 @@ namespace CallaRio.Infrastructure.DbHelper
                                           //  id = a/b+c  a为第一个通道值，b为第二个通道值，c为第三个通道值
                         if (channelValues.Count >= 3 && Math.Abs(channelValues[1]) > double.Epsilon)
                         {
-                            double id = channelValues[0] / channelValues[1] + channelValues[2];
-                            return id;
+                            return channelValues[0] / channelValues[1] + channelValues[2];
                         }
                         break;
 
@@ -1232,7 +1230,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 }
             }
 
-            ChannelCalculator.CalcResult result = ChannelCalculator.CalculateLogicChannel(
+            return ChannelCalculator.CalculateLogicChannel(
                 standardName,
                 funcId,
                 destChannel,
@@ -1242,8 +1240,6 @@ namespace CallaRio.Infrastructure.DbHelper
                 switchPoint,
                 paramArray,
                 paramValueText);
-
-            return result;
         }
 
         public static double GetDataChannelValue(string fileName, int channelId, Support.PublicStructure.CurveInnerData sampleData, float coefficient, double gaugeLength, double parallelLength, double area, int dot, int switchPoint)
@@ -1879,8 +1875,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     {
                         if (SqliteDbHelper.sdb_move_next(queryHandle) == 100)
                         {
-                            string valueStr = Marshal.PtrToStringUni(SqliteDbHelper.sdb_column_text16(queryHandle, 0));
-                            return (float)SafeParseDouble(valueStr);
+                            return (float)SafeParseDouble(Marshal.PtrToStringUni(SqliteDbHelper.sdb_column_text16(queryHandle, 0)));
                         }
                     }
                     finally
@@ -2045,14 +2040,12 @@ namespace CallaRio.Infrastructure.DbHelper
 
             if (value is double)
             {
-                double dv = (double)value;
-                return dv;
+                return (double)value;
             }
 
             if (value is float)
             {
-                float fv = (float)value;
-                return fv;
+                return (float)value;
             }
 
             double parsedDouble;

@@ -2333,8 +2333,7 @@ namespace CallaRio.Infrastructure.DbHelper
             // The stored value is read as seconds since 1970-01-01 UTC and always shifted by a
             // fixed 8 hours, whatever the local time zone. For example, 86400 becomes "1970-01-02
             // 08:00:00".
-            DateTime time = utc.AddSeconds(seconds).AddHours(8);
-            return time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return utc.AddSeconds(seconds).AddHours(8).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         private static int ReadInt(long recordHandle, int columnIndex)

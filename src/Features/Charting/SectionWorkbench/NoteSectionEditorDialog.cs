@@ -57,14 +57,13 @@ namespace CallaRio.Features.Charting.SectionWorkbench
             {
                 // RTF is kept only while rich text is on, so switching to plain text drops the
                 // saved formatting.
-                var result = new JsonObject
+                return new JsonObject
                 {
                     ["NoteTitle"] = _form.NoteTitle,
                     ["NoteText"] = _form.InputText,
                     ["NoteIsRichText"] = _form.IsRichText,
                     ["NoteRtf"] = _form.IsRichText ? _form.InputRtf : string.Empty
                 };
-                return result;
             }
         }
 

@@ -37,7 +37,7 @@ namespace CallaRio.Infrastructure.Data
                 long result = SqliteDb.sdb_open_db(pathPtr, out handle);
                 // On failure Handle stays 0, so the finalizer of this half-built object closes
                 // nothing.
-                if (result != 0L)
+                if (result != SqliteDb.SDB_OK)
                 {
                     throw new InvalidOperationException(string.Format("打开数据库失败，错误码：{0}", result));
                 }

@@ -36,7 +36,7 @@ namespace CallaRio.Infrastructure.Data
 
             long queryHandle;
             long result = SqliteDb.sdb_open_query(connectionHandle, sql, out queryHandle);
-            if (result != 0L)
+            if (result != SqliteDb.SDB_OK)
             {
                 throw new InvalidOperationException(string.Concat("执行 SQL 失败（错误码 ", result, "）：", sql));
             }
@@ -64,7 +64,7 @@ namespace CallaRio.Infrastructure.Data
                 }
 
                 // 100 is SQLite's row-ready code. Any other code ends the loop.
-                while (SqliteDb.sdb_move_next(queryHandle) == 100L)
+                while (SqliteDb.sdb_move_next(queryHandle) == SqliteDb.SDB_ROW)
                 {
                     DataRow row = table.NewRow();
                     for (int columnIndex = 0; columnIndex < columnCount; columnIndex++)

@@ -91,13 +91,13 @@ namespace CallaRio.Infrastructure.DbHelper
                 fileNamePtr = Marshal.AllocHGlobal(terminatedBytes.Length);
                 Marshal.Copy(terminatedBytes, 0, fileNamePtr, terminatedBytes.Length);
 
-                if (SqliteDbHelper.sdb_open_db(fileNamePtr, out dbHandle) != 0)
+                if (SqliteDbHelper.sdb_open_db(fileNamePtr, out dbHandle) != SqliteDbHelper.SDB_OK)
                 {
                     return false;
                 }
 
                 string sql = $"SELECT FuncId, ChannelCellList FROM ChannelList where IsSample=1 and channelid={channelId}";
-                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) != 0)
+                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) != SqliteDbHelper.SDB_OK)
                 {
                     return false;
                 }
@@ -105,7 +105,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 // 100 is SQLite's row-ready code. If several sample rows match, the last row's
                 // FuncId and list win. A FuncId that does not parse keeps the value from the
                 // previous row, or 0 for the first.
-                while (SqliteDbHelper.sdb_move_next(queryHandle) == 100)
+                while (SqliteDbHelper.sdb_move_next(queryHandle) == SqliteDbHelper.SDB_ROW)
                 {
                     IntPtr funcIdPtr = SqliteDbHelper.sdb_column_text16(queryHandle, 0);
                     IntPtr channelListPtr = SqliteDbHelper.sdb_column_text16(queryHandle, 1);
@@ -1722,7 +1722,7 @@ namespace CallaRio.Infrastructure.DbHelper
             try
             {
                 dbPathPtr = CreateUtf8Pointer(dbPath);
-                if (SqliteDbHelper.sdb_open_db(dbPathPtr, out dbHandle) != 0)
+                if (SqliteDbHelper.sdb_open_db(dbPathPtr, out dbHandle) != SqliteDbHelper.SDB_OK)
                 {
                     return 0;
                 }
@@ -1731,11 +1731,11 @@ namespace CallaRio.Infrastructure.DbHelper
                 // non-numeric Channel falls through to the next table.
                 string sql = $"SELECT Channel FROM CalParam WHERE ParamId = {paramId} LIMIT 1";
                 long queryHandle = 0;
-                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == 0)
+                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == SqliteDbHelper.SDB_OK)
                 {
                     try
                     {
-                        if (SqliteDbHelper.sdb_move_next(queryHandle) == 100)
+                        if (SqliteDbHelper.sdb_move_next(queryHandle) == SqliteDbHelper.SDB_ROW)
                         {
                             string valueStr = Marshal.PtrToStringUni(SqliteDbHelper.sdb_column_text16(queryHandle, 0));
                             int channel;
@@ -1752,11 +1752,11 @@ namespace CallaRio.Infrastructure.DbHelper
                 }
 
                 sql = $"SELECT Channel FROM ResultParam WHERE ParamId = {paramId} LIMIT 1";
-                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == 0)
+                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == SqliteDbHelper.SDB_OK)
                 {
                     try
                     {
-                        if (SqliteDbHelper.sdb_move_next(queryHandle) == 100)
+                        if (SqliteDbHelper.sdb_move_next(queryHandle) == SqliteDbHelper.SDB_ROW)
                         {
                             string valueStr = Marshal.PtrToStringUni(SqliteDbHelper.sdb_column_text16(queryHandle, 0));
                             int rslt;
@@ -1866,18 +1866,18 @@ namespace CallaRio.Infrastructure.DbHelper
             try
             {
                 dbPathPtr = CreateUtf8Pointer(dbPath);
-                if (SqliteDbHelper.sdb_open_db(dbPathPtr, out dbHandle) != 0)
+                if (SqliteDbHelper.sdb_open_db(dbPathPtr, out dbHandle) != SqliteDbHelper.SDB_OK)
                 {
                     return 0;
                 }
 
                 string sql = $"SELECT ParamValue FROM ParamValue WHERE ParamId = {paramId} LIMIT 1";
                 long queryHandle = 0;
-                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == 0)
+                if (SqliteDbHelper.sdb_open_query(dbHandle, sql, out queryHandle) == SqliteDbHelper.SDB_OK)
                 {
                     try
                     {
-                        if (SqliteDbHelper.sdb_move_next(queryHandle) == 100)
+                        if (SqliteDbHelper.sdb_move_next(queryHandle) == SqliteDbHelper.SDB_ROW)
                         {
                             string valueStr = Marshal.PtrToStringUni(SqliteDbHelper.sdb_column_text16(queryHandle, 0));
                             return (float)SafeParseDouble(valueStr);

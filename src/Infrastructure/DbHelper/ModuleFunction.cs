@@ -149,7 +149,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     Marshal.Copy(ansiBuffer, 0, pstr, ansiBuffer.Length);
                     errNumber = 2;
 
-                    if (SqliteDbHelper.sdb_open_db(pstr, out dbHandle) != 0L)
+                    if (SqliteDbHelper.sdb_open_db(pstr, out dbHandle) != SqliteDbHelper.SDB_OK)
                     {
                         return false;
                     }
@@ -271,7 +271,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 try
                 {
                     inFileNameStr = CreateUtf8Pointer(inFileName);
-                    if (SqliteDbHelper.sdb_open_db(inFileNameStr, out dbHandle) != 0L)
+                    if (SqliteDbHelper.sdb_open_db(inFileNameStr, out dbHandle) != SqliteDbHelper.SDB_OK)
                     {
                         return false;
                     }
@@ -672,7 +672,7 @@ namespace CallaRio.Infrastructure.DbHelper
             try
             {
                 ptr = CreateUtf8Pointer(databasePath);
-                if (SqliteDbHelper.sdb_open_db(ptr, out long handle) != 0L)
+                if (SqliteDbHelper.sdb_open_db(ptr, out long handle) != SqliteDbHelper.SDB_OK)
                 {
                     return false;
                 }
@@ -717,7 +717,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
             // Column order here must match CreateParameterFromRecord: ids at 0–3, display columns
             // at 4–9, rules at 10–11 and ParamName at 12.
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName FROM InPutList", out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName FROM InPutList", out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
@@ -727,7 +727,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 // The count is taken before the query, so the loop also stops at the array length
                 // if rows appear in between. If fewer rows come back, trailing slots stay
                 // default-initialised with null names.
-                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == 100L && index < ModuleDeclare.SearchDataInfo.UserParm.Length; index++)
+                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW && index < ModuleDeclare.SearchDataInfo.UserParm.Length; index++)
                 {
                     var item = CreateParameterFromRecord(recordHandle);
                     item.Index = index;
@@ -787,14 +787,14 @@ namespace CallaRio.Infrastructure.DbHelper
             // InputType is injected as the constant 10 so that CreateParameterFromRecord can read
             // column 3 the same way for every list. Calculated and result parameters therefore
             // always get InputType 10.
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,10 AS InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName FROM CalcList", out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,10 AS InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName FROM CalcList", out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
 
             try
             {
-                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == 100L && index < ModuleDeclare.SearchDataInfo.CalParam.Length; index++)
+                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW && index < ModuleDeclare.SearchDataInfo.CalParam.Length; index++)
                 {
                     var item = CreateParameterFromRecord(recordHandle);
                     item.Index = index;
@@ -819,14 +819,14 @@ namespace CallaRio.Infrastructure.DbHelper
 
             // Columns 13 and 14 are extra to the shared layout. A NULL IsSelected defaults to
             // selected and a NULL IsShowDot defaults to hidden.
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,10 AS InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName,COALESCE(IsSelected,1),COALESCE(IsShowDot,0) FROM OutPutList", out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT ParamID,UnitClass,UnitIndex,10 AS InputType,displayName0,displaySymbol0,displayName1,displaySymbol1,displayName8,displaySymbol8,ModifyRule,ModifyType,ParamName,COALESCE(IsSelected,1),COALESCE(IsShowDot,0) FROM OutPutList", out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
 
             try
             {
-                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == 100L && index < ModuleDeclare.SearchDataInfo.ResultParm.Length; index++)
+                for (int index = 0; SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW && index < ModuleDeclare.SearchDataInfo.ResultParm.Length; index++)
                 {
                     var item = CreateParameterFromRecord(recordHandle);
                     item.IsSelected = ReadInt(recordHandle, 13) != 0;
@@ -868,14 +868,14 @@ namespace CallaRio.Infrastructure.DbHelper
 
         private static void LoadSetting(long connectionHandle)
         {
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT Standard,StdCode FROM Setting", out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT Standard,StdCode FROM Setting", out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
 
             try
             {
-                if (SqliteDbHelper.sdb_move_next(recordHandle) == 100L)
+                if (SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW)
                 {
                     ModuleDeclare.SearchDataInfo.StandardName = ReadString(recordHandle, 0);
                     ModuleDeclare.SearchDataInfo.StandardCode = ReadString(recordHandle, 1);
@@ -890,7 +890,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
         private static void LoadChannelInformation(long connectionHandle)
         {
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT channelid,UnitClass,UnitIndex,displayName0,displayName1,displayName8,ChannelCellList FROM ChannelList where IsSample=1", out long record) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT channelid,UnitClass,UnitIndex,displayName0,displayName1,displayName8,ChannelCellList FROM ChannelList where IsSample=1", out long record) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
@@ -906,7 +906,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     ModuleDeclare.AxisChannelName[i] = new ModuleDeclare.AxisStu();
                 }
 
-                while (SqliteDbHelper.sdb_move_next(record) == 100L)
+                while (SqliteDbHelper.sdb_move_next(record) == SqliteDbHelper.SDB_ROW)
                 {
                     // A channel id that does not parse as an integer becomes 0 and can only land
                     // in a free slot from 4 upward.
@@ -981,14 +981,14 @@ namespace CallaRio.Infrastructure.DbHelper
                 return;
             }
 
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT TestNo,SpecimenID,DeformSwitch,StartTime,FinishTime FROM TestRunList", out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, "SELECT TestNo,SpecimenID,DeformSwitch,StartTime,FinishTime FROM TestRunList", out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return;
             }
 
             try
             {
-                while (SqliteDbHelper.sdb_move_next(recordHandle) == 100L)
+                while (SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW)
                 {
                     var item = new PublicStructure.SearchFile
                     {
@@ -1034,7 +1034,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 // Brackets quote the table name. Any ']' inside it is doubled so it cannot end the
                 // identifier early: "a]b" becomes "[a]]b]".
                 string sql = $"SELECT {BuildColumnProjection(columns)} FROM [{curve.SampleNo?.Replace("]", "]]")}]";
-                if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != 0L)
+                if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != SqliteDbHelper.SDB_OK)
                 {
                     ModuleDeclare.MainCurve[fileIndex] = innerStruct;
                     continue;
@@ -1043,7 +1043,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 try
                 {
                     int rowIndex = 0;
-                    while (SqliteDbHelper.sdb_move_next(recordHandle) == 100L)
+                    while (SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW)
                     {
                         var dataPoint = new PublicStructure.CurveInnerData
                         {
@@ -1561,7 +1561,7 @@ namespace CallaRio.Infrastructure.DbHelper
             // the loop below reads them without stepping a row.
             string sql = $"SELECT * FROM [{tableName?.Replace("]", "]]")}] LIMIT 1";
 
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return columns;
             }
@@ -1618,7 +1618,7 @@ namespace CallaRio.Infrastructure.DbHelper
         /// </summary>
         private static int ExecuteCount(long connectionHandle, string sql)
         {
-            if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != 0L)
+            if (SqliteDbHelper.sdb_open_query(connectionHandle, sql, out long recordHandle) != SqliteDbHelper.SDB_OK)
             {
                 return 0;
             }
@@ -1627,7 +1627,7 @@ namespace CallaRio.Infrastructure.DbHelper
             {
                 // Only 100 (a row is ready) counts as a result. Any other step code is treated as
                 // no row.
-                if (SqliteDbHelper.sdb_move_next(recordHandle) == 100L)
+                if (SqliteDbHelper.sdb_move_next(recordHandle) == SqliteDbHelper.SDB_ROW)
                 {
                     return ReadInt(recordHandle, 0);
                 }

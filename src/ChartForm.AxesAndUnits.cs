@@ -57,7 +57,7 @@ namespace CallaRio
 
                 // Only IDs in the range 1 to 131071 overwrite channelNamesById from the runtime channel
                 // table. Other IDs keep whatever name channelNamesById already holds.
-                if (axis.ParamId > 0 && !string.IsNullOrWhiteSpace(axis.Name) && axis.ParamId < 131072)
+                if (axis.ParamId > 0 && !string.IsNullOrWhiteSpace(axis.Name) && axis.ParamId < ModuleDeclare.CHANNEL_RATE_BASE)
                 {
                     channelNamesById[axis.ParamId] = axis.Name;
                 }

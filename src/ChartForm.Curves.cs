@@ -401,7 +401,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             // stops a zero or negative coefficient from dividing by zero.
             var displayXCoeff = 1d / Math.Max(GetSelectedUnitCoefficient(_xChan, xUnit, 1d), double.Epsilon);
             var displayYCoeff = 1d / Math.Max(GetSelectedUnitCoefficient(_yChan, yUnit, 1d), double.Epsilon);
-            AppendCyclicCurveAnalysisSeries(model, _cyclicCurveAnalysisResult!, _xChan == 4098, displayXCoeff, displayYCoeff);
+            AppendCyclicCurveAnalysisSeries(model, _cyclicCurveAnalysisResult!, _xChan == ModuleDeclare.CD_POSI, displayXCoeff, displayYCoeff);
         }
 
         ApplyPlotFonts(model);

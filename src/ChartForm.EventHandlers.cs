@@ -373,7 +373,7 @@ public partial class ChartForm
     private bool IsForceDisplacementAxes()
     {
         // True for this pair of channel ids in either axis order.
-        return (_xChan == 4098 && _yChan == 4097) || (_xChan == 4097 && _yChan == 4098);
+        return (_xChan == ModuleDeclare.CD_POSI && _yChan == ModuleDeclare.CD_LOAD) || (_xChan == ModuleDeclare.CD_LOAD && _yChan == ModuleDeclare.CD_POSI);
     }
 
     private void ClearCyclicCurveAnalysis()
@@ -406,12 +406,12 @@ public partial class ChartForm
 
             // Units are chosen by channel, not by axis position, so the exporter receives them in
             // a fixed channel order whichever axis holds each channel.
-            string displacementUnit = _xChan == 4098 ? xUnit : yUnit;
-            string forceUnit = _xChan == 4097 ? xUnit : yUnit;
+            string displacementUnit = _xChan == ModuleDeclare.CD_POSI ? xUnit : yUnit;
+            string forceUnit = _xChan == ModuleDeclare.CD_LOAD ? xUnit : yUnit;
             // The scale is the inverse of the unit coefficient, so a coefficient of 1000 gives
             // 0.001. Clamping to double.Epsilon keeps the divisor positive.
-            double displacementScale = 1d / Math.Max(GetSelectedUnitCoefficient(4098, displacementUnit, 1d), double.Epsilon);
-            double forceScale = 1d / Math.Max(GetSelectedUnitCoefficient(4097, forceUnit, 1d), double.Epsilon);
+            double displacementScale = 1d / Math.Max(GetSelectedUnitCoefficient(ModuleDeclare.CD_POSI, displacementUnit, 1d), double.Epsilon);
+            double forceScale = 1d / Math.Max(GetSelectedUnitCoefficient(ModuleDeclare.CD_LOAD, forceUnit, 1d), double.Epsilon);
 
             using SaveFileDialog saveFileDialog = new SaveFileDialog
             {

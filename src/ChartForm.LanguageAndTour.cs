@@ -57,12 +57,12 @@ namespace CallaRio
         /// </summary>
         private void ApplyLocalizedAxisChannelNames()
         {
-            ModuleDeclare.AxisChannelName[0].Name = GetLocalizedFixedAxisChannelName(4096);
-            ModuleDeclare.AxisChannelName[0].ParamId = 4096;
-            ModuleDeclare.AxisChannelName[1].Name = GetLocalizedFixedAxisChannelName(4097);
-            ModuleDeclare.AxisChannelName[1].ParamId = 4097;
-            ModuleDeclare.AxisChannelName[2].Name = GetLocalizedFixedAxisChannelName(4098);
-            ModuleDeclare.AxisChannelName[2].ParamId = 4098;
+            ModuleDeclare.AxisChannelName[0].Name = GetLocalizedFixedAxisChannelName(ModuleDeclare.CD_TIME);
+            ModuleDeclare.AxisChannelName[0].ParamId = ModuleDeclare.CD_TIME;
+            ModuleDeclare.AxisChannelName[1].Name = GetLocalizedFixedAxisChannelName(ModuleDeclare.CD_LOAD);
+            ModuleDeclare.AxisChannelName[1].ParamId = ModuleDeclare.CD_LOAD;
+            ModuleDeclare.AxisChannelName[2].Name = GetLocalizedFixedAxisChannelName(ModuleDeclare.CD_POSI);
+            ModuleDeclare.AxisChannelName[2].ParamId = ModuleDeclare.CD_POSI;
         }
 
         /// <summary>
@@ -72,9 +72,9 @@ namespace CallaRio
         {
             return channelId switch
             {
-                4096 => LocalizationProvider.T("AxisTime"),
-                4097 => LocalizationProvider.T("AxisLoad"),
-                4098 => LocalizationProvider.T("AxisDisplacement"),
+                ModuleDeclare.CD_TIME => LocalizationProvider.T("AxisTime"),
+                ModuleDeclare.CD_LOAD => LocalizationProvider.T("AxisLoad"),
+                ModuleDeclare.CD_POSI => LocalizationProvider.T("AxisDisplacement"),
                 _ => string.Empty
             };
         }

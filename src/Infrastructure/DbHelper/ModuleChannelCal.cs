@@ -282,7 +282,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
         public static bool IsSpecialStrainChannel(int channelId)
         {
-            return channelId == 65556 || channelId == 65561;
+            return channelId == Support.ModuleDeclare.CD_STRAIN || channelId == Support.ModuleDeclare.CD_STRAIN_H;
         }
 
         private static double BuildSwitchedDeformation(double currentPosition, double gaugeLength, double parallelLength)
@@ -318,7 +318,7 @@ namespace CallaRio.Infrastructure.DbHelper
             // When channel 65536 maps to the position channel (0x1002), strain is position over
             // parallelLength and no extensometer switch applies. For any other source, the gauge
             // length is the divisor and the switch applies.
-            bool usesParallelLength = physicalChannel == 0x00001002;
+            bool usesParallelLength = physicalChannel == Support.ModuleDeclare.CD_POSI;
 
             // 转换点通过 SwitchExten / SwitchPos 保存：到达转换点前一帧时写入，
             // 之后的点使用这次缓存的值。
@@ -849,10 +849,10 @@ namespace CallaRio.Infrastructure.DbHelper
 
             // The source channel is the id minus 131072. For example, 135170 is the rate of 4098
             // (0x1002, position).
-            if (channelId >= 131072)
+            if (channelId >= Support.ModuleDeclare.CHANNEL_RATE_BASE)
             {
                 // 速率通道：先计算源通道，再按时间逐点差分 Δ(值)/Δ(时间)
-                int srcChannelId = channelId - 131072;
+                int srcChannelId = channelId - Support.ModuleDeclare.CHANNEL_RATE_BASE;
                 float[] srcData = new float[sampleData.Count];
                 if (CalculateChannelBatch(fileName, srcChannelId, sampleData, axisType, switchPoint, gaugeLength, parallelLength, area, paramValues, bendingStrainCoeff, out srcData) != ChannelCalculator.CalcResult.Success)
                 {
@@ -949,7 +949,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 // record. 65536 yields deformation: the raw extensometer reading, then switched
                 // crosshead deformation. 65556 and 65561 yield that deformation divided down to
                 // strain.
-                if (IsSpecialStrainChannel(channelId) || channelId == 65536)
+                if (IsSpecialStrainChannel(channelId) || channelId == Support.ModuleDeclare.CD_DEFORM)
                 {
                     int physicalChannel = Get65536PhysicalChannel(fileName);
                     if (physicalChannel == 0)
@@ -957,7 +957,7 @@ namespace CallaRio.Infrastructure.DbHelper
                         return ChannelCalculator.CalcResult.ParameterError;
                     }
 
-                    bool usesParallelLength = physicalChannel == 0x00001002;
+                    bool usesParallelLength = physicalChannel == Support.ModuleDeclare.CD_POSI;
                     double dConverExten = 0;
                     double dConverPos = 0;
                     // The batch path reads the switch values straight from sample switchPoint - 1,
@@ -975,7 +975,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
                     for (int i = 0; i < sampleData.Count; i++)
                     {
-                        if (channelId == 65536)
+                        if (channelId == Support.ModuleDeclare.CD_DEFORM)
                         {
                             // i + 1 > switchPoint matches dot >= switchPoint in the single-point
                             // path. Sample switchPoint - 1 still uses the extensometer, and its
@@ -1040,7 +1040,7 @@ namespace CallaRio.Infrastructure.DbHelper
             // ParameterError.
             if (functionId <= 0 || channelCells == null || channelCells.Count == 0)
             {
-                if (IsSpecialStrainChannel(channelId) || channelId == 65536)
+                if (IsSpecialStrainChannel(channelId) || channelId == Support.ModuleDeclare.CD_DEFORM)
                 {
                     int physicalChannel = Get65536PhysicalChannel(fileName);
                     if (physicalChannel == 0)
@@ -1048,7 +1048,7 @@ namespace CallaRio.Infrastructure.DbHelper
                         return ChannelCalculator.CalcResult.ParameterError;
                     }
 
-                    bool usesParallelLength = physicalChannel == 0x00001002;
+                    bool usesParallelLength = physicalChannel == Support.ModuleDeclare.CD_POSI;
                     double dConverExten = 0;
                     double dConverPos = 0;
                     if (switchPoint > 0 && switchPoint <= sampleData.Count)
@@ -1062,7 +1062,7 @@ namespace CallaRio.Infrastructure.DbHelper
 
                     for (int i = 0; i < sampleData.Count; i++)
                     {
-                        if (channelId == 65536)
+                        if (channelId == Support.ModuleDeclare.CD_DEFORM)
                         {
                             if (!usesParallelLength && switchPoint > 0 && i + 1 > switchPoint)
                             {
@@ -1191,7 +1191,7 @@ namespace CallaRio.Infrastructure.DbHelper
             // 4194544, 4194524 and 4194514 are the values of ChannelFuncStress,
             // ChannelFuncCombinedDeform and ChannelFuncStrain. A change to those constants must be
             // mirrored here.
-            if (funcId == 4194544u)
+            if (funcId == ChannelFuncStress)
             {
                 if (paramArray.Length == 0)
                 {
@@ -1202,7 +1202,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     paramArray = new float[] { paramValue };
                 }
             }
-            else if (funcId == 4194524u)
+            else if (funcId == ChannelFuncCombinedDeform)
             {
                 // 读取当前标准引伸计的两个初始刚度参数，独立于公式中引用的参数 id，
                 // 作为参数列表的前两项传给计算。
@@ -1212,7 +1212,7 @@ namespace CallaRio.Infrastructure.DbHelper
                 float paramValue1 = GetParamValueFromDictionary(paramValues, param1);
                 paramArray = new float[] { paramValue0, paramValue1 };
             }
-            else if (funcId == 4194514u)
+            else if (funcId == ChannelFuncStrain)
             {
                 // A strain formula always ends up with two params. Missing ones are filled from
                 // the standard's two parameters, and a single formula param is kept as the first.
@@ -2069,7 +2069,7 @@ namespace CallaRio.Infrastructure.DbHelper
         {
             int functionId;
             List<ChannelCell> channelCells;
-            if (!ReadChannelListWithCache(fileName, 65536, 0, out functionId, out channelCells))
+            if (!ReadChannelListWithCache(fileName, Support.ModuleDeclare.CD_DEFORM, 0, out functionId, out channelCells))
             {
                 return 0;
             }

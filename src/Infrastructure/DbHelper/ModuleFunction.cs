@@ -917,7 +917,7 @@ namespace CallaRio.Infrastructure.DbHelper
                     bool matched = false;
 
                     // Channel id 0x1003 always goes to slot 3, whatever ids slots 0–2 hold.
-                    if (channelId == 0x1003)
+                    if (channelId == ModuleDeclare.CD_EXTN)
                     {
                         UpdateAxisChannel(ref ModuleDeclare.AxisChannelName[3], record, channelId);
                         matched = true;

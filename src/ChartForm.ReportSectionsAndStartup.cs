@@ -819,7 +819,7 @@ namespace CallaRio
             {
                 // WaitAsync stops waiting after 15 seconds but does not stop the extraction, which
                 // keeps running on the thread pool.
-                return await extractionTask.WaitAsync(TimeSpan.FromMilliseconds(15000));
+                return await extractionTask.WaitAsync(TimeSpan.FromMilliseconds(ExtractionTimeoutMs));
             }
             catch (TimeoutException)
             {

@@ -1186,9 +1186,6 @@ namespace CallaRio.Infrastructure.DbHelper
             float[] paramArray = paramValueList.ToArray();
 
             uint funcId = (uint)functionId;
-            // 4194544, 4194524 and 4194514 are the values of ChannelFuncStress,
-            // ChannelFuncCombinedDeform and ChannelFuncStrain. A change to those constants must be
-            // mirrored here.
             if (funcId == ChannelFuncStress)
             {
                 if (paramArray.Length == 0)

@@ -887,8 +887,8 @@ namespace CallaRio
                 {
                     // The old image is disposed only after the new one is assigned, so the picture
                     // box never holds a disposed image.
-                    Image? oldImg = pictureBox1.Image;
-                    pictureBox1.Image = newImg;
+                    Image? oldImg = headerLogoPictureBox.Image;
+                    headerLogoPictureBox.Image = newImg;
                     oldImg?.Dispose();
                 }
 

@@ -145,7 +145,7 @@ namespace CallaRio
         /// Draws a progress fill on one row, scaled by rowProgress. Example: a row 400 px wide at
         /// rowProgress 0.25 gets a 100 px fill, and rowProgress also sets the alpha.
         /// </summary>
-        private void table1_RowPaint(object sender, TablePaintRowEventArgs e)
+        private void sampleGrid_RowPaint(object sender, TablePaintRowEventArgs e)
         {
             if (progressRowIndex == e.RowIndex && rowProgress > 0)
             {

@@ -412,7 +412,7 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
 
         ReportProgress(90, LocalizationProvider.T("ProgressDrawingPlot"));
         ApplySampleColors();
-        table1?.Refresh();
+        sampleGrid?.Refresh();
         ReportProgress(100, LocalizationProvider.T("ProgressComplete"));
         }
         finally

@@ -21,7 +21,7 @@ namespace CallaRio
             this.templateSelector = new System.Windows.Forms.ComboBox();
             this.infoTitleInput = new AntdUI.Input();
             this.yeimei = new System.Windows.Forms.Panel();
-            this.pictureBox1 = new System.Windows.Forms.PictureBox();
+            this.headerLogoPictureBox = new System.Windows.Forms.PictureBox();
             this.windowBar = new AntdUI.PageHeader();
             this.Title = new AntdUI.Label();
             this.panel1 = new AntdUI.Panel();
@@ -38,8 +38,8 @@ namespace CallaRio
             this.HelpBtn = new AntdUI.Dropdown();
             this.softwareUpdatesButton = new AntdUI.Button();
             this.Progress = new AntdUI.Progress();
-            this.table1 = new AntdUI.Table();
-            this.table2 = new AntdUI.Table();
+            this.sampleGrid = new AntdUI.Table();
+            this.summaryGrid = new AntdUI.Table();
             this.previewPanel = new AntdUI.Panel();
             this._previewControl = new CallaRio.Controls.Preview.SilentPrintPreviewControl();
             this._previewToolbar = new System.Windows.Forms.ToolStrip();
@@ -47,7 +47,7 @@ namespace CallaRio
             this.btnNextPage = new System.Windows.Forms.ToolStripButton();
             this.btnZoomOut = new System.Windows.Forms.ToolStripButton();
             this.btnZoomIn = new System.Windows.Forms.ToolStripButton();
-            this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
+            this.btnZoomReset = new System.Windows.Forms.ToolStripButton();
             this.btnZoomAuto = new System.Windows.Forms.ToolStripButton();
             this.btnNodeHighlight = new System.Windows.Forms.ToolStripButton();
             this.splitPanle1 = new System.Windows.Forms.SplitContainer();
@@ -57,7 +57,7 @@ namespace CallaRio
             this.startupSpin = new AntdUI.Spin();
             this.tooltipBottom = new AntdUI.TooltipComponent();
             yeimei.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)this.pictureBox1).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)this.headerLogoPictureBox).BeginInit();
             this.windowBar.SuspendLayout();
             this.panel1.SuspendLayout();
             this.previewPanel.SuspendLayout();
@@ -149,7 +149,7 @@ namespace CallaRio
             // 
             // yeimei
             // 
-            this.yeimei.Controls.Add(this.pictureBox1);
+            this.yeimei.Controls.Add(this.headerLogoPictureBox);
             this.yeimei.Controls.Add(this.labelTime1);
             this.yeimei.Dock = System.Windows.Forms.DockStyle.Fill;
             this.yeimei.Location = new System.Drawing.Point(3, 3);
@@ -157,15 +157,15 @@ namespace CallaRio
             this.yeimei.Size = new System.Drawing.Size(843, 38);
             this.yeimei.TabIndex = 1;
             // 
-            // pictureBox1
+            // headerLogoPictureBox
             // 
-            this.pictureBox1.Dock = System.Windows.Forms.DockStyle.Left;
-            this.pictureBox1.Location = new System.Drawing.Point(0, 0);
-            this.pictureBox1.Name = "pictureBox1";
-            this.pictureBox1.Size = new System.Drawing.Size(99, 38);
-            this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
-            this.pictureBox1.TabIndex = 0;
-            this.pictureBox1.TabStop = false;
+            this.headerLogoPictureBox.Dock = System.Windows.Forms.DockStyle.Left;
+            this.headerLogoPictureBox.Location = new System.Drawing.Point(0, 0);
+            this.headerLogoPictureBox.Name = "headerLogoPictureBox";
+            this.headerLogoPictureBox.Size = new System.Drawing.Size(99, 38);
+            this.headerLogoPictureBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+            this.headerLogoPictureBox.TabIndex = 0;
+            this.headerLogoPictureBox.TabStop = false;
             // 
             // windowBar
             // 
@@ -414,36 +414,36 @@ namespace CallaRio
             this.Progress.TabIndex = 20;
             this.Progress.Text = "progress1";
             // 
-            // table1
+            // sampleGrid
             // 
-            this.table1.AutoSizeColumnsMode = AntdUI.ColumnsMode.Fill;
-            this.table1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
-            this.table1.BorderCellWidth = 0F;
-            this.table1.CellImpactHeight = new System.Nullable<bool>(false);
-            this.table1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.table1.EmptyText = "-";
-            this.table1.Gap = new System.Nullable<int>(12);
-            this.table1.Location = new System.Drawing.Point(0, 0);
-            this.table1.Margin = new System.Windows.Forms.Padding(0, 12, 0, 12);
-            this.table1.Name = "table1";
-            this.table1.Radius = 15;
-            this.table1.Size = new System.Drawing.Size(843, 172);
-            this.table1.TabIndex = 4;
-            this.table1.Text = "table1";
-            this.table1.RowPaint += new AntdUI.Table.CellPaintRowEventHandler(this.table1_RowPaint);
-            this.table1.CellPaint += new AntdUI.Table.CellPaintEventHandler(this.table1_CellPaint);
+            this.sampleGrid.AutoSizeColumnsMode = AntdUI.ColumnsMode.Fill;
+            this.sampleGrid.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
+            this.sampleGrid.BorderCellWidth = 0F;
+            this.sampleGrid.CellImpactHeight = new System.Nullable<bool>(false);
+            this.sampleGrid.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.sampleGrid.EmptyText = "-";
+            this.sampleGrid.Gap = new System.Nullable<int>(12);
+            this.sampleGrid.Location = new System.Drawing.Point(0, 0);
+            this.sampleGrid.Margin = new System.Windows.Forms.Padding(0, 12, 0, 12);
+            this.sampleGrid.Name = "sampleGrid";
+            this.sampleGrid.Radius = 15;
+            this.sampleGrid.Size = new System.Drawing.Size(843, 172);
+            this.sampleGrid.TabIndex = 4;
+            this.sampleGrid.Text = "table1";
+            this.sampleGrid.RowPaint += new AntdUI.Table.CellPaintRowEventHandler(this.sampleGrid_RowPaint);
+            this.sampleGrid.CellPaint += new AntdUI.Table.CellPaintEventHandler(this.sampleGrid_CellPaint);
             // 
-            // table2
+            // summaryGrid
             // 
-            this.table2.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.table2.Gap = new System.Nullable<int>(12);
-            this.table2.Location = new System.Drawing.Point(0, 0);
-            this.table2.Margin = new System.Windows.Forms.Padding(0, 12, 0, 12);
-            this.table2.Name = "table2";
-            this.table2.Radius = 15;
-            this.table2.Size = new System.Drawing.Size(843, 136);
-            this.table2.TabIndex = 5;
-            this.table2.Text = "table2";
+            this.summaryGrid.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.summaryGrid.Gap = new System.Nullable<int>(12);
+            this.summaryGrid.Location = new System.Drawing.Point(0, 0);
+            this.summaryGrid.Margin = new System.Windows.Forms.Padding(0, 12, 0, 12);
+            this.summaryGrid.Name = "summaryGrid";
+            this.summaryGrid.Radius = 15;
+            this.summaryGrid.Size = new System.Drawing.Size(843, 136);
+            this.summaryGrid.TabIndex = 5;
+            this.summaryGrid.Text = "table2";
             // 
             // previewPanel
             // 
@@ -476,7 +476,7 @@ namespace CallaRio
             this.btnNextPage,
             this.btnZoomOut,
             this.btnZoomIn,
-            this.toolStripButton1,
+            this.btnZoomReset,
             this.btnZoomAuto,
             this.btnNodeHighlight});
             this._previewToolbar.Location = new System.Drawing.Point(0, 0);
@@ -513,12 +513,12 @@ namespace CallaRio
             this.btnZoomIn.Text = "放大";
             this.btnZoomIn.Click += new System.EventHandler(this.BtnZoomIn_Click);
             // 
-            // toolStripButton1
+            // btnZoomReset
             // 
-            this.toolStripButton1.Name = "toolStripButton1";
-            this.toolStripButton1.Size = new System.Drawing.Size(44, 22);
-            this.toolStripButton1.Text = "100%";
-            this.toolStripButton1.Click += new System.EventHandler(this.BtnZoomReset_Click);
+            this.btnZoomReset.Name = "btnZoomReset";
+            this.btnZoomReset.Size = new System.Drawing.Size(44, 22);
+            this.btnZoomReset.Text = "100%";
+            this.btnZoomReset.Click += new System.EventHandler(this.BtnZoomReset_Click);
             // 
             // btnZoomAuto
             // 
@@ -627,7 +627,7 @@ namespace CallaRio
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
             this.Resize += new System.EventHandler(this.ChartForm_Resize);
             yeimei.ResumeLayout(false);
-            ((System.ComponentModel.ISupportInitialize)this.pictureBox1).EndInit();
+            ((System.ComponentModel.ISupportInitialize)this.headerLogoPictureBox).EndInit();
             this.windowBar.ResumeLayout(false);
             this.panel1.ResumeLayout(false);
             this.previewPanel.ResumeLayout(false);

@@ -80,9 +80,9 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
     /// <summary>
     /// Returning null for every row keeps the table's default row styling.
     /// </summary>
-    private Table.CellStyleInfo? table1_SetRowStyle(object sender, TableSetRowStyleEventArgs e) => null;
+    private Table.CellStyleInfo? sampleGrid_SetRowStyle(object sender, TableSetRowStyleEventArgs e) => null;
 
-    private void table1_CellPaint(object sender, TablePaintEventArgs e) {
+    private void sampleGrid_CellPaint(object sender, TablePaintEventArgs e) {
     }
 
     /// <summary>

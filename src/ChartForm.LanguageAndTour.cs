@@ -113,13 +113,13 @@ namespace CallaRio
             btnNextPage.Text = LocalizationProvider.T("PrintDialogNextPage");
             btnZoomOut.Text = LocalizationProvider.T("PrintDialogZoomOut");
             btnZoomIn.Text = LocalizationProvider.T("PrintDialogZoomIn");
-            toolStripButton1.Text = LocalizationProvider.T("PrintDialogZoomReset");
+            btnZoomReset.Text = LocalizationProvider.T("PrintDialogZoomReset");
             btnZoomAuto.Text = LocalizationProvider.T("PrintDialogZoomAuto");
             btnPrevPage.ToolTipText = btnPrevPage.Text;
             btnNextPage.ToolTipText = btnNextPage.Text;
             btnZoomOut.ToolTipText = btnZoomOut.Text;
             btnZoomIn.ToolTipText = btnZoomIn.Text;
-            toolStripButton1.ToolTipText = toolStripButton1.Text;
+            btnZoomReset.ToolTipText = btnZoomReset.Text;
             btnZoomAuto.ToolTipText = btnZoomAuto.Text;
         }
 

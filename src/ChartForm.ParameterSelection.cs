@@ -218,7 +218,7 @@ namespace CallaRio
                     }
                 }
                 // The grid is repainted only after the detail table has been updated.
-                table1?.Refresh();
+                sampleGrid?.Refresh();
             }
         }
 

@@ -212,10 +212,10 @@ namespace CallaRio
 
         private void ResetSummarySections(bool includePlaceholder)
         {
-            table2?.Columns.Clear();
-            if (table2 != null)
+            summaryGrid?.Columns.Clear();
+            if (summaryGrid != null)
             {
-                table2.DataSource = null;
+                summaryGrid.DataSource = null;
             }
             _reportSummaryTable = null;
 
@@ -239,12 +239,12 @@ namespace CallaRio
 
         internal void BindSampleTable()
         {
-            table1.Columns.Clear();
+            sampleGrid.Columns.Clear();
             // Without sample data, a titled empty detail section is kept so the preview still
             // renders its layout.
             if (_sampleTable == null || _sampleTable.Columns.Count == 0)
             {
-                table1.DataSource = null;
+                sampleGrid.DataSource = null;
                 _reportDetailTable = null;
                 _reportSummaryTable = null;
                 _reportViewModel.DetailTables.Clear();
@@ -264,7 +264,7 @@ namespace CallaRio
             {
                 // Without parameter descriptors, the sample table is shown unfiltered and no
                 // statistics are built.
-                table1.DataSource = _sampleTable;
+                sampleGrid.DataSource = _sampleTable;
                 _reportDetailTable = _sampleTable;
                 _reportSummaryTable = null;
                 UpdateDetailTableSections(_sampleTable);
@@ -319,7 +319,7 @@ namespace CallaRio
             // The workbench filter can still leave nothing to show, so both tables are cleared.
             if (orderedDescriptors.Count == 0)
             {
-                table1.DataSource = null;
+                sampleGrid.DataSource = null;
                 _reportDetailTable = null;
                 _reportSummaryTable = null;
                 UpdateDetailTableSections(null);
@@ -372,8 +372,8 @@ namespace CallaRio
 
                 return new ColorDotCell(Color.Empty, true, 14);
             };
-            table1.Columns.Add(colColor);
-            table1.Columns.Add(new Column(ColumnSpecimen, TranslateColumnCaption(ColumnSpecimen))
+            sampleGrid.Columns.Add(colColor);
+            sampleGrid.Columns.Add(new Column(ColumnSpecimen, TranslateColumnCaption(ColumnSpecimen))
                 .SetMinWidth("20")
                 .SetEllipsis(true)
                 .SetAlign(ColumnAlign.Center)
@@ -381,12 +381,12 @@ namespace CallaRio
             foreach (var descriptor in orderedDescriptors)
             {
                 var header = FormatDescriptorHeader(descriptor);
-                table1.Columns.Add(new Column(descriptor.Field, header)
+                sampleGrid.Columns.Add(new Column(descriptor.Field, header)
                     .SetAlign(ColumnAlign.Center)
                     .SetEllipsis(true)
                     .SetMinWidth("50"));
             }
-            table1.DataSource = dt;
+            sampleGrid.DataSource = dt;
             _reportDetailTable = dt;
             UpdateDetailTableSections(dt);
 
@@ -655,7 +655,7 @@ namespace CallaRio
                 return;
             }
 
-            table2.Columns.Clear();
+            summaryGrid.Columns.Clear();
             // Only numeric descriptors get statistics. With no rows or no numeric parameter, the
             // summary shows the placeholder.
             var numericDescriptors = descriptors.Where(IsNumericDescriptor).ToList();
@@ -750,7 +750,7 @@ namespace CallaRio
                 summaryTable.Rows.Add(row);
             }
 
-            table2.Columns.Add(new Column(ColumnResultField, TranslateColumnCaption(ColumnResultField))
+            summaryGrid.Columns.Add(new Column(ColumnResultField, TranslateColumnCaption(ColumnResultField))
                 .SetMinWidth("30")
                 .SetEllipsis(true)
                 .SetAlign(ColumnAlign.Center)
@@ -758,13 +758,13 @@ namespace CallaRio
             foreach (var descriptor in numericDescriptors)
             {
                 var header = FormatDescriptorHeader(descriptor);
-                table2.Columns.Add(new Column(descriptor.Field, header)
+                summaryGrid.Columns.Add(new Column(descriptor.Field, header)
                     .SetAlign(ColumnAlign.Center)
                     .SetEllipsis(true)
                     .SetMinWidth("30"));
             }
 
-            table2.DataSource = summaryTable;
+            summaryGrid.DataSource = summaryTable;
             _reportSummaryTable = summaryTable;
 
             var sections = SliceSummarySections(

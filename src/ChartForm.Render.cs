@@ -210,11 +210,11 @@ public partial class ChartForm
     private void UpdateReportViewModel()
     {
         // The logo is saved once. After a failure it stays null, so the next call tries again.
-        if (_logoPath == null && pictureBox1?.Image != null)
+        if (_logoPath == null && headerLogoPictureBox?.Image != null)
         {
             try
             {
-                _logoPath = LogoStorage.EnsureLogoFile(pictureBox1.Image);
+                _logoPath = LogoStorage.EnsureLogoFile(headerLogoPictureBox.Image);
             }
             catch
             {

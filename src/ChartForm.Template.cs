@@ -623,9 +623,9 @@ public partial class ChartForm : AntdUI.Window
     private void UpdateSummaryPanelVisibility()
     {
         var showSummary = _showSummaryStats;
-        if (table2 != null)
+        if (summaryGrid != null)
         {
-            table2.Visible = showSummary;
+            summaryGrid.Visible = showSummary;
         }
 
         SyncWorkbenchContainerDataFromState();

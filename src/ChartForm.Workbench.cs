@@ -336,9 +336,9 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
         // whatever LogoVisible says.
         if (!data.ContainsKey("LogoPath"))
         {
-            if (pictureBox1 is not null)
+            if (headerLogoPictureBox is not null)
             {
-                pictureBox1.Visible = _logoVisible;
+                headerLogoPictureBox.Visible = _logoVisible;
             }
 
             return;
@@ -355,14 +355,14 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
             {
                 using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 using var image = Image.FromStream(stream);
-                var oldImage = pictureBox1?.Image;
-                if (pictureBox1 is not null)
+                var oldImage = headerLogoPictureBox?.Image;
+                if (headerLogoPictureBox is not null)
                 {
                     // Image.FromStream needs its stream open for the image's whole life, so the
                     // image is copied into a new Bitmap and the file stream can close at the end
                     // of this block. The old image is disposed only after the new one is assigned.
-                    pictureBox1.Image = new Bitmap(image);
-                    pictureBox1.Visible = _logoVisible;
+                    headerLogoPictureBox.Image = new Bitmap(image);
+                    headerLogoPictureBox.Visible = _logoVisible;
                 }
                 oldImage?.Dispose();
             }
@@ -374,11 +374,11 @@ public partial class ChartForm : AntdUI.Window, IDetailTableTransferProvider, IS
 
         _logoPath = null;
         _reportViewModel.LogoPath = null;
-        if (pictureBox1 is not null)
+        if (headerLogoPictureBox is not null)
         {
-            var oldImage = pictureBox1.Image;
-            pictureBox1.Image = null;
-            pictureBox1.Visible = false;
+            var oldImage = headerLogoPictureBox.Image;
+            headerLogoPictureBox.Image = null;
+            headerLogoPictureBox.Visible = false;
             oldImage?.Dispose();
         }
     }

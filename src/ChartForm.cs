@@ -163,7 +163,7 @@ namespace CallaRio
         private FieldConfig _config = new FieldConfig();
         private string _infoSectionTitle = "基础信息";
 
-        // New: bindings for table2 rows
+        // New: bindings for summaryGrid rows
         /// <summary>
         /// 功能:处理Table相关数据绑定与表格刷新。
         /// </summary>
@@ -216,20 +216,20 @@ namespace CallaRio
         private OxyPlot.WindowsForms.PlotView plot;
         private AntdUI.LabelTime labelTime1;
         private CallaRio.Controls.Workbench.FixFileBoxEditorControl fixfile;
-        private AntdUI.Table table1;
-        private AntdUI.Table table2;
+        private AntdUI.Table sampleGrid;
+        private AntdUI.Table summaryGrid;
         private AntdUI.Panel previewPanel;
         private System.Windows.Forms.ToolStrip _previewToolbar;
         private System.Windows.Forms.ToolStripButton btnPrevPage;
         private System.Windows.Forms.ToolStripButton btnNextPage;
         private System.Windows.Forms.ToolStripButton btnZoomOut;
         private System.Windows.Forms.ToolStripButton btnZoomIn;
-        private System.Windows.Forms.ToolStripButton toolStripButton1;
+        private System.Windows.Forms.ToolStripButton btnZoomReset;
         private System.Windows.Forms.ToolStripButton btnZoomAuto;
         private System.Windows.Forms.ToolStripButton btnNodeHighlight;
         private System.Windows.Forms.SplitContainer splitPanle1;
         private System.Windows.Forms.Panel yeimei;
-        private System.Windows.Forms.PictureBox pictureBox1;
+        private System.Windows.Forms.PictureBox headerLogoPictureBox;
         private AntdUI.Input infoTitleInput;
         private CallaRio.Controls.Workbench.SectionTreeEditorControl sectionTreeEditor;
         private CallaRio.Controls.Workbench.PlotBoxEditorControl _plotEditor;
@@ -271,8 +271,8 @@ namespace CallaRio
             fixfile.CommandRequested += Fixfile_CommandRequested;
 
             //修改字体大小
-            var tableFont = new System.Drawing.Font("Segoe UI", table2.Font.Size, System.Drawing.FontStyle.Regular);
-            table2.Font = tableFont;
+            var tableFont = new System.Drawing.Font("Segoe UI", summaryGrid.Font.Size, System.Drawing.FontStyle.Regular);
+            summaryGrid.Font = tableFont;
             if (dgvFixfile != null)
             {
                 dgvFixfile.DefaultCellStyle.Font = tableFont;
@@ -510,7 +510,7 @@ namespace CallaRio
                 // Logo failures are swallowed, so a missing or unreadable logo never blocks
                 // opening the form.
                 var img = CallaRio.Infrastructure.Data.LogoStorage.LoadForDisplay();
-                if (img != null) pictureBox1.Image = img;
+                if (img != null) headerLogoPictureBox.Image = img;
             }
             catch { }
             // 解析图片路径供后续使用
@@ -518,17 +518,17 @@ namespace CallaRio
             {
                 // Image may be null here. On any failure the path stays null and the view model
                 // keeps its previous value.
-                _logoPath = CallaRio.Infrastructure.Data.LogoStorage.EnsureLogoFile(pictureBox1?.Image);
+                _logoPath = CallaRio.Infrastructure.Data.LogoStorage.EnsureLogoFile(headerLogoPictureBox?.Image);
                 _reportViewModel.LogoPath = _logoPath;
             }
             catch { _logoPath = null; }
 
             // 双击 picture 切换 Logo
-            if (pictureBox1 != null)
+            if (headerLogoPictureBox != null)
             {
-                pictureBox1.Cursor = Cursors.Hand;
-                pictureBox1.DoubleClick += (_, __) => PromptChangeLogo();
-                _logoToolTip.SetToolTip(pictureBox1, "双击更换页眉 Logo");
+                headerLogoPictureBox.Cursor = Cursors.Hand;
+                headerLogoPictureBox.DoubleClick += (_, __) => PromptChangeLogo();
+                _logoToolTip.SetToolTip(headerLogoPictureBox, "双击更换页眉 Logo");
             }
         }
 

@@ -38,7 +38,6 @@ namespace CallaRio
             var mainPart = doc.AddMainDocumentPart();
             mainPart.Document = new Document(new Body());
             Body body = mainPart.Document.Body ?? mainPart.Document.AppendChild(new Body());
-            ConfigureDocSection(mainPart, body, renderOptions);
 
             double contentWidthMm = ResolveContentWidthMm(renderOptions);
             int imageIndex = 1;
@@ -215,6 +214,8 @@ namespace CallaRio
                 }
             }
 
+            // The section properties go last: the schema wants them as the body's final child.
+            ConfigureDocSection(mainPart, body, renderOptions);
             mainPart.Document.Save();
         }
 

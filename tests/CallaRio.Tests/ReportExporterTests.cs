@@ -208,6 +208,21 @@ public class ReportExporterTests : IDisposable
         Assert.Equal(595.3, double.Parse(box.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture), 0);
     }
 
+    [Fact]
+    public void Word_export_puts_the_section_properties_after_the_report_content()
+    {
+        var path = Path.Combine(_dir, "report.docx");
+        using (var form = new ChartForm(string.Empty, new List<SampleKey>()))
+        {
+            typeof(ChartForm).GetMethod("ExportReportToDocx", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(form, new object[] { path });
+        }
+
+        using var document = WordprocessingDocument.Open(path, false);
+        var body = document.MainDocumentPart!.Document.Body!;
+        Assert.True(body.ChildElements.Count > 1);
+        Assert.IsType<DocumentFormat.OpenXml.Wordprocessing.SectionProperties>(body.LastChild);
+    }
+
     /// <summary>
     /// Info rows, a note box and an image that are each taller than a page go on from where they
     /// stopped, are split or are shrunk to the page, so the print ends.

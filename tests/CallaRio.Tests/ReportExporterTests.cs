@@ -169,6 +169,24 @@ public class ReportExporterTests : IDisposable
     }
 
     [Fact]
+    public void Html_css_numbers_keep_a_decimal_point_under_a_decimal_comma_culture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var html = Html(Model(), Options() with { MarginTopMm = 12.5, TableRowHeightMm = 7.5 });
+
+            Assert.Contains("margin:12.5mm 15mm 15mm 15mm}", html);
+            Assert.Contains("height:7.5mm;", html);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
     public void Excel_writes_title_info_tables_and_the_plot_image()
     {
         string? mergedTitle = null;

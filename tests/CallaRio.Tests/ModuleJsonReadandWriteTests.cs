@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
+using CallaRio.Features.Charting;
 using CallaRio.Infrastructure.Export;
 using CallaRio.Models.SectionWorkbench;
 
@@ -77,6 +78,17 @@ public sealed class ModuleJsonReadandWriteTests : IDisposable
         Assert.Equal(
             workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())),
             loaded.Workbench.Sections.Select(node => (node.Id, node.ParentId, node.Type, node.DisplayName, node.Order, node.Data!.ToJsonString())));
+    }
+
+    [Fact]
+    public void TemplateSaveDialogKeepsEveryFieldAboveItsButtons()
+    {
+        using var dialog = new TemplateSaveForm("Tensile", string.Empty, string.Empty);
+        dialog.PerformLayout();
+
+        var fields = (System.Windows.Forms.Control)typeof(TemplateSaveForm).GetField("layout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(dialog)!;
+        var buttons = (System.Windows.Forms.Control)typeof(TemplateSaveForm).GetField("buttonsPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(dialog)!;
+        Assert.True(fields.Bottom <= buttons.Top, $"fields end at {fields.Bottom}, buttons start at {buttons.Top}");
     }
 
     [Fact]

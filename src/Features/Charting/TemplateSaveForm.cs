@@ -293,8 +293,8 @@ internal class TemplateSaveForm : AntdUI.BorderlessForm
         this.BorderWidth = 0;
         this.CancelButton = this.btnCancel;
         this.ClientSize = new Size(384, 287);
-        this.Controls.Add(this.buttonsPanel);
         this.Controls.Add(this.layout);
+        this.Controls.Add(this.buttonsPanel);
         this.MaximizeBox = false;
         this.MinimizeBox = false;
         this.Name = "TemplateSaveForm";

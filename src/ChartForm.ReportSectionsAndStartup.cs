@@ -260,8 +260,9 @@ namespace CallaRio
             }
 
             // Text that parses as a number is rewritten in invariant general format: " 1,000 "
-            // becomes "1000" and "1e3" becomes "1000".
-            if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var numeric))
+            // becomes "1000" and "1e3" becomes "1000". Text columns such as the specimen keep
+            // their text, so "007" stays "007".
+            if (column.DataType != typeof(string) && double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var numeric))
             {
                 return numeric.ToString("G", CultureInfo.InvariantCulture);
             }

@@ -122,6 +122,30 @@ public sealed class TestDatabaseTests : IDisposable
         }
     }
 
+    /// <summary>A system with a decimal comma, and a specimen named like a number.</summary>
+    [Fact]
+    public void ReportTableShowsTheStoredValuesAndTheSpecimenNameAsTyped()
+    {
+        SampleData.Query(_db, "UPDATE TestRunList SET SpecimenID = '007' WHERE TestNo = 1");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var table = BuildSampleTable();
+            using var form = new ChartForm(string.Empty, new List<SampleKey>());
+
+            var section = (TableSection)typeof(ChartForm).GetMethod("CreateTableSection", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form, new object?[] { table, "Details", true, null })!;
+
+            var cells = section.Rows[0].Cells;
+            Assert.Equal("007", cells[table.Columns.IndexOf("试样")]);
+            Assert.Equal(Query("SELECT ParamValue FROM ParamValue WHERE TestNo = 1 AND ParamId = 69682").Single(), cells[table.Columns.IndexOf("Param_69682")]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     [Fact]
     public void SummaryTableGivesTheStatisticsOfTheDetailValues()
     {

@@ -888,7 +888,7 @@ SELECT
     private static bool TryParseDouble(object? value, out double numeric)
     {
         numeric = default;
-        var text = value?.ToString();
+        var text = Convert.ToString(value, CultureInfo.InvariantCulture);
         // NumberStyles.Any with the invariant culture accepts thousands separators and
         // parentheses: "1,234.5" parses to 1234.5 and "(5)" to -5. Null or blank text returns
         // false with numeric left at 0.
